@@ -12,7 +12,7 @@ namespace SelreTo.Utilities
     {
         #region branch grafting and matching
 
-        public static GH_Structure<T> GraftParallel<T>(GH_Structure<T> primaryTree, GH_Structure<T> secondaryTree) where T : IGH_Goo
+        public static GH_Structure<T> GraftParallel<T>(this GH_Structure<T> primaryTree, GH_Structure<T> secondaryTree) where T : IGH_Goo
         {
             GH_Structure<T> grafted = new GH_Structure<T>();
 
@@ -73,7 +73,7 @@ namespace SelreTo.Utilities
             return secondaryClean;
         }
 
-        public static GH_Structure<T> RemoveEmptyBranches<T>(GH_Structure<T> tree) where T : IGH_Goo
+        public static GH_Structure<T> RemoveEmptyBranches<T>(this GH_Structure<T> tree) where T : IGH_Goo
         {
             var treeClean = tree.ShallowDuplicate();
 
@@ -90,7 +90,7 @@ namespace SelreTo.Utilities
             return treeClean;
         }
 
-        public static GH_Structure<T> GetMatchingBranches<T>(GH_Structure<T> primaryTree, GH_Structure<T> secondaryTree) where T : IGH_Goo
+        public static GH_Structure<T> GetMatchingBranches<T>(this GH_Structure<T> primaryTree, GH_Structure<T> secondaryTree) where T : IGH_Goo
         {
             var treeCleaned = secondaryTree.ShallowDuplicate();
 
@@ -109,7 +109,7 @@ namespace SelreTo.Utilities
             return treeCleaned;
         }
 
-        public static GH_Structure<T> GraftMatch<T>(GH_Structure<T> guideTree, GH_Structure<T> secondaryTree, bool matchingOnly, out int unmatchedGuideCount, out int unmatchedSecondaryCount) where T : IGH_Goo
+        public static GH_Structure<T> GraftMatch<T>(this GH_Structure<T> guideTree, GH_Structure<T> secondaryTree, bool matchingOnly, out int unmatchedGuideCount, out int unmatchedSecondaryCount) where T : IGH_Goo
         {
             GH_Structure<T> matchedTree = new GH_Structure<T>();
 

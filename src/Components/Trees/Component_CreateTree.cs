@@ -10,7 +10,6 @@ using SelreTo.Utilities;
 using Grasshopper.Kernel.Types;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Special;
-using Rhino.DocObjects.Custom;
 
 namespace SelreTo.Components.Trees
 {

@@ -28,10 +28,10 @@ namespace SelreTo.Components.Trees {
                 "selreTo", "07 Trees") {
 
             AddToggleState(
-                tag: "shiftFromStart",
-                name: "Shift From Start",
-                defaultIdx: "", onIdx: "Shift Start",
-                description: "When checked, will shift from the top levels of the tree (the beginning of the paths)",
+                componentAttributeName: "shiftFromStart",
+                menuText: "Shift From Start",
+                falseStateMessage: "", trueStateMessage: "Shift Start",
+                tooltip: "When checked, will shift from the top levels of the tree (the beginning of the paths)",
                 defaultState: false
             );
         }
