@@ -15,6 +15,10 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Special;
 using Grasshopper.Kernel.Types;
+using Rhino;
+using Rhino.DocObjects;
+using Rhino.FileIO;
+using Rhino.Geometry;
 
 namespace Host
 {
@@ -67,18 +71,41 @@ namespace Host
         }
 
         /// <summary>
-        /// Makes the model file the active Rhino document, or an empty document without one.
+        /// Makes the model file the active Rhino document, or an empty document without one. A
+        /// file that cannot be read is reported.
         /// </summary>
         public bool OpenModel(string path)
         {
-            if (path == null) return true;
-            _out.WriteLine("error: --model needs the Rhino document stand-in");
-            return false;
+            RhinoApp.CommandLineOut = _out;
+            if (path == null)
+            {
+                RhinoDoc.ActiveDoc = RhinoDoc.CreateHeadless(null);
+                return true;
+            }
+            if (!File.Exists(path))
+            {
+                _out.WriteLine($"error: model file '{path}' does not exist");
+                return false;
+            }
+            try
+            {
+                RhinoDoc.Open(path);
+                return true;
+            }
+            catch (IOException e)
+            {
+                _out.WriteLine($"error: {e.Message}");
+                return false;
+            }
         }
 
+        /// <summary>
+        /// Writes the active document to a model file.
+        /// </summary>
         public void SaveModel(string path)
         {
-            _out.WriteLine("error: --save needs the Rhino document stand-in");
+            RhinoDoc.ActiveDoc.Write3dmFile(path, new FileWriteOptions());
+            _out.WriteLine($"saved {path}");
         }
 
         /// <summary>
@@ -122,14 +149,18 @@ namespace Host
                 case "solve": Solve(); break;
                 case "print": Print(rest); break;
                 case "values": Values(rest); break;
-                case "doc": _out.WriteLine("error: doc needs the Rhino document stand-in"); break;
+                case "doc": PrintDocument(); break;
                 default: throw new InvalidOperationException($"unknown command '{verb}'");
             }
         }
 
+        /// <summary>
+        /// A new solution, then Rhino's idle time, when the events queued during it are handled.
+        /// </summary>
         private void Solve()
         {
             Document.NewSolution(false);
+            RhinoApp.RaiseIdle();
         }
 
         private void List()
@@ -369,6 +400,66 @@ namespace Host
             var list = Find(rest.Trim()) as GH_ValueList ?? throw new ArgumentException($"'{rest.Trim()}' is not a Value List");
             _out.WriteLine($"{rest.Trim()}: {list.ListItems.Count} items");
             foreach (var item in list.ListItems) _out.WriteLine($"  {item.Name} = {item.Expression}");
+        }
+            /// <summary>
+        /// Prints the active Rhino document: its tables, then its objects with their attributes
+        /// and user strings.
+        /// </summary>
+        private void PrintDocument()
+        {
+            var doc = RhinoDoc.ActiveDoc;
+            _out.WriteLine($"document {doc.Path ?? "(unsaved)"} units {doc.ModelUnitSystem}");
+            foreach (var l in doc.Layers.Where(l => !l.IsDeleted))
+            {
+                string current = l.Index == doc.Layers.CurrentLayerIndex ? " current" : "";
+                string material = l.RenderMaterialIndex >= 0 ? $" material {doc.Materials[l.RenderMaterialIndex]?.Name}" : "";
+                _out.WriteLine($"  layer {l.Index} {l.FullPath} colour {Colour(l.Color)}{material}{(l.IsVisible ? "" : " hidden")}{(l.IsLocked ? " locked" : "")}{current}");
+            }
+            foreach (var m in doc.Materials.Where(m => !m.IsDeleted)) _out.WriteLine($"  material {m.Index} {m.Name} colour {Colour(m.DiffuseColor)}");
+            foreach (var r in doc.RenderMaterials) _out.WriteLine($"  render material {r.Name} colour {Colour(r.DiffuseColor)}");
+            foreach (var t in doc.Linetypes.Where(t => !t.IsDeleted)) _out.WriteLine($"  linetype {t.Index} {t.Name}");
+            foreach (var d in doc.DimStyles.Where(d => !d.IsDeleted)) _out.WriteLine($"  dimension style {d.Index} {d.Name} height {d.TextHeight} font {d.FontName}");
+            foreach (var h in doc.HatchPatterns.Where(h => !h.IsDeleted)) _out.WriteLine($"  hatch pattern {h.Index} {h.Name}");
+            foreach (var b in doc.InstanceDefinitions.Where(b => !b.IsDeleted))
+            {
+                string link = string.IsNullOrEmpty(b.SourceArchive) ? "" : $" {b.UpdateType} {b.SourceArchive} layers {b.LayerStyle}";
+                _out.WriteLine($"  block {b.Index} {b.Name} objects {b.ObjectCount}{link}");
+                foreach (var o in b.GetObjects()) _out.WriteLine("    " + Describe(doc, o));
+            }
+            foreach (var o in doc.Objects) _out.WriteLine("  " + Describe(doc, o));
+        }
+
+        private static string Colour(Color c) => $"{c.R},{c.G},{c.B}";
+
+        private static string Describe(RhinoDoc doc, RhinoObject o)
+        {
+            var a = o.Attributes;
+            var g = o.Geometry;
+            var box = g.GetBoundingBox(true);
+            string what = g.GetType().Name;
+            switch (o)
+            {
+                case InstanceObject i: what += $" {i.InstanceDefinition?.Name}"; break;
+                case AnnotationObjectBase t: what += $" \"{t.AnnotationGeometry.PlainText}\" style {t.AnnotationGeometry.DimensionStyle.Name}"; break;
+            }
+            if (g is TextDot dot) what += $" \"{dot.Text}\"";
+            if (g is Hatch hatch) what += $" pattern {doc.HatchPatterns.FindIndex(hatch.PatternIndex)?.Name}";
+            var text = new List<string> { $"object {what} [{box.Min} to {box.Max}]" };
+            if (!string.IsNullOrEmpty(a.Name)) text.Add($"name {a.Name}");
+            text.Add($"layer {doc.Layers.FindIndex(a.LayerIndex)?.FullPath}");
+            text.Add(a.ColorSource == ObjectColorSource.ColorFromObject ? $"colour {Colour(a.ObjectColor)}" : $"colour {a.ColorSource}");
+            if (a.MaterialIndex >= 0) text.Add($"material {doc.Materials[a.MaterialIndex]?.Name} ({a.MaterialSource})");
+            if (a.LinetypeIndex >= 0) text.Add($"linetype {doc.Linetypes.FindIndex(a.LinetypeIndex)?.Name} ({a.LinetypeSource})");
+            if (a.PlotColorSource == ObjectPlotColorSource.PlotColorFromObject) text.Add($"plot colour {Colour(a.PlotColor)}");
+            if (a.PlotWeightSource == ObjectPlotWeightSource.PlotWeightFromObject) text.Add($"plot weight {a.PlotWeight}");
+            if (o.IsHidden) text.Add("hidden");
+            if (o.IsLocked) text.Add("locked");
+            if (o.IsSelected(false) > 0) text.Add("selected");
+            if (a.GroupCount > 0) text.Add($"groups {string.Join(",", a.GetGroupList())}");
+            var strings = a.GetUserStrings();
+            if (strings.Count > 0) text.Add("{" + string.Join("; ", strings.AllKeys.Select(k => $"{k}={strings[k]}")) + "}");
+            text.Add($"id {o.Id}");
+            return string.Join(" | ", text);
         }
     }
 }

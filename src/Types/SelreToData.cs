@@ -13,7 +13,6 @@ using Newtonsoft.Json.Linq;
 using Rhino;
 using Rhino.DocObjects;
 using Rhino.Render;
-using Rhino.Render.ChangeQueue;
 using Rhino.Render.RenderTexture;
 using Eff = SelreTo.Types.SelreToException;
 

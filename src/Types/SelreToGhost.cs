@@ -72,7 +72,7 @@ public class SelreToGhost : GH_Goo<Guid>, IGH_GeometricGoo, IGH_Goo, GH_ISeriali
         if (rhinoObject == null)
             throw SelreToException.RhinoObjectNotFound(referenceId);
         // Path to the Worksession (or selreTo)
-        _sourceFilePath = string.Intern(rhinoObject.IsReference ? SelreTo.Utilities.Attributes.GetParentPathOfObjectFromWorksession(rhinoObject, rhinoDoc) : rhinoDoc.Path ?? rhinoDoc.TemplateFileUsed ?? "");
+        _sourceFilePath = string.Intern(rhinoObject.IsReference ? SelreTo.Utilities.Attributes.GetParentPathOfObjectFromWorksession(rhinoObject, rhinoDoc) ?? "" : rhinoDoc.Path ?? rhinoDoc.TemplateFileUsed ?? "");
         _inActiveDocument = rhinoDoc.Equals(RhinoDoc.ActiveDoc);
         // Starts from the object type enum name, unlike the other constructor which starts from
         // the geometry type name.
@@ -176,10 +176,10 @@ public class SelreToGhost : GH_Goo<Guid>, IGH_GeometricGoo, IGH_Goo, GH_ISeriali
             ? GH_Convert.ObjRefToGeometry(new Rhino.DocObjects.ObjRef(rhinoDoc, ReferenceID))
             : new SelreToAttributedGeometry(ReferenceID, rhinoDoc);
     }
-    public BoundingBox Boundingbox { get; }
+    public BoundingBox Boundingbox => _boundingBox;
     public Guid ReferenceID { get; set; }
 
-    public bool IsReferencedGeometry { get; }
+    public bool IsReferencedGeometry => _inActiveDocument;
 
-    public bool IsGeometryLoaded { get; }
+    public bool IsGeometryLoaded => true;
 }

@@ -3,11 +3,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using SelreTo.Types.Blocks;
-using SelreTo.UI;
 using Grasshopper.Kernel.Types;
+using GH_IO;
 using GH_IO.Serialization;
 using Rhino;
-using Rhino.Collections;
 using Rhino.DocObjects;
 using Rhino.DocObjects.Tables;
 using Rhino.FileIO;
@@ -726,9 +725,10 @@ namespace SelreTo.Types
                     return modelComponent.Index;
                 }
 
-                // On an update, guidMap keeps the first document object stored for this Id; only
-                // the wrapper side and its index are refreshed.
+                // On an update, guidMap takes the new document object, so a renamed component is
+                // found under its new name.
                 var existingSelreTo = docToSelreTo[modelComponent.Id];
+                guidMap[modelComponent.Id] = modelComponent;
                 // When removeExistingSelreTo is false, the old wrapper stays in selreToToDoc, so
                 // SelreToModelComponents then lists both the old and the new wrapper for one
                 // component.

@@ -3,8 +3,6 @@ using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using Rhino.DocObjects;
 using Rhino.Geometry;
-using Rhino.Runtime;
-using Rhino.UI;
 using SelreTo.Utilities;
 
 namespace SelreTo.Types

@@ -18,7 +18,7 @@ namespace SelreTo.Utilities
     /// </summary>
     static class Attributes
     {
-        public static SelreToData GetSelreToData(IGH_Goo ighGoo)
+        public static SelreToData GetSelreToData(this IGH_Goo ighGoo)
         {
             // Plugin-typed goo carries its own data; plain Grasshopper goo only has data when it
             // references a document object. Baked-in-memory geometry yields null.
@@ -34,7 +34,7 @@ namespace SelreTo.Utilities
             }
         }
 
-        public static ObjectAttributes GetAttributes(IGH_Goo ighGoo)
+        public static ObjectAttributes GetAttributes(this IGH_Goo ighGoo)
         {
             // Order matters: the generic SelreToGeometricGoo case must come before
             // IGH_GeometricGoo, or the broader pattern would catch it first.
@@ -349,7 +349,7 @@ namespace SelreTo.Utilities
         /// </summary>
         /// <param name="layerFullPath"></param>
         /// <returns></returns>
-        public static string RemoveFileNameFromLayer(string layerFullPath)
+        public static string RemoveFileNameFromLayer(this string layerFullPath)
         {
             if(string.IsNullOrEmpty(layerFullPath))
             {

@@ -3,12 +3,10 @@ using SelreTo.Types.Blocks;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using Rhino;
-using Rhino.Collections;
 using Rhino.DocObjects;
 using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
-using Grasshopper.Kernel.Types.Transforms;
 namespace SelreTo.Utilities
 {
     static class Convert

@@ -15,7 +15,6 @@ using Newtonsoft.Json;
 using Rhino;
 using Rhino.DocObjects;
 using Rhino.Geometry;
-using Rhino.UI;
 
 namespace SelreTo.Utilities {
     internal static class Files {
@@ -139,7 +138,7 @@ namespace SelreTo.Utilities {
         /// <returns>Returns true if merge was successful.</returns>
         public static bool MergeFiles(IEnumerable<string> sourceFiles, string destinationFile,
             BakeSettings bakeSettings, bool networkSave = false, int version = 0) {
-            var fileMerger = new ObjectHandlers.FileMerger(
+            var fileMerger = new Types.ObjectHandlers.FileMerger(
                 sourceFiles, destinationFile, bakeSettings
             );
 

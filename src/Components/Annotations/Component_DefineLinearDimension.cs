@@ -4,14 +4,10 @@ using System.Drawing;
 using Grasshopper.Kernel;
 using Rhino.DocObjects;
 using Rhino.Geometry;
-using Rhino.Input.Custom;
 
 using SelreTo.Interaction;
 using SelreTo.Types;
-using SelreTo.Types.Data;
-using SelreTo.Types.Goos;
 using SelreTo.Types.Components;
-using SelreTo.Types.Parameters;
 using SelreTo.Utilities;
 
 namespace SelreTo.Components.Annotations

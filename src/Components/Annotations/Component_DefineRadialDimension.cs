@@ -5,13 +5,10 @@ using Grasshopper.Kernel;
 using Rhino.Display;
 using Rhino.DocObjects;
 using Rhino.Geometry;
-using Rhino.Input.Custom;
 
 using SelreTo.Interaction;
 using SelreTo.Types;
 using SelreTo.Types.Components;
-using SelreTo.Types.Data;
-using SelreTo.Types.Goos;
 using SelreTo.Utilities;
 
 namespace SelreTo.Components.Annotations

@@ -5,8 +5,6 @@ using Rhino.Geometry;
 
 using SelreTo.Types;
 using SelreTo.Types.Components;
-using SelreTo.Types.Goos;
-using SelreTo.Types.Data;
 
 namespace SelreTo.Components.Annotations
 {

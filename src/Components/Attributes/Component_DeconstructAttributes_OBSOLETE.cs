@@ -19,7 +19,6 @@ using Rhino;
 using Rhino.Render;
 using Rhino.DocObjects;
 using Rhino.DocObjects.Tables;
-using Grasshopper.Kernel.Parameters.Hints;
 
 namespace SelreTo.Components.Attributes
 {

@@ -16,7 +16,6 @@ using Rhino.FileIO;
 
 using SelreTo.Interaction;
 using SelreTo.Types;
-using SelreTo.Types.Attributes;
 using SelreTo.Types.Components;
 using SelreTo.Types.ObjectHandlers;
 using SelreTo.Utilities;

@@ -18,11 +18,9 @@ using SelreTo.Utilities;
 using SelreTo.Types.Blocks;
 using SelreTo.Types.ObjectHandlers;
 using SelreTo.Types;
-using SelreTo.Layers;
 
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using Rhino.UI;
 
 namespace SelreTo.Components.Blocks
 {

@@ -22,7 +22,6 @@ using SelreTo.Interaction;
 
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using SelreTo.Layers;
 
 namespace SelreTo.Components.Files
 {

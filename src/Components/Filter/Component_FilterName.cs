@@ -4,7 +4,6 @@ using SelreTo.Properties;
 using SelreTo.Types.Components;
 using SelreTo.Utilities;
 using Grasshopper.Kernel;
-using Grasshopper.Kernel.Expressions;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;

@@ -5,7 +5,6 @@ using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 using Grasshopper.GUI.Canvas;
 using Rhino;
-using Rhino.UI;
 using SelreTo.Types;
 using System.Drawing;
 
@@ -56,7 +55,7 @@ namespace SelreTo.Components.Params
             // Without an active document no lookup is made and the caller builds an unmatched
             // layer.
             if (RhinoDoc.ActiveDoc == null) return null;
-            foreach (var layer in GlobalModelReference.ActiveModel.LayerTable.SelreToModelComponents.ToArray())
+            foreach (SelreToLayer layer in GlobalModelReference.ActiveModel.LayerTable.SelreToModelComponents.ToArray())
             {
                 if(layer.FullPath == fullpath) return layer;
             }

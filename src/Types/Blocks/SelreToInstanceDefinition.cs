@@ -5,7 +5,6 @@ using System.IO;
 
 using Rhino;
 using Rhino.Geometry;
-using Rhino.Collections;
 using Rhino.DocObjects;
 using Rhino.FileIO;
 using Rhino.DocObjects.Tables;

@@ -1,7 +1,4 @@
-using SelreTo.ManagerClasses;
 using SelreTo.Properties;
-using SelreTo.Types.ManagerClasses.Parameters;
-using SelreTo.UI;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;

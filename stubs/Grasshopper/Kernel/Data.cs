@@ -40,6 +40,11 @@ namespace Grasshopper.Kernel.Data
         /// </summary>
         public GH_Path CullElement() => _indices.Length < 2 ? new GH_Path(this) : new GH_Path(_indices.Take(_indices.Length - 1).ToArray());
 
+        /// <summary>
+        /// Drops the first index; the path of a single index stays as it is.
+        /// </summary>
+        public GH_Path CullFirstElement() => _indices.Length < 2 ? new GH_Path(this) : new GH_Path(_indices.Skip(1).ToArray());
+
         public bool IsCoincident(GH_Path other) => other != null && _indices.SequenceEqual(other._indices);
 
         public int CompareTo(GH_Path other)
@@ -160,6 +165,11 @@ namespace Grasshopper.Kernel.Data
         }
 
         public bool PathExists(GH_Path path) => _branches.ContainsKey(path);
+
+        /// <summary>
+        /// The first item, or with skipNulls the first that is not null.
+        /// </summary>
+        public T get_FirstItem(bool skipNulls) => FlattenData().FirstOrDefault(g => !skipNulls || g != null);
 
         public List<T> EnsurePath(GH_Path path)
         {

@@ -68,6 +68,13 @@ namespace Grasshopper.Kernel
             return true;
         }
 
+        /// <summary>
+        /// Drops the canvas caches; the stand-in keeps none.
+        /// </summary>
+        public void DestroyAttributeCache() { }
+
+        public void DestroyObjectTable() { }
+
         public IGH_DocumentObject FindObject(Guid id, bool topLevelOnly) => _objects.FirstOrDefault(o => o.InstanceGuid == id);
 
         public List<IGH_DocumentObject> SelectedObjects() => _objects.Where(o => o.Attributes != null && o.Attributes.Selected).ToList();

@@ -108,3 +108,64 @@ namespace Grasshopper.Kernel
         IGH_DocumentObject Upgrade(IGH_DocumentObject target, GH_Document document);
     }
 }
+
+namespace Grasshopper.Kernel
+{
+    using System.Collections.Generic;
+
+    /// <summary>
+    /// Helpers for upgraders: replacing a component and moving wires.
+    /// </summary>
+    public static class GH_UpgradeUtil
+    {
+        /// <summary>
+        /// Puts a new component of the given id where the old one was and removes the old one;
+        /// with swapParameters the wires move over parameter by parameter.
+        /// </summary>
+        public static IGH_Component SwapComponents(IGH_Component oldComponent, Guid newId, bool swapParameters)
+        {
+            var document = oldComponent.OnPingDocument();
+            var newComponent = (IGH_Component)Instances.ComponentServer.EmitObject(newId);
+            newComponent.NickName = oldComponent.NickName;
+            document.AddObject(newComponent, false, document.Objects.IndexOf(oldComponent));
+            newComponent.Attributes.Pivot = oldComponent.Attributes.Pivot;
+            newComponent.Attributes.ExpireLayout();
+            if (swapParameters)
+            {
+                for (int i = 0; i < Math.Min(oldComponent.Params.Input.Count, newComponent.Params.Input.Count); i++)
+                    MigrateSources(oldComponent.Params.Input[i], newComponent.Params.Input[i]);
+                for (int i = 0; i < Math.Min(oldComponent.Params.Output.Count, newComponent.Params.Output.Count); i++)
+                    MigrateRecipients(oldComponent.Params.Output[i], newComponent.Params.Output[i]);
+            }
+            document.RemoveObject(oldComponent, false);
+            return newComponent;
+        }
+
+        public static void MigrateSources(IGH_Param from, IGH_Param to)
+        {
+            var sources = from.Sources.ToList();
+            from.RemoveAllSources();
+            MigrateSources(sources, to);
+        }
+
+        public static void MigrateSources(List<IGH_Param> sources, IGH_Param to)
+        {
+            foreach (var source in sources) to.AddSource(source);
+        }
+
+        public static void MigrateRecipients(IGH_Param from, IGH_Param to)
+        {
+            var recipients = from.Recipients.ToList();
+            foreach (var recipient in recipients) recipient.RemoveSource(from);
+            MigrateRecipients(recipients, to);
+        }
+
+        /// <summary>
+        /// Each recipient takes its data from the new parameter.
+        /// </summary>
+        public static void MigrateRecipients(List<IGH_Param> recipients, IGH_Param to)
+        {
+            foreach (var recipient in recipients) recipient.AddSource(to);
+        }
+    }
+}

@@ -262,6 +262,23 @@ namespace Grasshopper.Kernel
         public virtual bool Write(GH_IO.Serialization.GH_IWriter writer) => true;
 
         public virtual bool Read(GH_IO.Serialization.GH_IReader reader) => true;
+
+        /// <summary>
+        /// Previews the parameter's data; nothing is drawn.
+        /// </summary>
+        protected void Preview_DrawWires(IGH_PreviewArgs args) { }
+
+        protected void Preview_DrawMeshes(IGH_PreviewArgs args) { }
+
+        /// <summary>
+        /// The box around the parameter's geometry.
+        /// </summary>
+        protected Rhino.Geometry.BoundingBox Preview_ComputeClippingBox()
+        {
+            var box = Rhino.Geometry.BoundingBox.Empty;
+            foreach (var goo in m_data.NonNulls.OfType<IGH_GeometricGoo>()) box.Union(goo.Boundingbox);
+            return box;
+        }
     }
 
     /// <summary>

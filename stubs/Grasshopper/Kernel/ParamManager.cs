@@ -237,4 +237,12 @@ namespace Grasshopper.Kernel.Parameters
     }
 
 
+
+    /// <summary>
+    /// A parameter that stands in for one whose type could not be loaded.
+    /// </summary>
+    public class GH_ProxyParameter : GH_SimpleParam<IGH_Goo>
+    {
+        public GH_ProxyParameter() : base("Proxy", "Proxy", "0B1C5D7E-3F2A-4E6B-9C8D-7A1F2E3D4C5B") { }
+    }
 }

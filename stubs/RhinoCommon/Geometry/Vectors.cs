@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using Newtonsoft.Json;
 
 namespace Rhino.Geometry
 {
@@ -22,6 +23,7 @@ namespace Rhino.Geometry
 
         public static Point3d Unset => new Point3d(RhinoMath.UnsetValue, RhinoMath.UnsetValue, RhinoMath.UnsetValue);
 
+        [JsonIgnore]
         public bool IsValid => RhinoMath.IsValidDouble(X) && RhinoMath.IsValidDouble(Y) && RhinoMath.IsValidDouble(Z);
 
         public double DistanceTo(Point3d other) => (this - other).Length;
@@ -35,6 +37,8 @@ namespace Rhino.Geometry
         public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
 
         public static Point3d operator *(Point3d p, double t) => new Point3d(p.X * t, p.Y * t, p.Z * t);
+
+        public static Point3d operator /(Point3d p, double t) => new Point3d(p.X / t, p.Y / t, p.Z / t);
 
         public static Point3d operator +(Point3d a, Point3d b) => new Point3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
 
@@ -73,6 +77,8 @@ namespace Rhino.Geometry
             Y = y;
         }
 
+        public Point2d(Point3d point) : this(point.X, point.Y) { }
+
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1}", X, Y);
     }
 
@@ -95,8 +101,10 @@ namespace Rhino.Geometry
 
         public static Vector3d Zero => new Vector3d(0, 0, 0);
 
+        [JsonIgnore]
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
 
+        [JsonIgnore]
         public bool IsValid => RhinoMath.IsValidDouble(X) && RhinoMath.IsValidDouble(Y) && RhinoMath.IsValidDouble(Z);
 
         public bool Unitize()
@@ -172,15 +180,27 @@ namespace Rhino.Geometry
         public Vector3d YAxis { get; set; }
         public Vector3d ZAxis { get; set; }
 
+        [JsonIgnore]
         public Vector3d Normal => ZAxis;
 
         public static Plane WorldXY => new Plane(Point3d.Origin, Vector3d.XAxis, Vector3d.YAxis);
 
         public static Plane Unset => new Plane { Origin = Point3d.Unset, XAxis = new Vector3d(RhinoMath.UnsetValue, RhinoMath.UnsetValue, RhinoMath.UnsetValue) };
 
+        [JsonIgnore]
         public bool IsValid => Origin.IsValid && XAxis.IsValid && XAxis.Length > 0;
 
         public Point3d PointAt(double u, double v) => Origin + XAxis * u + YAxis * v;
+
+        /// <summary>
+        /// The point's coordinates in the plane's frame.
+        /// </summary>
+        public bool RemapToPlaneSpace(Point3d ptSample, out Point3d ptPlane)
+        {
+            var v = ptSample - Origin;
+            ptPlane = new Point3d(v * XAxis, v * YAxis, v * ZAxis);
+            return true;
+        }
 
         public bool Transform(Transform xform)
         {
@@ -199,6 +219,7 @@ namespace Rhino.Geometry
     /// </summary>
     public struct Transform
     {
+        [JsonProperty]
         private double[,] _m;
 
         private double[,] M => _m ?? (_m = IdentityMatrix());
@@ -213,6 +234,7 @@ namespace Rhino.Geometry
 
         public static Transform Identity => new Transform { _m = IdentityMatrix() };
 
+        [JsonIgnore]
         public bool IsIdentity
         {
             get
@@ -228,6 +250,7 @@ namespace Rhino.Geometry
             }
         }
 
+        [JsonIgnore]
         public bool IsValid => true;
 
         public static Transform Translation(Vector3d motion)
@@ -349,10 +372,13 @@ namespace Rhino.Geometry
         public double T0 { get; set; }
         public double T1 { get; set; }
 
+        [JsonIgnore]
         public double Length => T1 - T0;
 
+        [JsonIgnore]
         public double Min => Math.Min(T0, T1);
 
+        [JsonIgnore]
         public double Max => Math.Max(T0, T1);
 
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0} To {1}", T0, T1);
@@ -385,10 +411,13 @@ namespace Rhino.Geometry
 
         public static BoundingBox Unset => new BoundingBox(Point3d.Unset, Point3d.Unset);
 
+        [JsonIgnore]
         public bool IsValid => Min.IsValid && Max.IsValid && Min.X <= Max.X && Min.Y <= Max.Y && Min.Z <= Max.Z;
 
+        [JsonIgnore]
         public Point3d Center => new Point3d((Min.X + Max.X) / 2, (Min.Y + Max.Y) / 2, (Min.Z + Max.Z) / 2);
 
+        [JsonIgnore]
         public Vector3d Diagonal => Max - Min;
 
         public Point3d[] GetCorners()

@@ -131,6 +131,20 @@ namespace Grasshopper.Kernel.Types
             }
         }
 
+        /// <summary>
+        /// A Guid, as such or as text, names an object of the active Rhino document.
+        /// </summary>
+        internal static bool TryReference(object source, out Rhino.DocObjects.RhinoObject obj)
+        {
+            obj = null;
+            source = Unwrap(source);
+            Guid id;
+            if (source is Guid g) id = g;
+            else if (!(source is string s) || !Guid.TryParse(s.Trim(), out id)) return false;
+            obj = Rhino.RhinoDoc.ActiveDoc?.Objects.FindId(id);
+            return obj != null;
+        }
+
         internal static bool TryNumbers(string text, int count, out double[] numbers)
         {
             numbers = new double[count];
@@ -150,6 +164,7 @@ namespace Grasshopper.Kernel.Types
             switch (source)
             {
                 case Point3d p: point = p; return true;
+                case Rhino.Geometry.Point p: point = p.Location; return true;
                 case Plane pl: point = pl.Origin; return true;
                 case string s when TryNumbers(s, 3, out var n): point = new Point3d(n[0], n[1], n[2]); return true;
                 default: return false;
@@ -419,31 +434,6 @@ namespace Grasshopper.Kernel.Types
         {
             m_value = GooText.Unwrap(source);
             return m_value != null;
-        }
-    }
-
-    public class GH_Point : GH_Goo<Point3d>
-    {
-        public GH_Point() { }
-
-        public GH_Point(Point3d value) : base(value) { }
-
-        public override bool IsValid => m_value.IsValid;
-
-        public override string TypeName => "Point";
-
-        public override string TypeDescription => "A 3D point";
-
-        public override IGH_Goo Duplicate() => new GH_Point(m_value);
-
-        /// <summary>
-        /// Reads "x,y,z".
-        /// </summary>
-        public override bool CastFrom(object source)
-        {
-            if (!GooText.TryPoint(source, out Point3d p)) return false;
-            m_value = p;
-            return true;
         }
     }
 
