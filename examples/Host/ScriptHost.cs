@@ -170,7 +170,7 @@ namespace Host
                 .OrderBy(o => o.Category).ThenBy(o => o.SubCategory).ThenBy(o => o.Name);
             foreach (var o in objects)
             {
-                _out.WriteLine($"  {o.Name} | {o.NickName} | {o.Category} | {o.SubCategory} | {o.Exposure}");
+                _out.WriteLine($"  {o.Name} | {o.NickName} | {o.Category} | {o.SubCategory} | {o.Exposure} | {o.ComponentGuid}");
             }
         }
 
@@ -178,7 +178,8 @@ namespace Host
         {
             if (what == "Value List") return new GH_ValueList();
             if (Guid.TryParse(what, out Guid id)) return Instances.ComponentServer.EmitObject(id);
-            var objects = Instances.ComponentServer.ObjectTypes.Select(t => (IGH_DocumentObject)Activator.CreateInstance(t)).ToList();
+            var objects = Instances.ComponentServer.ObjectTypes.Select(t => (IGH_DocumentObject)Activator.CreateInstance(t))
+                .OrderBy(o => o.Exposure == GH_Exposure.hidden).ToList();
             return objects.FirstOrDefault(o => o.Name == what) ?? objects.FirstOrDefault(o => o.NickName == what);
         }
 

@@ -431,7 +431,7 @@ namespace SelreTo.Utilities {
         /// Sort two Grasshopper Data structures based on a user key and corresponding values.
         /// </summary>
         /// <param name="filterType">Whether to sort by key value, bake name, or layer</param>
-        public static GH_Structure<T> Sort<T>(GH_Structure<T> sourceGoo, FilterType filterType, out GH_Structure<GH_String> values, string sortingKey = "") where T : class, IGH_Goo {
+        public static GH_Structure<T> Sort<T>(this GH_Structure<T> sourceGoo, FilterType filterType, out GH_Structure<GH_String> values, string sortingKey = "") where T : class, IGH_Goo {
             var valuesOut = new GH_Structure<GH_String>();
             var outputTree = new GH_Structure<T>();
             // Layer and BakeName sorting do not need sortingKey. Any other filter type leaves

@@ -43,6 +43,14 @@ namespace Rhino.Display
 
 namespace Rhino.Commands
 {
+    /// <summary>
+    /// Rhino's commands; RunScript finishes before it returns, so none is ever left running.
+    /// </summary>
+    public abstract class Command
+    {
+        public static bool InScriptRunnerCommand() => false;
+    }
+
     public enum Result
     {
         Success,

@@ -9,8 +9,8 @@ namespace SelreTo.Tests
         {
             string output = Script.Run("list");
             Assert.StartsWith("selreTo 5.4.1\n", output);
-            Assert.Contains("  Create Tree | Tree | selreTo | 07 Trees | primary\n", output);
-            Assert.Contains("  Duplicate Data Match | Dup | selreTo | 07 Trees | primary\n", output);
+            Assert.Contains("  Create Tree | Tree | selreTo | 07 Trees | primary | 94d51d65-9a03-47d7-aba6-3847b9067e30\n", output);
+            Assert.Contains("  Duplicate Data Match | Dup | selreTo | 07 Trees | primary | fc5e2af7-ac33-445a-a114-6ed6f9a16921\n", output);
         }
 
         [Fact]

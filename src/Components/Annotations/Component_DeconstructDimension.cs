@@ -6,7 +6,6 @@ using System.Linq.Expressions;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
-using Grasshopper.GUI.Gradient;
 using Grasshopper.GUI;
 using Rhino.Geometry;
 using Rhino.DocObjects;

@@ -7,7 +7,6 @@ namespace SelreTo.Components.Attributes
     using Types.Components;
     using System.Collections.Generic;
     using Rhino.Render;
-    using Rhino.Collections;
     using Rhino.DocObjects;
 
     /// <summary>

@@ -18,6 +18,8 @@ namespace SelreTo.Components.Attributes
     /// </summary>
     public class Component_GetRhinoAttributes : SelreToComponent
     {
+        private SelreToModel selreToModel;
+
         public Component_GetRhinoAttributes() : base("Get Rhino Attributes", "RhAtt", "Get the Rhino Attributes of an object.", "selreTo", "03 Attributes")
         {
             AddToggleState("fullpath", "Return Full Layer Path", "", "Full Path",

@@ -53,7 +53,7 @@ namespace SelreTo.Components.Bake
             object layerCrate = null;
             DA.GetData("Layers", ref layerCrate);
 
-            var layer = Attributes.GetSelreToLayerFromGeneric(layerCrate);
+            var layer = Utilities.Attributes.GetSelreToLayerFromGeneric(layerCrate);
 
             // Always uses Bulldoze, so the preset chosen on other components has no effect here. A
             // negative index means the layer was not added.

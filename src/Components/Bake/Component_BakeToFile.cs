@@ -210,7 +210,7 @@ namespace SelreTo.Components.Bake
                 // Only checked when attributes are supplied, because the Attributes input is
                 // optional.
                 if (Params.Input[2].VolatileDataCount > 0 &&
-                    !Trees.DoParamTreesMatchPathsAndCounts(Params.Input[1], Params.Input[2]))
+                    !Utilities.Trees.DoParamTreesMatchPathsAndCounts(Params.Input[1], Params.Input[2]))
                 {
                     _inputsAreProper = false;
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, 
@@ -241,7 +241,7 @@ namespace SelreTo.Components.Bake
 
                 string filepath = "";
                 if (!DA.GetData(0, ref filepath)) return;
-                if (!Files.FilePathIsWriteable(filepath))
+                if (!Utilities.Files.FilePathIsWriteable(filepath))
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, 
                         $"Filepath '{filepath}' is either locked, not a valid Rhino filepath, or inaccessible.");
@@ -296,7 +296,7 @@ namespace SelreTo.Components.Bake
                 {
                     try
                     {
-                        if (!Files.FilePathIsValidToWriteRhinoFile(filepath, true))
+                        if (!Utilities.Files.FilePathIsValidToWriteRhinoFile(filepath, true))
                         {
                             var ex = new System.Exception("File path is not valid, or folder could not be created / accessed");
                             throw ex;

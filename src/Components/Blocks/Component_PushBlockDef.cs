@@ -158,7 +158,7 @@ namespace SelreTo.Components.Blocks
                 {
                     // A failure on one definition is reported, and the loop carries on with the
                     // rest.
-                    try { selreToInstanceDefinition.SyncToDocument(RhinoDoc.ActiveDoc, booleanToggles[0].State ? ResolveDuplicateNameMethod.Replace : ResolveDuplicateNameMethod.Merge); }
+                    try { selreToInstanceDefinition.SyncToDocument(RhinoDoc.ActiveDoc, booleanToggles[0].State ? ResolveDuplicateNameMethod.Overwrite : ResolveDuplicateNameMethod.UseExisting); }
                     catch (Exception e) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, e.Message); }
                 }
             }

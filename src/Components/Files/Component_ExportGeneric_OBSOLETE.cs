@@ -39,15 +39,15 @@ namespace SelreTo.Components.Files
             "selreTo", "09 Files")
         {
             AddToggleState(
-                attributeName: "Overwrite",
-                attributeMenuName: "Overwrite Files",
+                componentAttributeName: "Overwrite",
+                menuText: "Overwrite Files",
                 falseStateMessage: "",
                 trueStateMessage: "Overwrite",
                 tooltip: "When checked, component will automatically overwrite the specified file.",
                 defaultState: false);
             AddToggleState(
-                attributeName: "networkMode",
-                attributeMenuName: "Network Save",
+                componentAttributeName: "networkMode",
+                menuText: "Network Save",
                 falseStateMessage: "",
                 trueStateMessage: "Network Save",
                 tooltip: "This option is best if you are saving to a network location. It will first save the file to a local directory, then copy it to the final destination. This is significantly faster than saving over the network directly.",

@@ -43,8 +43,8 @@ namespace SelreTo.Components.Files
             // Network Save is on by default here, so the file is written locally first and then
             // copied to the destination.
             AddToggleState(
-                attributeName: "networkMode",
-                attributeMenuName: "Network Save",
+                componentAttributeName: "networkMode",
+                menuText: "Network Save",
                 falseStateMessage: "",
                 trueStateMessage: "Network Save",
                 tooltip: "This option is best if you are saving to a network location. It will first save the file to a local directory, then copy it to the final destination. This is significantly faster than saving over the network directly.",

@@ -33,8 +33,8 @@ namespace SelreTo.Components.Files
                   "selreTo", "09 Files")
         {
             AddToggleState(
-                attributeName: "includeFiles",
-                attributeMenuName: "Include Files in Last Input",
+                componentAttributeName: "includeFiles",
+                menuText: "Include Files in Last Input",
                 falseStateMessage: "",
                 trueStateMessage: "Files",
                 tooltip: "When enabled, the last subfolder input will also show files " +
@@ -75,8 +75,8 @@ namespace SelreTo.Components.Files
                 AutoFillValueList.RegisterParam(
                     Params.Input[i],
                     AutoFillValueList.ValueListType.Subdirectories,
-                    getParentPath: () => BuildCumulativePath(capturedIndex),
-                    includeFilesOnLastInput: isLastInput
+                    pathBuilder: () => BuildCumulativePath(capturedIndex),
+                    includeFilesGetter: isLastInput
                         ? () => booleanToggles.Count > 0 && booleanToggles[0].State
                         : (Func<bool>)null);
             }

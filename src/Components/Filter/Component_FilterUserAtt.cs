@@ -71,7 +71,7 @@ namespace SelreTo.Components.Filter
             // exactly the tree shape of the objects input or the solve is skipped.
             for (int i = 3; i < Params.Input.Count; i++)
             {
-                if (!Trees.DoParamTreesMatchExactly(Params.Input[i], Params.Input[2]))
+                if (!Utilities.Trees.DoParamTreesMatchExactly(Params.Input[i], Params.Input[2]))
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Parallel streams must have the same tree structure as the primary. Stream {i - 2} does not.");
                     inputsAreValid = false;

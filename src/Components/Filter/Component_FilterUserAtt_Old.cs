@@ -61,7 +61,7 @@ namespace SelreTo.Components.Filter
             // exactly.
             for (int i = 3; i < Params.Input.Count; i++)
             {
-                if (!Trees.DoParamTreesMatchExactly(Params.Input[i], Params.Input[2]))
+                if (!Utilities.Trees.DoParamTreesMatchExactly(Params.Input[i], Params.Input[2]))
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Parallel streams must have the same tree structure as the primary. Stream {i - 2} does not.");
                     inputsAreValid = false;
@@ -98,7 +98,7 @@ namespace SelreTo.Components.Filter
             if (filterKeys.Count == filterValues.Count)
             {
                 List<IGH_Goo> included = Utilities.Filter.ByKeyValue(geo, filterKeys, filterValues, out List<IGH_Goo> excluded,
-                    ignoreCase: GetValue("ignoreCase", defaultValue: true), invertFilter: booleanToggles[0].State);
+                    caseSensitive: !GetValue("ignoreCase", defaultValue: true), invert: booleanToggles[0].State);
 
                 tree.AppendRange(included, path);
                 DA.SetDataList(0, tree);
@@ -139,10 +139,9 @@ namespace SelreTo.Components.Filter
                         filterValues[j]
                     };
 
-                    // Here ignoreCase is passed straight through; the current component passes its
-                    // inverse.
+                    // Case sensitivity is the inverse of ignoreCase, as in the current component.
                     included  = Utilities.Filter.ByKeyValue(geo, filterKeys, newKeyList, out List<IGH_Goo> _,
-                        ignoreCase: GetValue("ignoreCase", defaultValue: true), booleanToggles[0].State);
+                        caseSensitive: !GetValue("ignoreCase", defaultValue: true), booleanToggles[0].State);
 
                     // A single tree collects every branch, so output 0 holds all values' results.
                     tree.AppendRange(included, currentPath);

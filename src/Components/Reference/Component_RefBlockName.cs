@@ -41,7 +41,7 @@ namespace SelreTo.Components.Reference
             MaxNumberOfInputs  = 2;
             BaseNumberOfInputs = 1;
             AddToggleState("getNestedBlocks", "Get Nested Blocks", "", "+ Nested",
-                           "If checked, nested blocks will also be returned.");
+                           "If checked, nested blocks will also be returned.", false);
         }
 
         #endregion Public Constructors

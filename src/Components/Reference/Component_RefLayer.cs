@@ -63,7 +63,7 @@ namespace SelreTo.Components.Reference
 
             try
             {
-                var list = Utilities.Reference.WithFilter(_rhinoDoc, FilterSettings, Filter.FilterType.Layer, layer, CaseSensitive, UseGhostGeometry);
+                var list = Utilities.Reference.WithFilter(_rhinoDoc, FilterSettings, Utilities.Filter.FilterType.Layer, layer, CaseSensitive, UseGhostGeometry);
                 DA.SetDataList(0, list);
             }
             catch (Exception e)

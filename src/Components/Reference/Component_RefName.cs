@@ -45,7 +45,7 @@ namespace SelreTo.Components.Reference
             if (!DA.GetData(_hasFilePaths ? 1 : 0, ref name)) return;
 
             var list =
-                Utilities.Reference.WithFilter(_rhinoDoc, FilterSettings, Filter.FilterType.Names, name, CaseSensitive, UseGhostGeometry);
+                Utilities.Reference.WithFilter(_rhinoDoc, FilterSettings, Utilities.Filter.FilterType.Names, name, CaseSensitive, UseGhostGeometry);
             DA.SetDataList(0, list);
         }
 

@@ -60,7 +60,7 @@ namespace SelreTo.Components.Reference
 
             // Type matching follows the same CaseSensitive and ghost settings as the other
             // reference components.
-            var list = Utilities.Reference.WithFilter(_rhinoDoc, FilterSettings, Filter.FilterType.Type, type, CaseSensitive, UseGhostGeometry);
+            var list = Utilities.Reference.WithFilter(_rhinoDoc, FilterSettings, Utilities.Filter.FilterType.Type, type, CaseSensitive, UseGhostGeometry);
             DA.SetDataList(0, list);
         }
 

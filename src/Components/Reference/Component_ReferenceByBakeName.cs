@@ -65,7 +65,7 @@ namespace SelreTo.Components.Reference {
             // only.
             if (Params.Input.Count == 3) { //The filetype input is not in use, we get BakeNames from the current document
                 foreach (var obj in RhinoDoc.ActiveDoc.Objects.GetObjectList(FilterSettings)) {
-                    foreach (var att in obj.Attributes.GetUserStrings()) {
+                    foreach (string att in obj.Attributes.GetUserStrings()) {
                         // An object with a plain BakeName key contributes that value and stops
                         // scanning its keys. Otherwise any key of the form BakeName(x) contributes
                         // x.

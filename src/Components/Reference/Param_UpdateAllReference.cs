@@ -65,7 +65,7 @@ namespace SelreTo.Components.Reference
             {
                 // The press state is read from the button attributes; the group button reads
                 // ButtonPressed instead.
-                if (m_attributes is ParamButton button && button.isPressed)
+                if (m_attributes is ComponentButton button && button.Active)
                 {
                     foreach (var ef in allBakeComps)
                     {

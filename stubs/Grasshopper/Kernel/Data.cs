@@ -65,7 +65,9 @@ namespace Grasshopper.Kernel.Data
 
         public static bool operator !=(GH_Path a, GH_Path b) => !(a == b);
 
-        public override string ToString() => "{" + string.Join(";", _indices) + "}";
+        public override string ToString() => ToString(true);
+
+        public string ToString(bool includeBraces) => includeBraces ? "{" + string.Join(";", _indices) + "}" : string.Join(";", _indices);
 
         /// <summary>
         /// Reads "{0;1}" (the braces may be left out).
@@ -108,6 +110,7 @@ namespace Grasshopper.Kernel.Data
         bool PathExists(GH_Path path);
         IEnumerable<IGH_Goo> AllData(bool skipNulls);
         void Clear();
+        void Flatten(GH_Path path);
     }
 
     /// <summary>
@@ -145,6 +148,8 @@ namespace Grasshopper.Kernel.Data
         public bool IsEmpty => DataCount == 0;
 
         public List<T> get_Branch(int index) => _branches.Values[index];
+
+        public List<T> this[GH_Path path] => get_Branch(path);
 
         public List<T> get_Branch(GH_Path path) => _branches.TryGetValue(path, out var b) ? b : null;
 

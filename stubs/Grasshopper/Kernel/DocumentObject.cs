@@ -125,6 +125,14 @@ namespace Grasshopper.Kernel
     }
 
     /// <summary>
+    /// An object told when the instance ids change, as when it is pasted or duplicated.
+    /// </summary>
+    public interface IGH_InstanceGuidDependent
+    {
+        void InstanceGuidsChanged(SortedDictionary<Guid, Guid> map);
+    }
+
+    /// <summary>
     /// An object that computes: it carries runtime messages and can be locked.
     /// </summary>
     public interface IGH_ActiveObject : IGH_DocumentObject

@@ -87,6 +87,12 @@ namespace Grasshopper.Kernel
             public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access, Plane @default)
                 => Add(new Param_Plane(), name, nickname, description, access, new object[] { @default });
 
+            public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access)
+                => AddParameter(new Param_Curve(), name, nickname, description, access);
+
+            public int AddGeometryParameter(string name, string nickname, string description, GH_ParamAccess access)
+                => AddParameter(new Param_Geometry(), name, nickname, description, access);
+
         }
 
         /// <summary>
@@ -118,6 +124,8 @@ namespace Grasshopper.Kernel
             public void RegisterParam(IGH_Param param, string name, string nickname, string description)
                 => AddParameter(param, name, nickname, description, param.Access);
 
+            public void RegisterParam(IGH_Param param) => _owner.Params.RegisterOutputParam(param);
+
             public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access)
                 => AddParameter(new Param_GenericObject(), name, nickname, description, access);
 
@@ -143,22 +151,31 @@ namespace Grasshopper.Kernel
                 => AddParameter(new Param_Plane(), name, nickname, description, access);
 
 
-            public void Register_GenericParam(string name, string nickname, string description, GH_ParamAccess access)
+            public void Register_GenericParam(string name, string nickname, string description, GH_ParamAccess access = GH_ParamAccess.item)
                 => AddGenericParameter(name, nickname, description, access);
 
-            public void Register_StringParam(string name, string nickname, string description, GH_ParamAccess access)
+            public void Register_StringParam(string name, string nickname, string description, GH_ParamAccess access = GH_ParamAccess.item)
                 => AddTextParameter(name, nickname, description, access);
 
-            public void Register_BooleanParam(string name, string nickname, string description, GH_ParamAccess access)
+            public void Register_BooleanParam(string name, string nickname, string description, GH_ParamAccess access = GH_ParamAccess.item)
                 => AddBooleanParameter(name, nickname, description, access);
 
-            public void Register_DoubleParam(string name, string nickname, string description, GH_ParamAccess access)
+            public void Register_DoubleParam(string name, string nickname, string description, GH_ParamAccess access = GH_ParamAccess.item)
                 => AddNumberParameter(name, nickname, description, access);
 
-            public void Register_PointParam(string name, string nickname, string description, GH_ParamAccess access)
+            public void Register_PointParam(string name, string nickname, string description, GH_ParamAccess access = GH_ParamAccess.item)
                 => AddPointParameter(name, nickname, description, access);
 
-            public void Register_PlaneParam(string name, string nickname, string description, GH_ParamAccess access)
+            public void Register_CurveParam(string name, string nickname, string description, GH_ParamAccess access = GH_ParamAccess.item)
+                => AddParameter(new Param_Curve(), name, nickname, description, access);
+
+            public void Register_GeometryParam(string name, string nickname, string description, GH_ParamAccess access = GH_ParamAccess.item)
+                => AddParameter(new Param_Geometry(), name, nickname, description, access);
+
+            public void Register_TransformParam(string name, string nickname, string description, GH_ParamAccess access = GH_ParamAccess.item)
+                => AddParameter(new Param_Transform(), name, nickname, description, access);
+
+            public void Register_PlaneParam(string name, string nickname, string description, GH_ParamAccess access = GH_ParamAccess.item)
                 => AddPlaneParameter(name, nickname, description, access);
 
 
@@ -237,6 +254,28 @@ namespace Grasshopper.Kernel.Parameters
     }
 
 
+
+    public class Param_Transform : GH_SimpleParam<GH_Transform>
+    {
+        public Param_Transform() : base("Transform", "X", "4B1B6C02-9D44-4E0F-B8A3-6C2E7F815D90") { }
+    }
+
+    public class Param_Curve : GH_SimpleParam<GH_Curve>
+    {
+        public Param_Curve() : base("Curve", "Crv", "D7A2E0B4-51F3-4C88-9E27-A4C1B6F03E5D") { }
+    }
+
+    /// <summary>
+    /// Any geometry: geometry objects and value shapes become their goo.
+    /// </summary>
+    public class Param_Geometry : GH_SimpleParam<IGH_GeometricGoo>
+    {
+        public Param_Geometry() : base("Geometry", "Geo", "2F6E9C14-8A3B-4D5E-B7C1-0E9D4A6F2B83") { }
+
+        public override string TypeName => "Geometry";
+
+        protected override IGH_GeometricGoo PreferredCast(object data) => GooText.TryReference(data, out var obj) ? GH_Convert.ObjRefToGeometry(new Rhino.DocObjects.ObjRef(obj)) : GH_Convert.ToGeometricGoo(data is IGH_Goo goo ? goo.ScriptVariable() : data);
+    }
 
     /// <summary>
     /// A parameter that stands in for one whose type could not be loaded.

@@ -94,6 +94,20 @@ namespace Grasshopper.Kernel.Special
             if (!ObjectIDs.Contains(id)) ObjectIDs.Add(id);
         }
 
+        /// <summary>
+        /// The objects in the group and in the groups inside it.
+        /// </summary>
+        public List<IGH_DocumentObject> ObjectsRecursive()
+        {
+            var result = new List<IGH_DocumentObject>();
+            foreach (var obj in ObjectIDs.Select(id => OnPingDocument()?.FindObject(id, true)).Where(o => o != null))
+            {
+                if (obj is GH_Group inner && inner != this) result.AddRange(inner.ObjectsRecursive());
+                else result.Add(obj);
+            }
+            return result;
+        }
+
         public override void CreateAttributes()
         {
             m_attributes = new Attributes.GH_GroupAttributes(this);

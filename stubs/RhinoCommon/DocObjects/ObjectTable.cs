@@ -118,6 +118,8 @@ namespace Rhino.DocObjects.Tables
 
         public IEnumerable<T> GetObjectsByType<T>() where T : RhinoObject => Live.OfType<T>().ToList();
 
+        public IEnumerable<T> GetObjectsByType<T>(ObjectEnumeratorSettings settings) where T : RhinoObject => GetObjectList(settings).OfType<T>().ToList();
+
         /// <summary>
         /// Replaces the object's attributes and raises ModifyObjectAttributes.
         /// </summary>

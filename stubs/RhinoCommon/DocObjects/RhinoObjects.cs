@@ -51,6 +51,13 @@ namespace Rhino.DocObjects
 
         public GeometryBase Geometry => Record.Geometry;
 
+        public string Name => Record.Attributes.Name;
+
+        /// <summary>
+        /// The render material of the object's material, if it has one.
+        /// </summary>
+        public Render.RenderMaterial RenderMaterial => Record.Attributes.RenderMaterial;
+
         public ObjectType ObjectType => Geometry.ObjectType;
 
         /// <summary>

@@ -373,43 +373,42 @@ namespace Rhino.Geometry
     {
         public LinearDimension() { }
 
+        /// <summary>
+        /// The points are given in the plane's coordinates; they move with the plane.
+        /// </summary>
         public LinearDimension(Plane dimensionPlane, Point2d extensionLine1End, Point2d extensionLine2End, Point2d pointOnDimensionLine)
         {
             Plane = dimensionPlane;
-            ExtensionLine1End = dimensionPlane.PointAt(extensionLine1End.X, extensionLine1End.Y);
-            ExtensionLine2End = dimensionPlane.PointAt(extensionLine2End.X, extensionLine2End.Y);
-            DimensionLinePoint = dimensionPlane.PointAt(pointOnDimensionLine.X, pointOnDimensionLine.Y);
+            ExtensionLine1End = extensionLine1End;
+            ExtensionLine2End = extensionLine2End;
+            DimensionLinePoint = pointOnDimensionLine;
         }
 
-        public Point3d ExtensionLine1End { get; set; }
+        public Point2d ExtensionLine1End { get; set; }
 
-        public Point3d ExtensionLine2End { get; set; }
+        public Point2d ExtensionLine2End { get; set; }
 
-        public Point3d DimensionLinePoint { get; set; }
+        public Point2d DimensionLinePoint { get; set; }
 
-        public override double NumericValue => Math.Abs((ExtensionLine2End - ExtensionLine1End) * Plane.XAxis);
+        public override double NumericValue => Math.Abs(ExtensionLine2End.X - ExtensionLine1End.X) * Plane.XAxis.Length;
 
-        internal override IEnumerable<Point3d> AnnotationPoints => new[] { ExtensionLine1End, ExtensionLine2End, DimensionLinePoint };
+        private Point3d World(Point2d p) => Plane.PointAt(p.X, p.Y);
 
-        internal override void ApplyToPoints(Func<Point3d, Point3d> map)
-        {
-            ExtensionLine1End = map(ExtensionLine1End);
-            ExtensionLine2End = map(ExtensionLine2End);
-            DimensionLinePoint = map(DimensionLinePoint);
-        }
+        internal override IEnumerable<Point3d> AnnotationPoints => new[] { World(ExtensionLine1End), World(ExtensionLine2End), World(DimensionLinePoint) };
+
+        internal override void ApplyToPoints(Func<Point3d, Point3d> map) { }
 
         /// <summary>
         /// The extension line ends, the arrow points on the dimension line, and the text point.
         /// </summary>
         public bool Get3dPoints(out Point3d extensionLine1End, out Point3d extensionLine2End, out Point3d arrowhead1End, out Point3d arrowhead2End, out Point3d dimlinepoint, out Point3d textpoint)
         {
-            extensionLine1End = ExtensionLine1End;
-            extensionLine2End = ExtensionLine2End;
-            var offset = Plane.YAxis * ((DimensionLinePoint - ExtensionLine1End) * Plane.YAxis);
-            arrowhead1End = ExtensionLine1End + offset;
-            arrowhead2End = ExtensionLine1End + offset + Plane.XAxis * ((ExtensionLine2End - ExtensionLine1End) * Plane.XAxis);
-            dimlinepoint = DimensionLinePoint;
-            textpoint = new Point3d((arrowhead1End.X + arrowhead2End.X) / 2, (arrowhead1End.Y + arrowhead2End.Y) / 2, (arrowhead1End.Z + arrowhead2End.Z) / 2);
+            extensionLine1End = World(ExtensionLine1End);
+            extensionLine2End = World(ExtensionLine2End);
+            arrowhead1End = World(new Point2d(ExtensionLine1End.X, DimensionLinePoint.Y));
+            arrowhead2End = World(new Point2d(ExtensionLine2End.X, DimensionLinePoint.Y));
+            dimlinepoint = World(DimensionLinePoint);
+            textpoint = World(new Point2d((ExtensionLine1End.X + ExtensionLine2End.X) / 2, DimensionLinePoint.Y));
             return true;
         }
     }
@@ -586,6 +585,11 @@ namespace Rhino.Geometry
         }
 
         public Curve[] Get3dCurves(bool outer) => outer ? Boundaries.Take(1).ToArray() : Boundaries.Skip(1).ToArray();
+
+        /// <summary>
+        /// The boundary curves; the pattern's lines are not made.
+        /// </summary>
+        public GeometryBase[] Explode() => Boundaries.Select(b => b.Duplicate()).ToArray();
     }
 
     public class TextDot : GeometryBase

@@ -93,6 +93,8 @@ namespace Rhino.Geometry
             Z = z;
         }
 
+        public Vector3d(Vector3d vector) : this(vector.X, vector.Y, vector.Z) { }
+
         public static Vector3d XAxis => new Vector3d(1, 0, 0);
 
         public static Vector3d YAxis => new Vector3d(0, 1, 0);
@@ -210,6 +212,14 @@ namespace Rhino.Geometry
             this = new Plane(o, x, y);
             return true;
         }
+
+        public static bool operator ==(Plane a, Plane b) => a.Origin == b.Origin && a.XAxis == b.XAxis && a.YAxis == b.YAxis && a.ZAxis == b.ZAxis;
+
+        public static bool operator !=(Plane a, Plane b) => !(a == b);
+
+        public override bool Equals(object obj) => obj is Plane p && p == this;
+
+        public override int GetHashCode() => Origin.GetHashCode() ^ ZAxis.GetHashCode();
 
         public override string ToString() => $"O({Origin}) Z({ZAxis})";
     }
