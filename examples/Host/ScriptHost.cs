@@ -32,6 +32,7 @@ namespace Host
         public ScriptHost(TextWriter output)
         {
             _out = output;
+            _current = this;
         }
 
         private GH_Document Document => Instances.ActiveCanvas.Document;
@@ -63,12 +64,29 @@ namespace Host
                 var editor = new GH_DocumentEditor();
                 editor.Controls.Add(new GH_MenuStrip());
                 Instances.CreateCanvas(editor);
+                Application.Idle += (s, e) => AnswerDialogs();
             }
             else
             {
                 Instances.ActiveCanvas.Document = new GH_Document();
             }
         }
+
+        /// <summary>
+        /// Nobody is there to read a message box, so it is printed and closed as soon as it waits
+        /// (its text is read from Mono's dialog).
+        /// </summary>
+        private static void AnswerDialogs()
+        {
+            foreach (var form in Application.OpenForms.Cast<Form>().ToList())
+            {
+                var text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form) ?? form.Text;
+                _current?._out.WriteLine($"message box: {text}");
+                form.Close();
+            }
+        }
+
+        private static ScriptHost _current;
 
         /// <summary>
         /// Makes the model file the active Rhino document, or an empty document without one. A
@@ -366,7 +384,8 @@ namespace Host
         {
             var obj = Find(rest.Trim());
             string message = obj is IGH_Component c && !string.IsNullOrEmpty(c.Message) ? $" [{c.Message.Replace("\n", "; ")}]" : "";
-            _out.WriteLine($"{rest.Trim()}: {obj.Name} ({obj.NickName}){message}");
+            string removed = obj.OnPingDocument() == null ? " (not on the canvas)" : "";
+            _out.WriteLine($"{rest.Trim()}: {obj.Name} ({obj.NickName}){message}{removed}");
             if (obj is IGH_Component component)
             {
                 foreach (var p in component.Params.Input) PrintParam("in", p);

@@ -274,7 +274,15 @@ namespace Grasshopper.Kernel.Parameters
 
         public override string TypeName => "Geometry";
 
-        protected override IGH_GeometricGoo PreferredCast(object data) => GooText.TryReference(data, out var obj) ? GH_Convert.ObjRefToGeometry(new Rhino.DocObjects.ObjRef(obj)) : GH_Convert.ToGeometricGoo(data is IGH_Goo goo ? goo.ScriptVariable() : data);
+        /// <summary>
+        /// A Guid names the referenced object, "x,y,z" a point; geometry becomes its goo.
+        /// </summary>
+        protected override IGH_GeometricGoo PreferredCast(object data)
+        {
+            if (GooText.TryReference(data, out var obj)) return GH_Convert.ObjRefToGeometry(new Rhino.DocObjects.ObjRef(obj));
+            if (GooText.TryPoint(data, out var point)) return new GH_Point(point);
+            return GH_Convert.ToGeometricGoo(GooText.Unwrap(data));
+        }
     }
 
     /// <summary>
