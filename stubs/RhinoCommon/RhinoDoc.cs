@@ -126,12 +126,12 @@ namespace Rhino
         public bool EndUndoRecord(uint undoRecordSerialNumber) => true;
 
         /// <summary>
-        /// A document without a window; with a path, the model file is read into it.
+        /// A document without a window; with the path of a model file, the file is read into it.
         /// </summary>
         public static RhinoDoc CreateHeadless(string file3dmTemplatePath)
         {
             var doc = new RhinoDoc();
-            if (file3dmTemplatePath != null)
+            if (file3dmTemplatePath != null && File.Exists(file3dmTemplatePath))
             {
                 ModelSerializer.Read(file3dmTemplatePath, doc);
                 doc.Path = file3dmTemplatePath;

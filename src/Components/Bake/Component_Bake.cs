@@ -49,13 +49,17 @@ namespace SelreTo.Components.Bake
 
         public Component_Bake() : base("Bake Objects", "Bake", "Bake objects to Rhino with Rhino attributes and user attributes", "selreTo", "06 Bake")
         {
-            m_attributes = new ComponentButton(this, "Bake");
             Message = "Safest";
 
             // The toggle at index 0 of booleanToggles. SolveInstance reads it to decide whether to
             // create one Rhino group per branch.
             AddToggleState("createGroups", "Group Objects in Same Branch", "", "Grouped", "When checked, objects on the same branch will be grouped",
          false);
+        }
+
+        public override void CreateAttributes()
+        {
+            m_attributes = new ComponentButton(this, "Bake");
         }
 
         protected override void RegisterInputParams(GH_InputParamManager pManager)

@@ -47,13 +47,16 @@ namespace SelreTo.Components.Bake
             // The first toggle registered here is read back as booleanToggles[0] in SolveInstance,
             // so toggle order matters.
             AddToggleState("networkMode", "Network Save", "", "Network Save", "This option is best if you are saving to a network location. It will first save the file to a local directory, then copy it to the final destination. This is significantly faster than saving over the network directly.", true);
-            m_attributes = new ComponentButton(this, "Bake");
-            
             // defaults
             Preset = BakeSettingPresets.Moderate.ToString();
             // Overwrite mode is stored as one of the strings "Add To File", "Overwrite" or
             // "Overwrite BN", and every comparison below matches those exact strings.
             SetValue("overwriteMode", "Add To File");
+        }
+
+        public override void CreateAttributes()
+        {
+            m_attributes = new ComponentButton(this, "Bake");
         }
 
         protected override void RegisterInputParams(GH_InputParamManager pManager)

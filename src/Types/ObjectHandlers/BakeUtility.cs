@@ -76,15 +76,15 @@ namespace SelreTo.Types.ObjectHandlers
           // is synced once however many goos use it.
           if (bakeNameMap.ContainsKey(data) == false)
           {
-            // The copy is taken before the BakeName keys are cleared on the input, so those clears
-            // land on the caller's object, not on the copy that gets baked.
+            // Earlier BakeName keys are cleared on the copy that gets baked; the caller's data is
+            // left as it was.
             var updatedData = new SelreToData(data);
             
             foreach(var key in data.Attributes.GetUserStrings().AllKeys)
             {
               if (key.Contains("BakeName"))
               {
-                data.Attributes.SetUserString(key, null);
+                updatedData.Attributes.SetUserString(key, null);
               }
             }
 
@@ -344,7 +344,7 @@ namespace SelreTo.Types.ObjectHandlers
       if (efGeoBase.IsReferencedGeometry && efGeoBase.Value is InstanceReferenceGeometry)
       {
         var fileBlock = new SelreToBlock(efGeoBase.ReferenceID, RhinoDoc.ActiveDoc);
-        fileBlock.SelreToInstanceDefinition.SyncToDocument(_targetDoc, BakeSettings);
+        fileBlock.SelreToInstanceDefinition.SyncToDocument(_targetDoc, BakeSettings.DuplicateBlockNameMethod);
 
         _bakeReadyGoos.Add(fileBlock);
         return;

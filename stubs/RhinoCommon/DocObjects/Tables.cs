@@ -243,7 +243,17 @@ namespace Rhino.DocObjects.Tables
 
     public class LinetypeTable : ModelComponentTable<Linetype>
     {
-        internal LinetypeTable(RhinoDoc document) : base(document) { }
+        internal LinetypeTable(RhinoDoc document) : base(document)
+        {
+            Continuous = new Linetype { Name = "Continuous", Document = document };
+        }
+
+        /// <summary>
+        /// The linetype that index -1 stands for.
+        /// </summary>
+        public Linetype Continuous { get; }
+
+        public new Linetype FindIndex(int index) => index == -1 ? Continuous : base.FindIndex(index);
 
         public int Add(Linetype linetype) => Insert((Linetype)FileIO.ModelSerializer.Clone(linetype));
     }

@@ -165,7 +165,15 @@ namespace Rhino.Geometry
 
         public string PlainText { get; set; } = string.Empty;
 
-        public string RichText { get; set; } = string.Empty;
+        /// <summary>
+        /// The text with its formatting; the stand-in keeps no formatting, so it is the plain text.
+        /// </summary>
+        [JsonIgnore]
+        public string RichText
+        {
+            get { return PlainText; }
+            set { PlainText = value ?? string.Empty; }
+        }
 
         public Guid DimensionStyleId { get; set; }
 
@@ -269,8 +277,7 @@ namespace Rhino.Geometry
         /// </summary>
         public void SetRichText(string richText, DimensionStyle dimstyle)
         {
-            RichText = richText ?? string.Empty;
-            PlainText = RichText;
+            RichText = richText;
             if (dimstyle != null && dimstyle.ParentId == Guid.Empty && dimstyle.Id != Guid.Empty) ParentDimensionStyle = dimstyle;
         }
 
