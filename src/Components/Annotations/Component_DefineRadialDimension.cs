@@ -85,6 +85,12 @@ namespace SelreTo.Components.Annotations
                 dimPoint = center + tipDirVec * radius;
 
             RadialDimension dim = RadialDimension.Create(dimStyle, AnnotationType.Radius, dimPlane, center, tip, dimPoint);
+            if (dim == null || !dim.IsValid)
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Radial Dimension is not valid. Might be zero length.");
+                return;
+            }
+
             // The override is applied before internalizing, so with the toggle on the internalized
             // value is the one that ends up set.
             if (overRide != string.Empty)
@@ -92,9 +98,6 @@ namespace SelreTo.Components.Annotations
 
             if (this.booleanToggles[0].State)
                 Utilities.Annotations.InternalizeValue(dim);
-
-            if (dim == null || !dim.IsValid)
-                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Radial Dimension is not valid. Might be zero length.");
 
             DA.SetData(0, new SelreToGeometricGoo<RadialDimension>(dim));
         }

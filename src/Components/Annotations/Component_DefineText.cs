@@ -150,8 +150,9 @@ namespace SelreTo.Components.Annotations
                 text1.TextVerticalAlignment = verticalAlign;
             }
 
-            // The font is always set, even from an empty name when no font input is given.
-            text1.Font = new Rhino.DocObjects.Font(fontString);
+            // An empty font name keeps the style's font.
+            if (fontString != string.Empty)
+                text1.Font = new Rhino.DocObjects.Font(fontString);
 
             string outputType = this.GetValue("OutputType", "Text");
 

@@ -45,7 +45,7 @@ namespace Rhino.DocObjects
     }
 
     /// <summary>
-    /// How annotations look: text height, font, mask and number formats. A child style (ParentId
+    /// How annotations look: text height, font, mask, alignment and number formats. A child style (ParentId
     /// set) holds overrides of its parent.
     /// </summary>
     public class DimensionStyle : ModelComponent
@@ -85,6 +85,10 @@ namespace Rhino.DocObjects
 
         public double MaskOffset { get; set; }
 
+        public TextHorizontalAlignment TextHorizontalAlignment { get; set; } = TextHorizontalAlignment.Left;
+
+        public TextVerticalAlignment TextVerticalAlignment { get; set; } = TextVerticalAlignment.Bottom;
+
         public override bool IsValid => !string.IsNullOrEmpty(Name) || ParentId != Guid.Empty;
 
         /// <summary>
@@ -101,6 +105,8 @@ namespace Rhino.DocObjects
             MaskColorSource = source.MaskColorSource;
             MaskColor = source.MaskColor;
             MaskOffset = source.MaskOffset;
+            TextHorizontalAlignment = source.TextHorizontalAlignment;
+            TextVerticalAlignment = source.TextVerticalAlignment;
         }
 
         public DimensionStyle Duplicate() => Duplicate(Name, Id, ParentId);
@@ -268,9 +274,19 @@ namespace Rhino.Geometry
 
         public double TextRotationRadians { get; set; }
 
-        public TextHorizontalAlignment TextHorizontalAlignment { get; set; } = TextHorizontalAlignment.Left;
+        [JsonIgnore]
+        public TextHorizontalAlignment TextHorizontalAlignment
+        {
+            get { return DimensionStyle.TextHorizontalAlignment; }
+            set { Override().TextHorizontalAlignment = value; }
+        }
 
-        public TextVerticalAlignment TextVerticalAlignment { get; set; } = TextVerticalAlignment.Bottom;
+        [JsonIgnore]
+        public TextVerticalAlignment TextVerticalAlignment
+        {
+            get { return DimensionStyle.TextVerticalAlignment; }
+            set { Override().TextVerticalAlignment = value; }
+        }
 
         /// <summary>
         /// Sets the text; the style is that of the annotation from now on.
@@ -298,7 +314,25 @@ namespace Rhino.Geometry
 
     public class TextEntity : AnnotationBase
     {
-        public TextJustification Justification { get; set; }
+        /// <summary>
+        /// The horizontal and vertical alignment in one value.
+        /// </summary>
+        [JsonIgnore]
+        public TextJustification Justification
+        {
+            get
+            {
+                int h = TextHorizontalAlignment == TextHorizontalAlignment.Center ? 2 : TextHorizontalAlignment == TextHorizontalAlignment.Right ? 4 : 1;
+                int v = TextVerticalAlignment == TextVerticalAlignment.Top ? 262144 : TextVerticalAlignment == TextVerticalAlignment.Middle ? 131072 : 65536;
+                return (TextJustification)(h | v);
+            }
+            set
+            {
+                int j = (int)value;
+                TextHorizontalAlignment = (j & 2) != 0 ? TextHorizontalAlignment.Center : (j & 4) != 0 ? TextHorizontalAlignment.Right : TextHorizontalAlignment.Left;
+                TextVerticalAlignment = (j & 262144) != 0 ? TextVerticalAlignment.Top : (j & 131072) != 0 ? TextVerticalAlignment.Middle : TextVerticalAlignment.Bottom;
+            }
+        }
 
         public static TextEntity Create(string text, Plane plane, DimensionStyle style, bool wrapped, double rectWidth, double rotationRadians)
         {
@@ -447,7 +481,8 @@ namespace Rhino.Geometry
         public Point3d DimlinePoint { get; set; }
 
         /// <summary>
-        /// The angle in degrees.
+        /// The angle in degrees, on the side of the dimension line point: the larger angle when
+        /// that point lies outside the smaller one.
         /// </summary>
         public override double NumericValue
         {
@@ -455,9 +490,16 @@ namespace Rhino.Geometry
             {
                 var a = DefPoint1 - Center;
                 var b = DefPoint2 - Center;
-                double cos = (a * b) / (a.Length * b.Length);
-                return RhinoMath.ToDegrees(Math.Acos(Math.Max(-1, Math.Min(1, cos))));
+                var d = DimlinePoint - Center;
+                double angle = Angle(a, b);
+                return Angle(a, d) + Angle(d, b) > angle + 1e-6 ? 360 - angle : angle;
             }
+        }
+
+        private static double Angle(Vector3d a, Vector3d b)
+        {
+            double cos = (a * b) / (a.Length * b.Length);
+            return RhinoMath.ToDegrees(Math.Acos(Math.Max(-1, Math.Min(1, cos))));
         }
 
         /// <summary>
@@ -532,9 +574,13 @@ namespace Rhino.Geometry
 
         public override double NumericValue => (RadiusPoint - CenterPoint).Length * (IsDiameterDimension ? 2 : 1);
 
+        /// <summary>
+        /// Null for a type other than radius or diameter, or a tip on the centre.
+        /// </summary>
         public static RadialDimension Create(DimensionStyle dimStyle, AnnotationType dimtype, Plane plane, Point3d centerPoint, Point3d radiusPoint, Point3d dimLinePoint)
         {
             if (dimtype != AnnotationType.Radius && dimtype != AnnotationType.Diameter) return null;
+            if (centerPoint == radiusPoint) return null;
             var dim = new RadialDimension { AnnotationType = dimtype, Plane = plane, CenterPoint = centerPoint, RadiusPoint = radiusPoint, DimlinePoint = dimLinePoint };
             dim.ParentDimensionStyle = dimStyle;
             return dim;
