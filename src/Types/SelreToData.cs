@@ -305,10 +305,10 @@ namespace SelreTo.Types
 
             var defDict = GetValueDict(s);
 
-            // Indexing by key throws KeyNotFoundException when the entry is absent, so input must
-            // contain both reserved keys. An empty SourceModel stays and ends up as a user string.
-            if (!string.IsNullOrEmpty(defDict["SourceModel"])) defDict.Remove("SourceModel");
-            if (!string.IsNullOrEmpty(defDict["LayerFullPath"]))
+            // Either reserved key may be absent, as in JSON written by hand. An empty SourceModel
+            // stays and ends up as a user string.
+            if (defDict.TryGetValue("SourceModel", out var sourceModel) && !string.IsNullOrEmpty(sourceModel)) defDict.Remove("SourceModel");
+            if (defDict.TryGetValue("LayerFullPath", out var layerFullPath) && !string.IsNullOrEmpty(layerFullPath))
             {
                 // selreToModel is always null at this point, so the layer is always built from
                 // the path alone and the document lookup below does not run.

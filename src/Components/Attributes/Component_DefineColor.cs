@@ -57,15 +57,15 @@ namespace SelreTo.Components.Attributes
 
             var efColor = new SelreToColor(color);
 
-            // Matching is case-sensitive, so the default "object" matches no branch; "0" only ever
-            // reaches the Layer branch because it is tested first.
+            // Matching is case-sensitive, so the default "object" matches no branch; the codes are
+            // Rhino's (Layer 0, Object 1, Material 2, Parent 3).
             if (sourceString == "Object" || sourceString == "1")
                 efColor.source = ObjectColorSource.ColorFromObject;
             else if (sourceString == "Layer" || sourceString == "0")
                 efColor.source = ObjectColorSource.ColorFromLayer;
-            else if (sourceString == "Parent" || sourceString == "0")
+            else if (sourceString == "Parent" || sourceString == "3")
                 efColor.source = ObjectColorSource.ColorFromParent;
-            else if (sourceString == "Material" || sourceString == "0")
+            else if (sourceString == "Material" || sourceString == "2")
                 efColor.source = ObjectColorSource.ColorFromMaterial;
 
             // Whenever the source ends up other than object, only the source is applied and the

@@ -94,7 +94,8 @@ namespace SelreTo.Components.Attributes
 
             try
             {
-                var layer = Utilities.Attributes.GetSelreToLayerFromGeneric(o);
+                // Without layer data there is no layer to set, so the incoming one stays.
+                var layer = o == null ? null : Utilities.Attributes.GetSelreToLayerFromGeneric(o);
                 // The data is copied so the attributes coming in stay unchanged.
                 SelreToData newData = new SelreToData(data);
                 for (int i = 0; i < Keys.Count; i++)

@@ -20,6 +20,10 @@ namespace SelreTo.Components.Attributes
     {
         public Component_RemoveUserText() : base("Remove User Text", "RemUT", "Remove User Keys and Values from Objects in the Rhino Document", "selreTo", "03 Attributes")
         {
+        }
+
+        public override void CreateAttributes()
+        {
             m_attributes = new ComponentButton(this, "Activate");
         }
         public override GH_Exposure Exposure
@@ -68,6 +72,7 @@ namespace SelreTo.Components.Attributes
             {
                 refObj.Attributes.SetUserString(i, null);
             }
+            refObj.CommitChanges();
 
             // Reports true once every key has been cleared.
             DA.SetData(0, true);

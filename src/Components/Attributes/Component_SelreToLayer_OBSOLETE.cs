@@ -78,7 +78,7 @@ namespace SelreTo.Components.Attributes
             if (hiddenIsSet) selreToLayer.Value.IsVisible = isHidden;
             if (lockedIsSet) selreToLayer.Value.IsLocked = isLocked;
             if (colorIsSet) selreToLayer.Value.Color = displayColor;
-            if (!string.IsNullOrEmpty(linetypeName) && printColorIsSet) selreToLayer.Value.PlotColor = printColor;
+            if (printColorIsSet) selreToLayer.Value.PlotColor = printColor;
             if (printWidthIsSet) selreToLayer.Value.PlotWeight = printWidth;
             if (renderMaterial != null) selreToLayer.renderMaterial = renderMaterial;
             // The linetype is looked up by name in the active document.

@@ -254,6 +254,9 @@ namespace SelreTo.Types.Components
                     case "Print Width":
                         DA.SetData(i, this.att.Attributes.PlotWeight);
                         break;
+                    case "Print Colour Source":
+                        DA.SetData(i, this.att.Attributes.PlotColorSource);
+                        break;
                     case "Material Name":
                         if (this.att.renderMaterial == null) break;
                         DA.SetData(i, this.att.renderMaterial.Name);

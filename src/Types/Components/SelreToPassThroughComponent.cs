@@ -112,7 +112,7 @@ namespace SelreTo.Types.Components
                 switch (Params.Input[i].Name)
                 {
                     case "Layer":
-                        var tempLayer = new SelreToLayer();
+                        SelreToLayer tempLayer = null;
                         // If no data arrives, selreToLayer stays null, as ReinitializeFields left
                         // it.
                         DA.GetData<SelreToLayer>("Layer", ref tempLayer);
@@ -328,12 +328,12 @@ namespace SelreTo.Types.Components
             {
                 if (index >= Params.Output.Count)
                 {
-                    var i = ParamNames.IndexOf(Params.Output[index - 1].Name);
+                    var i = ParamIndex(Params.Output[index - 1]);
                     return OutputParamDict[i + 1];
                 }
                 else
                 {
-                    var i = ParamNames.IndexOf(Params.Output[index].Name);
+                    var i = ParamIndex(Params.Output[index]);
                     return OutputParamDict[i - 1];
                 }
             }
@@ -361,7 +361,7 @@ namespace SelreTo.Types.Components
             insertableIndices = new List<int>();
             for (var i = 0; i < paramList.Count; i++)
             {
-                var current = ParamNames.IndexOf(paramList[i].Name);
+                var current = ParamIndex(paramList[i]);
                 // The param shown first is not the first name, so something is missing in front of
                 // it.
                 if (i == 0 && current != 0)
@@ -385,10 +385,7 @@ namespace SelreTo.Types.Components
                     else
                     {
                         // A gap exists when the next param shown is not the canonical successor.
-                        // If "Object Colour" was mapped to a "Display Colour" output, the output's
-                        // name is not found, current is -1, and the comparison runs against
-                        // ParamNames[0].
-                        if (paramList[i + 1].Name != ParamNames[current + 1])
+                        if (ParamIndex(paramList[i + 1]) != current + 1)
                         {
                             insertableIndices.Add(i + 1);
                         }
@@ -396,6 +393,16 @@ namespace SelreTo.Types.Components
                 }
             }
 
+        }
+
+        /// <summary>
+        /// The index into ParamNames of a param shown on either side; the "Display Colour" output
+        /// made for "Object Colour" stands at that name's index.
+        /// </summary>
+        private int ParamIndex(IGH_Param param)
+        {
+            var index = ParamNames.IndexOf(param.Name);
+            return index < 0 && param.Name == "Display Colour" ? ParamNames.IndexOf("Object Colour") : index;
         }
 
         internal IGH_Param GetParam(string type)
@@ -524,7 +531,7 @@ namespace SelreTo.Types.Components
                 }
                 else
                 {
-                    if (ParamNames[i] != Params.Output[i].Name)
+                    if (ParamIndex(Params.Output[i]) != i)
                     {
                         Params.RegisterOutputParam(OutputParamDict[i], index);
                     }
