@@ -305,9 +305,9 @@ namespace SelreTo.Types
 
             var defDict = GetValueDict(s);
 
-            // Either reserved key may be absent, as in JSON written by hand. An empty SourceModel
-            // stays and ends up as a user string.
-            if (defDict.TryGetValue("SourceModel", out var sourceModel) && !string.IsNullOrEmpty(sourceModel)) defDict.Remove("SourceModel");
+            // Either reserved key may be absent, as in JSON written by hand; an empty one is dropped
+            // too, so that it does not come back as a user string.
+            defDict.Remove("SourceModel");
             if (defDict.TryGetValue("LayerFullPath", out var layerFullPath) && !string.IsNullOrEmpty(layerFullPath))
             {
                 // selreToModel is always null at this point, so the layer is always built from
@@ -331,9 +331,8 @@ namespace SelreTo.Types
                         Layer = new SelreToLayer(fullPath);
                     }
                 }
-
-                defDict.Remove("LayerFullPath");
             }
+            defDict.Remove("LayerFullPath");
 
             foreach (var pair in defDict)
                 Attributes.SetUserString(pair.Key, pair.Value);

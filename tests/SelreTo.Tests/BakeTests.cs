@@ -103,8 +103,8 @@ set b.B true
 print b
 doc");
             Assert.Contains("b: Bake Objects (Bake) [Custom]\n", output);
-            Assert.Contains("  object Point [2,2,0 to 2,2,0] | layer Default | colour ColorFromLayer | groups 0 | id ", output);
-            Assert.Contains("  object Point [3,3,0 to 3,3,0] | layer Default | colour ColorFromLayer | groups 1 | id ", output);
+            Assert.Contains("  object Point [2,2,0 to 2,2,0] | layer Default | colour ColorFromLayer | groups 0 | {BakeName=} | id ", output);
+            Assert.Contains("  object Point [3,3,0 to 3,3,0] | layer Default | colour ColorFromLayer | groups 1 | {BakeName=} | id ", output);
         }
 
         [Fact]

@@ -132,12 +132,12 @@ namespace Rhino.DocObjects
         }
 
         /// <summary>
-        /// A null or empty value removes the key.
+        /// A null value removes the key; an empty one is kept.
         /// </summary>
         public bool SetUserString(string key, string value)
         {
             if (string.IsNullOrEmpty(key)) return false;
-            if (string.IsNullOrEmpty(value)) _userStrings.Remove(key);
+            if (value == null) _userStrings.Remove(key);
             else _userStrings[key] = value;
             return true;
         }
