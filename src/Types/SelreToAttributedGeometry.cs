@@ -140,12 +140,12 @@ namespace SelreTo.Types
         public bool LoadGeometry(RhinoDoc doc) => this.m_value.LoadGeometry(doc);
         public bool LoadGeometry() => this.m_value.LoadGeometry();
         /// <summary>
-        /// Morph and Transform change the wrapped geometry in place and return this wrapper, so the
-        /// attribute data is kept.
+        /// Morph and Transform replace the wrapped geometry with its moved copy and return this
+        /// wrapper, so the attribute data is kept.
         /// </summary>
         public IGH_GeometricGoo Morph(SpaceMorph xmorph)
         {
-            this.m_value.Morph(xmorph);
+            this.m_value = this.m_value.Morph(xmorph);
             return this;
         }
 
@@ -157,7 +157,7 @@ namespace SelreTo.Types
 
         public IGH_GeometricGoo Transform(Transform xform)
         {
-            this.m_value.Transform(xform);
+            this.m_value = this.m_value.Transform(xform);
             return this;
         }
         #endregion

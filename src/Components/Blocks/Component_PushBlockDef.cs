@@ -37,8 +37,8 @@ namespace SelreTo.Components.Blocks
                 "Push block definitions to Rhino document",
                 "selreTo", "05 Blocks")
         {
-            // Index 0 in booleanToggles. Checked means Replace, and unchecked means Merge with a
-            // block of the same name already in the document.
+            // Index 0 in booleanToggles. Checked means Overwrite, and unchecked means use the block
+            // of the same name already in the document.
             AddToggleState("overwriteBlocks", "Overwrite Blocks", "Preserve", "Overwrite", "When checked, this will overwrite the definition of the block of the same name in the Active Document.", false);
             SetValue("activate", false);
         }

@@ -160,9 +160,8 @@ namespace SelreTo.Types.Blocks
 
 		public SelreToInstanceDefinition(List<IGH_GeometricGoo> geometricGoos, List<SelreToData> selreToDatas, string blockName, Plane basePlane)
 		{
-			// Attributes may be empty (each part gets default data), a single item, or one per
-			// part. With exactly one item and several parts, index i goes past the list on the
-			// second part.
+			// Attributes may be empty (each part gets default data), a single item (shared by every
+			// part), or one per part.
 			if (selreToDatas.Count > 1 && selreToDatas.Count != geometricGoos.Count) throw new ArgumentException("If there is more than one Attribute input, then it must be the same length as the Geometry input");
 
 			Id = Guid.NewGuid();
@@ -172,7 +171,7 @@ namespace SelreTo.Types.Blocks
 
 			for (int i = 0; i < geometricGoos.Count; i++)
 			{
-				var efData = selreToDatas.Count > 0 ? new SelreToData(selreToDatas[i]) : new SelreToData();
+				var efData = selreToDatas.Count > 0 ? new SelreToData(selreToDatas[selreToDatas.Count == 1 ? 0 : i]) : new SelreToData();
 
 				if (!geometricGoos[i].IsValid) throw SelreToException.InvalidObjectException(geometricGoos[i].IsValidWhyNot);
 
@@ -187,7 +186,7 @@ namespace SelreTo.Types.Blocks
 			AttributedGeos = new List<SelreToAttributedGeometry>();
 			_lastRefresh = DateTime.Now;
 
-			SelreToModel selreToModel = GlobalModelReference.GetReferenceModel(filepath);
+			SelreToModel selreToModel = GlobalModelReference.GetReferenceModel(filepath, true);
 
 			// The parts come from the cached reference model for the file, not from reading the
 			// file here.
@@ -370,9 +369,8 @@ namespace SelreTo.Types.Blocks
 			(geos, atts) = UnpackForEmbeddedBlock(rhinoDoc, duplicateResolution);
 
 			int id = rhinoDoc.InstanceDefinitions.Add(Name, string.Empty, Point3d.Origin, new List<GeometryBase> { new Sphere(Plane.WorldXY, 1).ToBrep() });
-			rhinoDoc.InstanceDefinitions.ModifyGeometry(id, geos, atts);
-			// The -1 check comes after ModifyGeometry has already been called with that index.
 			if (id == -1) throw SelreToException.InstanceDefinitionNotCreated(Name);
+			rhinoDoc.InstanceDefinitions.ModifyGeometry(id, geos, atts);
 
 			InstanceDefinition newRhinodef = rhinoDoc.InstanceDefinitions.Find(Name);
 

@@ -259,7 +259,7 @@ namespace SelreTo.Types.ObjectHandlers
                     // The copy gets a new id and an unused name, so both styles can live in the
                     // destination.
                     var suffixAddedStyle =
-                        destinationDoc.DimStyles.Add(incomingStyle.Duplicate(newName, new Guid(), Guid.Empty), false);
+                        destinationDoc.DimStyles.Add(incomingStyle.Duplicate(newName, Guid.NewGuid(), Guid.Empty), false);
                     existingStyle = destinationDoc.DimStyles.FindIndex(suffixAddedStyle);
                     _dimStyleMap.Add(incomingStyle.Id, existingStyle.Id);
                     return existingStyle.Id;
