@@ -217,9 +217,9 @@ namespace SelreTo.Utilities
                 case "Line":
                     // "line" also occurs in "polyline" and "lineardimension", so both are excluded
                     // here.
-                    return itemTypeName.Contains("line") && !itemTypeName.Contains("linear") && !GetGeometrySubType(ighGeometricGoo).EndsWith("polyline");
+                    return itemTypeName.Contains("line") && !itemTypeName.Contains("linear") && !GetGeometrySubType(ighGeometricGoo).EndsWith("Polyline");
                 case "Polyline":
-                    return GetGeometrySubType(ighGeometricGoo).EndsWith("polyline"); ;
+                    return GetGeometrySubType(ighGeometricGoo).EndsWith("Polyline"); ;
                 case "Brep":
                     // "urface" matches both "surface" and "Surface" in the lowercased text, for
                     // example "polysurface".

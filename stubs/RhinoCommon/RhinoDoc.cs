@@ -154,12 +154,13 @@ namespace Rhino
         }
 
         /// <summary>
-        /// Adds the contents of a model file to this document.
+        /// Adds the contents of a model file to this document, scaled to this document's units.
         /// </summary>
         public bool Import(string filePath)
         {
             if (!File.Exists(filePath)) return false;
             var source = CreateHeadless(filePath);
+            source.AdjustModelUnitSystem(ModelUnitSystem, true);
             ModelSerializer.Merge(source, this);
             return true;
         }

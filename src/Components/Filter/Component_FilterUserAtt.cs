@@ -159,9 +159,7 @@ namespace SelreTo.Components.Filter
 
             //multiple keys
             List<IGH_Goo> filtered = filter.FilterList(geo, filterValues, booleanToggles[0].State, !GetValue("ignoreCase", true));
-            // Parallel streams go to path plus 0, while the filtered objects stay on the plain
-            // path.
-            GH_Path newPath = path.AppendElement(0);
+            // Parallel streams go to the same path as the filtered objects.
             tree.AppendRange(filtered, path);
             DA.SetDataTree(0, tree);
             for (int i = 3; i < Params.Input.Count; i++)
@@ -176,7 +174,7 @@ namespace SelreTo.Components.Filter
                         splitData.RemoveAt(k);
                     }
                 }
-                treeSplit.AppendRange(splitData, newPath);
+                treeSplit.AppendRange(splitData, path);
 
                 DA.SetDataTree(i - 2, treeSplit);
             }

@@ -169,7 +169,7 @@ namespace SelreTo.Components.Reference {
                     break;
                 case "Deselect":
                     foreach (Guid guid in guids)
-                        RhinoDoc.ActiveDoc.Objects.FindId(guid).Select(false, true);
+                        RhinoDoc.ActiveDoc.Objects.FindId(guid)?.Select(false, true);
                     break;
             }
         }

@@ -70,9 +70,8 @@ namespace SelreTo.Components.Reference
         /// <inheritdoc />
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            if (!_validInputs) return;
-
             AssignRhinoDoc(ref _rhinoDoc, DA);
+            if (!_validInputs) return;
 
             string Name          = "*";
             // The nested toggle is read at index 1 of booleanToggles.

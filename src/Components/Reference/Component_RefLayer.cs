@@ -45,16 +45,13 @@ namespace SelreTo.Components.Reference
         {
             base.AppendAdditionalMenuItems(menu);
             Menu_AppendSeparator(menu);
-            // The check state shown comes from CaseSensitive, even though the item is labelled
-            // "Ignore Case".
-            Menu_AppendItem(menu, "Ignore Case", OnMenuClickIgnoreCase, true, CaseSensitive);
+            Menu_AppendItem(menu, "Ignore Case", OnMenuClickIgnoreCase, true, GetValue("ignoreCase", true));
         }
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            if (!_validInputs) return;
-
             AssignRhinoDoc(ref _rhinoDoc, DA);
+            if (!_validInputs) return;
 
             string layer = "*";
             // The layer is read from index 1 when a file path input occupies index 0; with no data

@@ -49,7 +49,7 @@ namespace SelreTo.Components.Reference {
         /// Clears the cache of opened files before each solution, so every source file is opened at
         /// most once per solution.
         /// </summary>
-        protected void BeforeSolveInstance() {
+        protected override void BeforeSolveInstance() {
             base.BeforeSolveInstance();
             modelDictionary = new Dictionary<string, RhinoDoc>();
         }

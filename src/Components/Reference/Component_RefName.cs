@@ -35,9 +35,8 @@ namespace SelreTo.Components.Reference
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            if (!_validInputs) return;
-
             AssignRhinoDoc(ref _rhinoDoc, DA);
+            if (!_validInputs) return;
 
             string name = "*";
             // The name sits at index 1 when a file path input takes index 0; with no data the

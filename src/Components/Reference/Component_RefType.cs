@@ -49,9 +49,8 @@ namespace SelreTo.Components.Reference
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            if (!_validInputs) return;
-
             AssignRhinoDoc(ref _rhinoDoc, DA);
+            if (!_validInputs) return;
 
             string type = "*";
             // The type is read from index 1 when a file path input comes first; with no data

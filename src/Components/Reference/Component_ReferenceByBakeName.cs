@@ -125,9 +125,8 @@ namespace SelreTo.Components.Reference {
         /// to store data in output parameters.</param>
         protected override void SolveInstance(IGH_DataAccess DA) {
 
-            if (!_validInputs) return;
-            
             AssignRhinoDoc(ref _rhinoDoc, DA);
+            if (!_validInputs) return;
 
             string bakeName = "";
             List<string> key = new List<string>() ;

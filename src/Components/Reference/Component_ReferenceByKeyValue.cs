@@ -64,9 +64,8 @@ namespace SelreTo.Components.Reference
             {
                 throw SelreToException.MissingFeatureException("For this component, AutoUpdate");
             }
-            if (!_validInputs) return;
-
             AssignRhinoDoc(ref _rhinoDoc, DA);
+            if (!_validInputs) return;
 
             var keys   = new List<string>();
             var values = new List<string>();

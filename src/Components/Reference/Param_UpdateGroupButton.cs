@@ -94,8 +94,8 @@ namespace SelreTo.Components.Reference
                                               .OfType<SelreToComponent>())
             {
                 // A component in several of the same groups would otherwise be expired more than
-                // once.
-                if (!allBakeComps.Contains(ef))
+                // once; the button itself is left out, as expiring it would press it again.
+                if (ef != this && !allBakeComps.Contains(ef))
                     allBakeComps.Add(ef);
             }
         }

@@ -403,9 +403,16 @@ namespace SelreTo.Types.Components
 
         protected override void AfterSolveInstance()
         {
+            base.AfterSolveInstance();
             // Clearing the flag re-enables event handling for the new result.
             m_expired = false;
             m_idCache.Clear();
+            //Cache the ids, so different geometry can be compared for the same id
+            foreach (var item in Params.Output[0].VolatileData.AllData(true))
+            {
+                var geoRef = item as IGH_GeometricGoo;
+                m_idCache.Add(geoRef.ReferenceID);
+            }
             // Stays null until a solve has run with a file path input.
             if (modelDictionary == null)
                 return;
@@ -425,12 +432,7 @@ namespace SelreTo.Types.Components
                 }
                 modelDictionary[file].Dispose();
             }
-            //Cache the ids, so different geometry can be compared for the same id
-            foreach (var item in Params.Output[0].VolatileData.AllData(true))
-            {
-                var geoRef = item as IGH_GeometricGoo;
-                m_idCache.Add(geoRef.ReferenceID);
-            }
+            modelDictionary.Clear();
         }
 
         /// <summary>
@@ -485,6 +487,7 @@ namespace SelreTo.Types.Components
                     // active document.
                     var whyNull = Files.WhyRhinoDocIsNull(filepath);
                     this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, whyNull);
+                    _validInputs = false;
                     return;
                 }
             }

@@ -43,9 +43,9 @@ namespace SelreTo.Types.ObjectHandlers
             bool invert = false, bool caseSensitive = false)
         {
             var filteredList = new List<IGH_Goo>();
-            // Wildcards or case sensitivity switch to pattern matching; otherwise comparison is
-            // exact equality.
-            var useAdvancedMatch = caseSensitive || filterValues.Any(val => val.Contains("*") || val.Contains("?"));
+            // Wildcards or ignoring case switch to pattern matching; otherwise comparison is exact
+            // equality.
+            var useAdvancedMatch = !caseSensitive || filterValues.Any(val => val.Contains("*") || val.Contains("?"));
             foreach (var igh in sourceGoo)
             {
                 var includeIt = true;
@@ -78,7 +78,7 @@ namespace SelreTo.Types.ObjectHandlers
             
             var useAdvancedMatch = filterValue.Contains("*") || filterValue.Contains("?");
             
-            useAdvancedMatch = useAdvancedMatch || caseSensitive;
+            useAdvancedMatch = useAdvancedMatch || !caseSensitive;
             foreach (var igh in sourceGoo)
             {
                 // Null goos never match, so they appear only in inverted output.

@@ -335,8 +335,16 @@ namespace Grasshopper.Kernel.Types
 
         public override IGH_Goo Duplicate() => new GH_Guid(m_value);
 
+        /// <summary>
+        /// Text that reads as a Guid, or the id of the object that referenced geometry comes from.
+        /// </summary>
         public override bool CastFrom(object source)
         {
+            if (source is IGH_GeometricGoo geometry && geometry.IsReferencedGeometry)
+            {
+                m_value = geometry.ReferenceID;
+                return true;
+            }
             source = GooText.Unwrap(source);
             if (source is string s && Guid.TryParse(s.Trim(), out Guid g))
             {
