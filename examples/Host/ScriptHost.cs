@@ -195,6 +195,7 @@ namespace Host
         private IGH_DocumentObject Create(string what)
         {
             if (what == "Value List") return new GH_ValueList();
+            if (what == "Guid") return new Grasshopper.Kernel.Parameters.Param_Guid();
             if (Guid.TryParse(what, out Guid id)) return Instances.ComponentServer.EmitObject(id);
             var objects = Instances.ComponentServer.ObjectTypes.Select(t => (IGH_DocumentObject)Activator.CreateInstance(t))
                 .OrderBy(o => o.Exposure == GH_Exposure.hidden).ToList();
@@ -213,8 +214,15 @@ namespace Host
             _ids[parts[0]] = obj;
         }
 
+        /// <summary>
+        /// An object by its id in the script; "#n" is the n-th object of the canvas document
+        /// (from 0), as for objects that the plug-in placed.
+        /// </summary>
         private IGH_DocumentObject Find(string id)
-            => _ids.TryGetValue(id, out var obj) ? obj : throw new ArgumentException($"no object '{id}'");
+        {
+            if (id.StartsWith("#") && int.TryParse(id.Substring(1), out int n) && n >= 0 && n < Document.ObjectCount) return Document.Objects[n];
+            return _ids.TryGetValue(id, out var obj) ? obj : throw new ArgumentException($"no object '{id}'");
+        }
 
         /// <summary>
         /// "id.param": a parameter of the object by name, nickname or index; "id" alone is the

@@ -33,6 +33,10 @@ namespace SelreTo.Interaction
     static Dictionary<IGH_Param, IGH_Param> keyValueParamDictionary = new Dictionary<IGH_Param, IGH_Param>();
     static Dictionary<IGH_Param, Func<string>> pathBuilderDictionary = new Dictionary<IGH_Param, Func<string>>();
     static Dictionary<IGH_Param, Func<bool>> includeFilesDictionary = new Dictionary<IGH_Param, Func<bool>>();
+    /// <summary>
+    /// The handler last subscribed for each sender, so a new registration can replace it.
+    /// </summary>
+    static Dictionary<IGH_Param, GH_ObjectChangedEventHandler> handlerDictionary = new Dictionary<IGH_Param, GH_ObjectChangedEventHandler>();
 
     public enum ValueListType
     {
@@ -66,12 +70,12 @@ namespace SelreTo.Interaction
       ValueListType valueListType, IGH_Param keyParam = null)
     {
       // Unregister from the ObjectChanged event, so we don't double count
-      sender.ObjectChanged -=
-        (send, e) => { FillList(send, e, valueListType); };
+      if (handlerDictionary.TryGetValue(sender, out var oldHandler))
+        sender.ObjectChanged -= oldHandler;
 
       // Register the event 
-      sender.ObjectChanged +=
-        (send, e) => { FillList(send, e, valueListType); };
+      handlerDictionary[sender] = (send, e) => { FillList(send, e, valueListType); };
+      sender.ObjectChanged += handlerDictionary[sender];
 
       // Add the sender and the data source to a dictionary so we can get 
       // back from the sender to the data source when we get an event
@@ -100,12 +104,12 @@ namespace SelreTo.Interaction
       Func<string> pathBuilder, Func<bool> includeFilesGetter = null)
     {
       // Unregister from the ObjectChanged event, so we don't double count
-      sender.ObjectChanged -=
-        (send, e) => { FillList(send, e, valueListType); };
+      if (handlerDictionary.TryGetValue(sender, out var oldHandler))
+        sender.ObjectChanged -= oldHandler;
 
       // Register the event
-      sender.ObjectChanged +=
-        (send, e) => { FillList(send, e, valueListType); };
+      handlerDictionary[sender] = (send, e) => { FillList(send, e, valueListType); };
+      sender.ObjectChanged += handlerDictionary[sender];
 
       // Add the sender to the path dictionary
       if (!paramDictionary.ContainsKey(sender))

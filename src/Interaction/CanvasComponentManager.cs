@@ -237,12 +237,12 @@ namespace SelreTo.Interaction
                 var undoAction = new GH_WireAction(recipientParam);
                 undoRecord.AddAction(undoAction);
 
-                // Each source of the removed parameter is inserted at the slot it held in the
-                // recipient.
+                // The sources of the removed parameter take the slot it held in the recipient, one
+                // after another in their order.
                 int connectionIndex = recipientParam.Sources.IndexOf(parm);
                 foreach (var sourceParam in connectedParams)
                 {
-                    recipientParam.AddSource(sourceParam, connectionIndex);
+                    recipientParam.AddSource(sourceParam, connectionIndex++);
                     recipientParam.RemoveSource(parm);
                 }
             }

@@ -81,9 +81,9 @@ namespace Selreto.Component.Data
                 {
                     // if the source type is selreTo data, set the name of the corresponding output to the source of the input
 
-                    if (source.TypeName == "EF_Data")
+                    if (source.TypeName == "selreToDataDescription")
                     {
-                        // Assumes an output exists at every input index; only the first "EF_Data"
+                        // Assumes an output exists at every input index; only the first description
                         // source per input is used, and its nickname becomes the output's name.
                         Params.Output[i].Name = source.NickName;
                         break;

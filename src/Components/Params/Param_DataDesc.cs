@@ -57,6 +57,7 @@ namespace SelreTo.Components.Params
         {
             base.AddedToDocument(document);
             this.Hidden = true;
+            this.ObjectChanged += OnObjectChanged;
         }
         public override string TypeName
         {

@@ -66,13 +66,13 @@ namespace SelreTo.Components.Params
             }
 
             // An object id is looked up in the active document and converted; an id not found
-            // there is passed to the converter as a null object.
+            // there gives no geometry.
             GH_Guid gh_data = data as GH_Guid;
             if (gh_data != null)
             {
-                return SelreTo.Utilities.Convert.RhinoObjectToGeoGoo(
-                    RhinoDoc.ActiveDoc.Objects.FindId(gh_data.Value),
-                    RhinoDoc.ActiveDoc);
+                var rhinoObject = RhinoDoc.ActiveDoc.Objects.FindId(gh_data.Value);
+                if (rhinoObject == null) return null;
+                return SelreTo.Utilities.Convert.RhinoObjectToGeoGoo(rhinoObject, RhinoDoc.ActiveDoc);
             }
 
             return null;

@@ -54,7 +54,7 @@ namespace SelreTo.Types.Upgraders
         NewComponent.NickName = NewComponent.NickName.Substring(0, NewComponent.NickName.Length - 5);
       UpgradeInputs(NewComponent);
       UpgradeOutputs(NewComponent);
-      return new Types.Components.Component_SelreToAttributes();
+      return NewComponent;
     }
 
     /// <summary>

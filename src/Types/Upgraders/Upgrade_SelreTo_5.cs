@@ -129,7 +129,7 @@ namespace SelreTo.Types.Upgraders
             // Setup ports
             inputMapNewToOld = new Dictionary<string, string>()
             {
-                { "Attributes", "Referenced Geometry or Selreto Attributes" },
+                { "Attributes", "Referenced Geometry or selreTo Attributes" },
                 { "Keys", "User Keys" },
                 { "Values", "User Values" },
                 { "Object Colour", "Color" }
@@ -167,7 +167,7 @@ namespace SelreTo.Types.Upgraders
             // Setup ports
             inputMapNewToOld = new Dictionary<string, string>()
             {
-                { "Full Path", "Layer Name" },
+                { "Full Path", "Name" },
                 { "Display Colour", "Color" },
                 { "Print Width", "Line Thickness" },
                 { "Print Colour", "Plot Color" },

@@ -76,7 +76,33 @@ namespace Grasshopper.Kernel.Attributes
         {
             int rows = System.Math.Max(1, System.Math.Max(Owner.Params.Input.Count, Owner.Params.Output.Count));
             Bounds = new RectangleF(Pivot.X - 50, Pivot.Y - rows * 12, 100, rows * 24);
+            LayoutParams(Owner.Params.Input, Bounds.Left);
+            LayoutParams(Owner.Params.Output, Bounds.Right - 20);
         }
+
+        /// <summary>
+        /// Each parameter gets a box 20 wide inside the component's edge, one row each.
+        /// </summary>
+        private void LayoutParams(System.Collections.Generic.List<IGH_Param> parameters, float left)
+        {
+            for (int i = 0; i < parameters.Count; i++)
+            {
+                var param = (GH_DocumentObject)parameters[i];
+                if (param.Attributes == null) param.Attributes = new GH_LinkedParamAttributes(parameters[i]);
+                param.Attributes.Bounds = new RectangleF(left, Bounds.Top + i * 24, 20, 24);
+                param.Attributes.Pivot = new PointF(left + 10, Bounds.Top + i * 24 + 12);
+            }
+        }
+    }
+
+    /// <summary>
+    /// A component parameter's box, laid out by its component.
+    /// </summary>
+    public class GH_LinkedParamAttributes : GH_Attributes<IGH_Param>
+    {
+        public GH_LinkedParamAttributes(IGH_Param owner) : base(owner) { }
+
+        protected override void Layout() { }
     }
 
     /// <summary>

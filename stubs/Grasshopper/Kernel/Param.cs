@@ -197,8 +197,12 @@ namespace Grasshopper.Kernel
             else CollectVolatileData_Custom();
         }
 
+        /// <summary>
+        /// Replaces the volatile data with the data of every source, in their order.
+        /// </summary>
         protected virtual void CollectVolatileData_FromSources()
         {
+            m_data.Clear();
             foreach (var source in _sources)
             {
                 var data = source.VolatileData;
