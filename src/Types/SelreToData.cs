@@ -60,6 +60,7 @@ namespace SelreTo.Types
 
         public SelreToData(RhinoObject rhinoObject, RhinoDoc rhinoDoc)
         {
+            sourceFilePath = rhinoDoc.Path ?? rhinoDoc.TemplateFileUsed;
             var selreToModel = GlobalModelReference.GetOrLoadSelreToModel(rhinoDoc);
             Attributes = rhinoObject.Attributes.Duplicate();
             // The as cast yields null when the match is not an SelreToLayer; GetFullPath and

@@ -147,15 +147,16 @@ namespace SelreTo.Utilities {
         /// <summary>
         /// Replacement for save to destination path to avoid issues of repeated saved to a directory on the network.
         /// </summary>
-        public static bool NetworkSave(RhinoDoc rhinoDoc, string destinationPath, int version = 7) {
+        public static bool NetworkSave(RhinoDoc rhinoDoc, string destinationPath, int version = 7, Rhino.FileIO.FileWriteOptions options = null) {
             // Attempt to save to a local directory first then copy to network
             var tempDir = Path.GetTempPath(); //  C:\Users\username\AppData\Local\Temp
             var fileName = Path.GetFileName(destinationPath);
             // The temporary copy takes the destination's file name, so "\\server\share\a.3dm" is
             // first written to "%TEMP%\a.3dm".
             tempDir = Path.Combine(tempDir, fileName);
-            // A version of 0 or below falls back to the version the document was read with.
-            var successSave = rhinoDoc.SaveAs(tempDir, version > 0 ? version : rhinoDoc.ReadFileVersion());
+            // A version of 0 or below falls back to the version the document was read with. Write
+            // options, when given, are used as they are, their version included.
+            var successSave = options != null ? rhinoDoc.Write3dmFile(tempDir, options) : rhinoDoc.SaveAs(tempDir, version > 0 ? version : rhinoDoc.ReadFileVersion());
             // The copy overwrites any existing destination, and the local temporary file is
             // removed right after.
             File.Copy(tempDir, destinationPath, true);

@@ -300,6 +300,14 @@ namespace Rhino
             {
                 case "export":
                     if (words.Count < 2) return false;
+                    // "S" names the export scheme; Enter at its prompt keeps the last used one. The
+                    // stand-in knows the scheme "Default" only.
+                    int scheme = words.FindIndex(2, w => w.Equals("S", StringComparison.OrdinalIgnoreCase)) + 1;
+                    if (scheme > 0 && scheme < words.Count && words[scheme] != "Enter" && words[scheme] != "Default")
+                    {
+                        WriteLine($"Unknown export scheme \"{words[scheme]}\"");
+                        return false;
+                    }
                     ModelSerializer.Write(doc, words[1], new FileWriteOptions { WriteSelectedObjectsOnly = true });
                     return true;
                 case "isolate":

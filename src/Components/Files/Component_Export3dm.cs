@@ -123,9 +123,7 @@ namespace SelreTo.Components.Files
                 options.FileVersion = smartFileVersion;
                 if (booleanToggles[1].State)
                 {
-                    // With Network Save on, only the version goes to the helper, so the write
-                    // options holding the plane transform and preview image are not passed.
-                    outputMessage = Utilities.Files.NetworkSave(fileToCreate, topPath, smartFileVersion);
+                    outputMessage = Utilities.Files.NetworkSave(fileToCreate, topPath, smartFileVersion, options);
                 }
                 else
                 {

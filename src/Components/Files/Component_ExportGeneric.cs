@@ -87,9 +87,9 @@ namespace SelreTo.Components.Files
 
             if (!DA.GetData("File Extension", ref theExtension)) return;
 
-            // Stays "enter " when no scheme is given, and still ends up quoted in the command line
-            // below.
-            string scheme = "enter ";
+            // Stays null when no scheme is given; Enter at the scheme prompt below then keeps the
+            // last used scheme.
+            string scheme = null;
            DA.GetData("Export Scheme", ref scheme);
 
             var topguids = new List<Guid>();
@@ -154,8 +154,7 @@ namespace SelreTo.Components.Files
             // created folder and the file path both use this trailing separator.
             completeFilePath += "\\";
 
-            // filePathName is never used. The path below adds the extension to the raw name, so
-            // "a.dwg" with ".dwg" becomes "a.dwg.dwg".
+            // The name loses its own extension, so "a.dwg" with ".dwg" gives "a.dwg".
             string filePathName = Path.ChangeExtension(filePathName2, null);
             contents.Add("name is: " + filePathName2);
 
@@ -164,7 +163,7 @@ namespace SelreTo.Components.Files
             theExtension = theExtension.Replace(".", "");
             theExtension = "." + theExtension;
 
-            string filePath = completeFilePath + filePathName2 + theExtension;
+            string filePath = completeFilePath + filePathName + theExtension;
 
 
             if (!string.IsNullOrEmpty(completeFilePath))
@@ -191,7 +190,7 @@ namespace SelreTo.Components.Files
             doc.Objects.UnselectAll();
 
             //Refine the export string
-            string theScheme = "\"" + (scheme ?? "").Replace(quote, "") + "\"";
+            string theScheme = scheme == null ? "Enter" : "\"" + scheme.Replace(quote, "") + "\"";
 
             string filePath_native = "\"" + filePath.Replace(quote, "") + "\"";
 

@@ -54,9 +54,9 @@ namespace SelreTo.Components.Files
 
             var fileOutputs = new List<string>();
             // The mask filters twice. EnumerateFiles matches it against file names, and
-            // IsTextMatch then matches it again against the full path. With the Include Subfolders
-            // toggle (toggle 0) on, the whole tree is searched.
-            fileOutputs = Directory.EnumerateFiles(folder, searchMask, booleanToggles[0].State? SearchOption.AllDirectories:SearchOption.TopDirectoryOnly).Where(fp=>Utilities.Attributes.IsTextMatch(fp, searchMask, false)).ToList();
+            // IsTextMatch then matches it again against each file name. With the Include
+            // Subfolders toggle (toggle 0) on, the whole tree is searched.
+            fileOutputs = Directory.EnumerateFiles(folder, searchMask, booleanToggles[0].State? SearchOption.AllDirectories:SearchOption.TopDirectoryOnly).Where(fp=>Utilities.Attributes.IsTextMatch(Path.GetFileName(fp), searchMask, false)).ToList();
             DA.SetDataList(0, fileOutputs);
 
         }

@@ -118,12 +118,11 @@ namespace SelreTo.Components.Files
             if (!DA.GetData(0, ref filePath)) return;
 
             var objectsToAdd = new List<IGH_Goo>();
-            // GetDataList returns false when an optional list is empty. In that case this branch
-            // stops without writing anything.
-            if (!DA.GetDataList(1, objectsToAdd)) return;
+            // Either list may be empty: a branch can only add or only delete.
+            DA.GetDataList(1, objectsToAdd);
 
             var ObjectsToDelete = new List<IGH_Goo>();
-            if (!DA.GetDataList(2, ObjectsToDelete)) return;
+            DA.GetDataList(2, ObjectsToDelete);
 
 
             if (!File.Exists(filePath))

@@ -109,14 +109,14 @@ namespace SelreTo.Components.Files
             if (string.IsNullOrEmpty(relativePath)) return null;
 
             string basePath = GetDocumentBasePath();
-            if (string.IsNullOrEmpty(basePath))
+            if (string.IsNullOrEmpty(basePath) && !Path.IsPathRooted(relativePath))
             {
                 return null; // Can't resolve relative to no document
             }
 
             // Path.Combine returns relativePath unchanged when it is already rooted, so absolute
             // Root values pass through. GetFullPath collapses ".." segments.
-            return Path.GetFullPath(Path.Combine(basePath, relativePath));
+            return Path.GetFullPath(Path.Combine(basePath ?? "", relativePath));
         }
 
         /// <summary>

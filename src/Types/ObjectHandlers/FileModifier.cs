@@ -147,6 +147,8 @@ namespace SelreTo.Types.ObjectHandlers
         private bool Execute()
         {
             _targetDoc = RhinoDoc.CreateHeadless(_currentTargetFilePath);
+            // Maps made for another pair of documents are cleared before each pair.
+            ReInit();
 
             foreach (var efBake in _guidsToAdd.Select(g => RhinoDoc.ActiveDoc.Objects.FindId(g)))
             {
@@ -162,6 +164,7 @@ namespace SelreTo.Types.ObjectHandlers
                 }
 
                 var oModel = _modelDictionary[objOrigin];
+                ReInit();
                 foreach (var guid in _objectDictionary[objOrigin])
                 {
                     // The active document is tried first; when the id is found there, that object

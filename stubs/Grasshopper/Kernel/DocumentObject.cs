@@ -204,7 +204,10 @@ namespace Grasshopper.Kernel
 
         public abstract void CreateAttributes();
 
-        public GH_Document OnPingDocument() => m_document;
+        /// <summary>
+        /// The document of the object, or of the component that owns the parameter.
+        /// </summary>
+        public GH_Document OnPingDocument() => m_document ?? (this as GH_ActiveObject)?.TopLevelObject.m_document;
 
         public event GH_ObjectChangedEventHandler ObjectChanged;
 

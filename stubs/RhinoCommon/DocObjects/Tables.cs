@@ -171,6 +171,8 @@ namespace Rhino.DocObjects.Tables
             if (Items.Any(l => !l.IsDeleted && l.ParentLayerId == layer.ParentLayerId && l.Name == layer.Name)) return -1;
             var copy = new Layer { ParentLayerId = layer.ParentLayerId, IsReference = layer.IsReference };
             copy.CopyAttributesFrom(layer);
+            // A material of another document is not kept: this document holds no such material.
+            if (Document.Materials[copy.RenderMaterialIndex] == null) copy.RenderMaterialIndex = -1;
             if (layer.Id != Guid.Empty && FindId(layer.Id) == null) copy.Id = layer.Id;
             int index = Insert(copy);
             if (CurrentLayerIndex < 0) CurrentLayerIndex = index;
