@@ -164,9 +164,9 @@ wire k.A <- h.A
 print j
 print j2
 print k");
-            string json = "{\"Type\":\"Wall\",\"Level\":\"1\",\"BakeName(WallA)\":\"x\",\"SourceModel\":null,\"LayerFullPath\":\"Walls\"}";
-            Assert.Contains("j: AttributesToJSON (AttToJSON)\n  in Geometry (G)\n    {0} selreTo Attributes\n  out JSON (J)\n    {0} " + json + "\n", output);
-            Assert.Contains("j2: AttributesToJSON (AttToJSON)\n  in Geometry (G)\n    {0} selreTo Attributes\n  out JSON (J)\n    {0} " + json + "\n", output);
+            string json = "{\"Type\":\"Wall\",\"Level\":\"1\",\"BakeName(WallA)\":\"x\",\"SourceModel\":SOURCE,\"LayerFullPath\":\"Walls\"}";
+            Assert.Contains("j: AttributesToJSON (AttToJSON)\n  in Geometry (G)\n    {0} selreTo Attributes\n  out JSON (J)\n    {0} " + json.Replace("SOURCE", "\"" + Script.Model("attributes.3dm") + "\"") + "\n", output);
+            Assert.Contains("j2: AttributesToJSON (AttToJSON)\n  in Geometry (G)\n    {0} selreTo Attributes\n  out JSON (J)\n    {0} " + json.Replace("SOURCE", "null") + "\n", output);
             Assert.Contains("  out Keys (K)\n    {0} Zone | Size\n  out Values (V)\n    {0} North | 3\n", output);
         }
 
