@@ -104,12 +104,16 @@ namespace Rhino.FileIO
 
         private static int Map(Dictionary<int, int> map, int index) => map.TryGetValue(index, out int mapped) ? mapped : index < 0 ? index : -1;
 
+        public int MapMaterial(int index) => Map(Materials, index);
+
+        public int MapLinetype(int index) => Map(Linetypes, index);
+
         public ObjectAttributes MapAttributes(ObjectAttributes attributes)
         {
             var copy = attributes.Duplicate();
             copy.LayerIndex = Map(Layers, attributes.LayerIndex);
-            copy.MaterialIndex = Map(Materials, attributes.MaterialIndex);
-            copy.LinetypeIndex = Map(Linetypes, attributes.LinetypeIndex);
+            copy.MaterialIndex = MapMaterial(attributes.MaterialIndex);
+            copy.LinetypeIndex = MapLinetype(attributes.LinetypeIndex);
             return copy;
         }
 
@@ -232,7 +236,6 @@ namespace Rhino.FileIO
         internal static IndexMap Merge(RhinoDoc source, RhinoDoc target, bool withObjects = true)
         {
             var map = new IndexMap();
-            foreach (var layer in source.Layers.Where(l => !l.IsDeleted)) MergeLayer(layer, source, target, map);
             foreach (var lt in source.Linetypes.Where(l => !l.IsDeleted))
             {
                 var existing = target.Linetypes.FindName(lt.Name);
@@ -244,6 +247,7 @@ namespace Rhino.FileIO
                 var existing = target.Materials.FirstOrDefault(t => !t.IsDeleted && t.Name == m.Name && t.RenderMaterialInstanceId == m.RenderMaterialInstanceId);
                 map.Materials[m.Index] = existing?.Index ?? target.Materials.Add(m);
             }
+            foreach (var layer in source.Layers.Where(l => !l.IsDeleted)) MergeLayer(layer, source, target, map);
             foreach (var s in source.DimStyles.Where(s => !s.IsDeleted))
             {
                 var existing = target.DimStyles.FindName(s.Name);
@@ -279,6 +283,8 @@ namespace Rhino.FileIO
                 var parent = source.Layers.FindId(layer.ParentLayerId);
                 var copy = new Layer { IsReference = layer.IsReference };
                 copy.CopyAttributesFrom(layer);
+                copy.RenderMaterialIndex = map.MapMaterial(layer.RenderMaterialIndex);
+                copy.LinetypeIndex = map.MapLinetype(layer.LinetypeIndex);
                 if (parent != null) copy.ParentLayerId = target.Layers.FindIndex(MergeLayer(parent, source, target, map)).Id;
                 index = target.Layers.Add(copy);
             }
