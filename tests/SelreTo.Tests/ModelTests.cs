@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.IO;
 using Rhino;
+using Rhino.Geometry;
 using Xunit;
 
 namespace SelreTo.Tests
@@ -37,6 +38,21 @@ namespace SelreTo.Tests
             RhinoDoc.ActiveDoc.Layers.Add("Roof", Color.Gray);
             host.Run("set p Roof\nprint p");
             Assert.EndsWith("    {0} Layer: Roof\n", output.ToString());
+        }
+
+        [Fact]
+        public void BlockDefinitionsAddedDuringACommandReachTheModelCacheAtIdle()
+        {
+            var host = Script.Open(Script.Model("bake.3dm"), out var output);
+            host.Run("add i Insert Block\nset i.N Bush");
+            var doc = RhinoDoc.ActiveDoc;
+            doc.IsCommandRunning = true;
+            doc.InstanceDefinitions.Add("Bush", "", Point3d.Origin, new GeometryBase[] { new Rhino.Geometry.Point(new Point3d(0, 0, 1)) });
+            doc.IsCommandRunning = false;
+            host.Run("set i.N Bush\nprint i");
+            Assert.EndsWith("  error: Block 'Bush' could not be found.\n", output.ToString());
+            host.Run("set i.N Bush\nprint i");
+            Assert.EndsWith("  out Block (B)\n    {0} Block: Bush\n", output.ToString());
         }
     }
 }
