@@ -54,9 +54,7 @@ namespace Rhino.Commands
     public enum Result
     {
         Success,
-        Cancel,
-        Nothing,
-        Failure
+        Cancel
     }
 }
 

@@ -99,8 +99,6 @@ namespace Rhino
         /// </summary>
         public string Path { get; internal set; }
 
-        public string Name => Path == null ? null : System.IO.Path.GetFileName(Path);
-
         public string TemplateFileUsed { get; internal set; }
 
         public DateTime DateLastEdited { get; internal set; } = DateTime.UtcNow;
@@ -277,14 +275,10 @@ namespace Rhino
 
         public static void WriteLine(string message) => CommandLineOut.WriteLine(message);
 
-        public static void WriteLine(string format, params object[] args) => CommandLineOut.WriteLine(format, args);
-
         /// <summary>
         /// Raised by the host when the application is idle, after each solution.
         /// </summary>
         public static void RaiseIdle() => Idle?.Invoke(null, EventArgs.Empty);
-
-        public static void RaiseClosing() => Closing?.Invoke(null, EventArgs.Empty);
 
         /// <summary>
         /// Runs the command strings that selreTo sends: "_-Export path ..." writes the selected

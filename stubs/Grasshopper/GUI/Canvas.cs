@@ -12,17 +12,14 @@ namespace Grasshopper.GUI.Canvas
     public enum GH_CanvasChannel
     {
         Groups,
-        Wires,
-        Objects,
-        Overlay
+        Wires
     }
 
     public enum GH_ObjectResponse
     {
         Ignore,
         Capture,
-        Release,
-        Handled
+        Release
     }
 
     public enum GH_Palette
@@ -30,7 +27,6 @@ namespace Grasshopper.GUI.Canvas
         Normal,
         Black,
         Grey,
-        White,
         Transparent
     }
 
@@ -52,8 +48,6 @@ namespace Grasshopper.GUI.Canvas
         public GH_Document Document { get; set; }
 
         public void Refresh() { }
-
-        public void Redraw() { }
     }
 
     /// <summary>

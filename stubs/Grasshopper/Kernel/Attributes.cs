@@ -9,8 +9,6 @@ namespace Grasshopper.Kernel
 {
     public interface IGH_Attributes
     {
-        IGH_DocumentObject DocObject { get; }
-        IGH_Attributes GetTopLevel { get; }
         RectangleF Bounds { get; set; }
         PointF Pivot { get; set; }
         bool Selected { get; set; }
@@ -36,10 +34,6 @@ namespace Grasshopper.Kernel.Attributes
         }
 
         public T Owner { get; }
-
-        public IGH_DocumentObject DocObject => Owner;
-
-        public IGH_Attributes GetTopLevel => this;
 
         public RectangleF Bounds { get; set; }
 

@@ -4,7 +4,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Linq;
 using Grasshopper.Kernel.Attributes;
 using Grasshopper.Kernel.Data;
@@ -29,9 +28,7 @@ namespace Grasshopper.Kernel
     public interface IGH_VariableParameterComponent
     {
         bool CanInsertParameter(GH_ParameterSide side, int index);
-        bool CanRemoveParameter(GH_ParameterSide side, int index);
         IGH_Param CreateParameter(GH_ParameterSide side, int index);
-        bool DestroyParameter(GH_ParameterSide side, int index);
         void VariableParameterMaintenance();
     }
 
@@ -47,9 +44,7 @@ namespace Grasshopper.Kernel
         bool GetDataList<T>(string name, List<T> list);
         bool GetDataTree<T>(int index, out GH_Structure<T> tree) where T : IGH_Goo;
         bool SetData(int index, object data);
-        bool SetData(string name, object data);
         bool SetDataList(int index, IEnumerable data);
-        bool SetDataList(string name, IEnumerable data);
         bool SetDataTree(int index, IGH_DataTree tree);
         bool SetDataTree(int index, IGH_Structure tree);
     }
@@ -126,8 +121,6 @@ namespace Grasshopper.Kernel
             _owner.OnObjectChanged(GH_ObjectEventType.Layout);
         }
 
-        public IEnumerator<IGH_Param> GetEnumerator() => Input.Concat(Output).GetEnumerator();
-
         /// <summary>
         /// The first nickname made of one of the characters that no parameter uses yet.
         /// </summary>
@@ -186,16 +179,10 @@ namespace Grasshopper.Kernel
         private TValue Get<TValue>(string name, TValue defaultValue) => _values.TryGetValue(name, out var v) && v is TValue t ? t : defaultValue;
 
         public bool GetValue(string name, bool defaultValue) => Get(name, defaultValue);
-        public int GetValue(string name, int defaultValue) => Get(name, defaultValue);
-        public double GetValue(string name, double defaultValue) => Get(name, defaultValue);
         public string GetValue(string name, string defaultValue) => Get(name, defaultValue);
-        public Color GetValue(string name, Color defaultValue) => Get(name, defaultValue);
 
         public void SetValue(string name, bool value) => _values[name] = value;
-        public void SetValue(string name, int value) => _values[name] = value;
-        public void SetValue(string name, double value) => _values[name] = value;
         public void SetValue(string name, string value) => _values[name] = value;
-        public void SetValue(string name, Color value) => _values[name] = value;
         #endregion
 
         internal override IEnumerable<GH_ActiveObject> Downstream()
@@ -309,12 +296,6 @@ namespace Grasshopper.Kernel
             return i >= 0 ? i : Inputs.FindIndex(p => p.NickName == name);
         }
 
-        private int OutputIndexOf(string name)
-        {
-            int i = _component.Params.Output.FindIndex(p => p.Name == name);
-            return i >= 0 ? i : _component.Params.Output.FindIndex(p => p.NickName == name);
-        }
-
         /// <summary>
         /// The goo itself when T can hold it, else what the goo casts to.
         /// </summary>
@@ -414,8 +395,6 @@ namespace Grasshopper.Kernel
             return true;
         }
 
-        public bool SetData(string name, object data) => SetData(OutputIndexOf(name), data);
-
         /// <summary>
         /// A list set while a branch is iterated item by item gets a branch of its own.
         /// </summary>
@@ -426,8 +405,6 @@ namespace Grasshopper.Kernel
             _component.Params.Output[index].AddVolatileDataList(path, data ?? new object[0]);
             return true;
         }
-
-        public bool SetDataList(string name, IEnumerable data) => SetDataList(OutputIndexOf(name), data);
 
         public bool SetDataTree(int index, IGH_DataTree tree)
         {

@@ -11,7 +11,6 @@ namespace Grasshopper.Kernel
     public enum GH_Conversion
     {
         Primary,
-        Secondary,
         Both
     }
 

@@ -29,8 +29,6 @@ namespace Grasshopper.Kernel.Data
 
         public int Length => _indices.Length;
 
-        public int this[int index] => _indices[index];
-
         public GH_Path AppendElement(int element) => new GH_Path(_indices.Concat(new[] { element }).ToArray());
 
         public GH_Path PrependElement(int element) => new GH_Path(new[] { element }.Concat(_indices).ToArray());
@@ -107,9 +105,7 @@ namespace Grasshopper.Kernel.Data
         IList get_Branch(int index);
         IList get_Branch(GH_Path path);
         GH_Path get_Path(int index);
-        bool PathExists(GH_Path path);
         IEnumerable<IGH_Goo> AllData(bool skipNulls);
-        void Clear();
         void Flatten(GH_Path path);
     }
 
@@ -157,17 +153,9 @@ namespace Grasshopper.Kernel.Data
 
         IList IGH_Structure.get_Branch(GH_Path path) => get_Branch(path);
 
-        public List<T> get_DataList(int index) => get_Branch(index);
-
         public List<T> get_DataList(GH_Path path) => get_Branch(path);
 
         public GH_Path get_Path(int index) => _branches.Keys[index];
-
-        public T get_DataItem(GH_Path path, int index)
-        {
-            var b = get_Branch(path);
-            return b == null || index < 0 || index >= b.Count ? default(T) : b[index];
-        }
 
         public bool PathExists(GH_Path path) => _branches.ContainsKey(path);
 
@@ -186,13 +174,7 @@ namespace Grasshopper.Kernel.Data
             return b;
         }
 
-        public List<T> EnsurePath(params int[] indices) => EnsurePath(new GH_Path(indices));
-
-        public void Append(T data) => Append(data, new GH_Path(0));
-
         public void Append(T data, GH_Path path) => EnsurePath(path).Add(data);
-
-        public void AppendRange(IEnumerable<T> data) => AppendRange(data, new GH_Path(0));
 
         public void AppendRange(IEnumerable<T> data, GH_Path path) => EnsurePath(path).AddRange(data);
 
@@ -212,8 +194,6 @@ namespace Grasshopper.Kernel.Data
         public void Clear() => _branches.Clear();
 
         public GH_Structure<T> ShallowDuplicate() => new GH_Structure<T>(this, true);
-
-        public GH_Structure<T> Duplicate() => new GH_Structure<T>(this, false);
 
         public void MergeStructure(GH_Structure<T> other)
         {
@@ -281,13 +261,7 @@ namespace Grasshopper
 
         public IList<GH_Path> Paths => _branches.Keys;
 
-        public int BranchCount => _branches.Count;
-
-        public int DataCount => _branches.Values.Sum(b => b.Count);
-
         public List<T> Branch(GH_Path path) => _branches.TryGetValue(path, out var b) ? b : null;
-
-        public List<T> Branch(params int[] path) => Branch(new GH_Path(path));
 
         IList IGH_DataTree.get_Branch(GH_Path path) => Branch(path);
 
@@ -304,9 +278,5 @@ namespace Grasshopper
         }
 
         public void Add(T data, GH_Path path) => EnsurePath(path).Add(data);
-
-        public void AddRange(IEnumerable<T> data, GH_Path path) => EnsurePath(path).AddRange(data);
-
-        public List<T> AllData() => _branches.Values.SelectMany(b => b).ToList();
     }
 }

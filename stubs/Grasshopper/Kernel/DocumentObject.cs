@@ -32,7 +32,6 @@ namespace Grasshopper.Kernel
         Custom,
         NickName,
         Sources,
-        Icon,
         Layout
     }
 
@@ -41,8 +40,7 @@ namespace Grasshopper.Kernel
         Blank,
         Collecting,
         Computing,
-        Computed,
-        Failed
+        Computed
     }
 
     public class GH_ObjectChangedEventArgs : EventArgs
@@ -111,7 +109,6 @@ namespace Grasshopper.Kernel
     {
         Guid ComponentGuid { get; }
         GH_Exposure Exposure { get; }
-        Bitmap Icon_24x24 { get; }
         IGH_Attributes Attributes { get; }
         void CreateAttributes();
         GH_Document OnPingDocument();
@@ -119,9 +116,7 @@ namespace Grasshopper.Kernel
         void AddedToDocument(GH_Document document);
         void RemovedFromDocument(GH_Document document);
         void ExpireSolution(bool recompute);
-        void ExpirePreview(bool redraw);
         event GH_ObjectChangedEventHandler ObjectChanged;
-        event GH_SolutionExpiredEventHandler SolutionExpired;
     }
 
     /// <summary>
@@ -129,7 +124,6 @@ namespace Grasshopper.Kernel
     /// </summary>
     public interface IGH_InstanceGuidDependent
     {
-        void InstanceGuidsChanged(SortedDictionary<Guid, Guid> map);
     }
 
     /// <summary>
@@ -139,13 +133,9 @@ namespace Grasshopper.Kernel
     {
         bool Locked { get; set; }
         GH_SolutionPhase Phase { get; set; }
-        GH_RuntimeMessageLevel RuntimeMessageLevel { get; }
         IList<string> RuntimeMessages(GH_RuntimeMessageLevel level);
-        void AddRuntimeMessage(GH_RuntimeMessageLevel level, string text);
-        void ClearRuntimeMessages();
         void ClearData();
         void CollectData();
-        void ComputeData();
     }
 
     public abstract class GH_DocumentObject : IGH_DocumentObject
@@ -194,8 +184,6 @@ namespace Grasshopper.Kernel
 
         protected virtual Bitmap Icon => null;
 
-        public Bitmap Icon_24x24 => Icon;
-
         public IGH_Attributes Attributes
         {
             get { return m_attributes; }
@@ -233,10 +221,6 @@ namespace Grasshopper.Kernel
             if (recompute) m_document?.NewSolution(false);
         }
 
-        public virtual void ExpirePreview(bool redraw) { }
-
-        public void OnDisplayExpired(bool redraw) { }
-
         /// <summary>
         /// Fills a context menu: the object's own items only.
         /// </summary>
@@ -253,27 +237,14 @@ namespace Grasshopper.Kernel
             m_document?.UndoUtil.RecordEvent(new Undo.GH_UndoRecord(name));
         }
 
-        public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text)
-            => Menu_AppendItem(menu, text, null, true, false);
-
         public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click)
             => Menu_AppendItem(menu, text, click, true, false);
-
-        public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click, bool enabled)
-            => Menu_AppendItem(menu, text, click, enabled, false);
 
         public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click, bool enabled, bool @checked)
         {
             var item = new ToolStripMenuItem(text) { Enabled = enabled, Checked = @checked };
             if (click != null) item.Click += click;
             menu.Items.Add(item);
-            return item;
-        }
-
-        public static ToolStripMenuItem Menu_AppendItem(ToolStrip menu, string text, EventHandler click, Image icon, bool enabled, bool @checked)
-        {
-            var item = Menu_AppendItem(menu, text, click, enabled, @checked);
-            item.Image = icon;
             return item;
         }
 
@@ -313,9 +284,6 @@ namespace Grasshopper.Kernel
         }
 
         public GH_SolutionPhase Phase { get; set; } = GH_SolutionPhase.Blank;
-
-        public GH_RuntimeMessageLevel RuntimeMessageLevel
-            => _messages.Count == 0 ? GH_RuntimeMessageLevel.Blank : _messages.Max(m => m.Key);
 
         public IList<string> RuntimeMessages(GH_RuntimeMessageLevel level)
             => _messages.Where(m => m.Key == level).Select(m => m.Value).ToList();

@@ -11,8 +11,7 @@ namespace Grasshopper.Kernel
 {
     public enum GH_LoadingInstruction
     {
-        Proceed,
-        Abort
+        Proceed
     }
 
     /// <summary>
@@ -103,8 +102,6 @@ namespace Grasshopper.Kernel
     public interface IGH_UpgradeObject
     {
         Guid UpgradeFrom { get; }
-        Guid UpgradeTo { get; }
-        DateTime Version { get; }
         IGH_DocumentObject Upgrade(IGH_DocumentObject target, GH_Document document);
     }
 }

@@ -28,8 +28,7 @@ namespace Grasshopper.Kernel
     public enum GH_GetterResult
     {
         success,
-        cancel,
-        accept
+        cancel
     }
 
     public interface IGH_Param : IGH_ActiveObject
@@ -38,7 +37,6 @@ namespace Grasshopper.Kernel
         bool Optional { get; set; }
         GH_ParamKind Kind { get; }
         string TypeName { get; }
-        Type Type { get; }
         IList<IGH_Param> Sources { get; }
         IList<IGH_Param> Recipients { get; }
         int SourceCount { get; }
@@ -85,12 +83,6 @@ namespace Grasshopper.Kernel
             _access = access;
         }
 
-        protected GH_Param(string name, string nickname, string description, string category, string subCategory, GH_ParamAccess access)
-            : base(name, nickname, description, category, subCategory)
-        {
-            _access = access;
-        }
-
         public GH_ParamAccess Access
         {
             get { return _access; }
@@ -109,8 +101,6 @@ namespace Grasshopper.Kernel
         }
 
         public virtual string TypeName => typeof(T).Name;
-
-        public Type Type => typeof(T);
 
         /// <summary>
         /// Set on floating parameters to hide their preview.
@@ -295,14 +285,6 @@ namespace Grasshopper.Kernel
         protected GH_PersistentParam(IGH_InstanceDescription tag) : base(tag) { }
 
         protected GH_PersistentParam(IGH_InstanceDescription tag, bool bIsListParam) : base(tag, bIsListParam ? GH_ParamAccess.list : GH_ParamAccess.item) { }
-
-        protected GH_PersistentParam(string name, string nickname, string description, string category, string subCategory)
-            : base(name, nickname, description, category, subCategory, GH_ParamAccess.item)
-        { }
-
-        public GH_Structure<T> PersistentData => _persistent;
-
-        public int PersistentDataCount => _persistent.DataCount;
 
         public void SetPersistentData(params object[] values)
         {

@@ -23,8 +23,6 @@ namespace Grasshopper.Kernel
 
             public IGH_Param this[int index] => _owner.Params.Input[index];
 
-            public int ParamCount => _owner.Params.Input.Count;
-
             public int AddParameter(IGH_Param param, string name, string nickname, string description, GH_ParamAccess access)
             {
                 param.Name = name;
@@ -62,9 +60,6 @@ namespace Grasshopper.Kernel
 
             public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int @default)
                 => Add(new Param_Integer(), name, nickname, description, access, new object[] { @default });
-
-            public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access)
-                => AddParameter(new Param_Number(), name, nickname, description, access);
 
             public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, double @default)
                 => Add(new Param_Number(), name, nickname, description, access, new object[] { @default });
@@ -107,10 +102,6 @@ namespace Grasshopper.Kernel
                 _owner = owner;
             }
 
-            public IGH_Param this[int index] => _owner.Params.Output[index];
-
-            public int ParamCount => _owner.Params.Output.Count;
-
             public int AddParameter(IGH_Param param, string name, string nickname, string description, GH_ParamAccess access)
             {
                 param.Name = name;
@@ -135,14 +126,8 @@ namespace Grasshopper.Kernel
             public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access)
                 => AddParameter(new Param_Boolean(), name, nickname, description, access);
 
-            public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access)
-                => AddParameter(new Param_Integer(), name, nickname, description, access);
-
             public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access)
                 => AddParameter(new Param_Number(), name, nickname, description, access);
-
-            public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access)
-                => AddParameter(new Param_Colour(), name, nickname, description, access);
 
             public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access)
                 => AddParameter(new Param_Point(), name, nickname, description, access);

@@ -64,12 +64,6 @@ namespace Grasshopper.Kernel.Special
             }
         }
 
-        public void SelectItem(int index)
-        {
-            for (int i = 0; i < ListItems.Count; i++) ListItems[i].Selected = i == index;
-            ExpireSolution(true);
-        }
-
         protected override void CollectVolatileData_Custom()
         {
             m_data.AppendRange(SelectedItems.Select(i => i.Value), new GH_Path(0));

@@ -80,8 +80,6 @@ namespace Rhino.DocObjects.Tables
 
         public InstanceDefinition Find(string instanceDefinitionName) => FindName(instanceDefinitionName);
 
-        public InstanceDefinition Find(string instanceDefinitionName, bool ignoreDeletedInstanceDefinitions) => FindName(instanceDefinitionName);
-
         /// <summary>
         /// A new definition of the geometry, moved so that basePoint becomes its origin; a name that
         /// the table has gives -1.
@@ -185,15 +183,6 @@ namespace Rhino.DocObjects.Tables
                 string name = $"{root} {i:00}";
                 if (FindName(name) == null) return name;
             }
-        }
-
-        public bool Delete(int idefIndex, bool deleteReferences, bool quiet)
-        {
-            var definition = FindIndex(idefIndex);
-            if (definition == null) return false;
-            definition.IsDeleted = true;
-            Document.RaiseInstanceDefinitionEvent(InstanceDefinitionTableEventType.Deleted, definition, null);
-            return true;
         }
     }
 }

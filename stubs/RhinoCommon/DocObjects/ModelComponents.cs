@@ -171,15 +171,11 @@ namespace Rhino.DocObjects
     public class Linetype : ModelComponent
     {
         public override ModelComponentType ComponentType => ModelComponentType.LinePattern;
-
-        public double PatternLength { get; set; }
     }
 
     public class HatchPattern : ModelComponent
     {
         public override ModelComponentType ComponentType => ModelComponentType.HatchPattern;
-
-        public string Description { get; set; } = string.Empty;
 
         public HatchPattern Duplicate() => (HatchPattern)FileIO.ModelSerializer.Clone(this);
 

@@ -151,11 +151,7 @@ namespace Rhino.DocObjects
             return result;
         }
 
-        public int UserStringCount => _userStrings.Count;
-
         public bool DeleteUserString(string key) => key != null && _userStrings.Remove(key);
-
-        public void DeleteAllUserStrings() => _userStrings.Clear();
 
         /// <summary>
         /// The colour the object shows: its own, its layer's or its material's.

@@ -25,8 +25,6 @@ namespace Rhino.DocObjects.Tables
         /// </summary>
         internal IEnumerable<RhinoObject> All => _records.Where(r => !r.IsDeleted).Select(View).ToList();
 
-        public int Count => Live.Count();
-
         private RhinoObject View(ObjectRecord record) => RhinoObject.View(Document, record);
 
         private IEnumerable<RhinoObject> Live => _records.Where(r => !r.IsDeleted && !r.DefinitionGeometry).Select(View).ToList();
@@ -50,12 +48,6 @@ namespace Rhino.DocObjects.Tables
         }
 
         public Guid Add(GeometryBase geometry, ObjectAttributes attributes) => AddObject(geometry, attributes, false, true)?.Id ?? Guid.Empty;
-
-        public Guid Add(GeometryBase geometry) => Add(geometry, null);
-
-        public Guid AddPoint(Point3d point, ObjectAttributes attributes) => Add(new Point(point), attributes);
-
-        public Guid AddCurve(Curve curve, ObjectAttributes attributes) => Add(curve, attributes);
 
         public Guid AddText(TextEntity text, ObjectAttributes attributes) => Add(text, attributes);
 
@@ -112,11 +104,7 @@ namespace Rhino.DocObjects.Tables
             }).ToList();
         }
 
-        public IEnumerable<RhinoObject> GetObjectList(ObjectType typeFilter) => GetObjectList(new ObjectEnumeratorSettings { ObjectTypeFilter = typeFilter });
-
         public IEnumerable<RhinoObject> GetSelectedObjects(bool includeLights, bool includeGrips) => Live.Where(o => o.IsSelected(false) > 0).ToList();
-
-        public IEnumerable<T> GetObjectsByType<T>() where T : RhinoObject => Live.OfType<T>().ToList();
 
         public IEnumerable<T> GetObjectsByType<T>(ObjectEnumeratorSettings settings) where T : RhinoObject => GetObjectList(settings).OfType<T>().ToList();
 
@@ -134,8 +122,6 @@ namespace Rhino.DocObjects.Tables
             RhinoDoc.RaiseModifyAttributes(obj, old, att);
             return true;
         }
-
-        public bool ModifyAttributes(Guid id, ObjectAttributes newAttributes, bool quiet) => ModifyAttributes(FindId(id), newAttributes, quiet);
 
         public bool Delete(RhinoObject obj, bool quiet)
         {
@@ -159,8 +145,6 @@ namespace Rhino.DocObjects.Tables
 
         public int Select(IEnumerable<Guid> ids) => ids.Count(id => FindId(id)?.Select(true) == 1);
 
-        public bool Select(Guid id) => FindId(id)?.Select(true) == 1;
-
         public int UnselectAll()
         {
             int count = _records.Count(r => r.Selected);
@@ -182,8 +166,6 @@ namespace Rhino.DocObjects.Tables
         public bool Hide(Guid id, bool ignoreLayerMode) => SetMode(id, ObjectMode.Hidden);
 
         public bool Show(Guid id, bool ignoreLayerMode) => FindId(id)?.IsHidden == true && SetMode(id, ObjectMode.Normal);
-
-        public bool Lock(Guid id, bool ignoreLayerMode) => SetMode(id, ObjectMode.Locked);
 
         public bool Unlock(Guid id, bool ignoreLayerMode) => FindId(id)?.IsLocked == true && SetMode(id, ObjectMode.Normal);
 

@@ -156,8 +156,6 @@ namespace Rhino.DocObjects
         public Guid ObjectId { get; }
 
         public RhinoObject Object() => _document?.Objects.FindId(ObjectId);
-
-        public GeometryBase Geometry() => Object()?.Geometry;
     }
 
     /// <summary>
@@ -174,7 +172,6 @@ namespace Rhino.DocObjects
         public bool VisibleFilter { get; set; }
         public bool IncludeLights { get; set; }
         public bool IncludeGrips { get; set; }
-        public bool DeletedObjects { get; set; }
         public ObjectType ObjectTypeFilter { get; set; } = ObjectType.AnyObject;
     }
 
@@ -186,8 +183,6 @@ namespace Rhino.DocObjects
         }
 
         public RhinoObject TheObject { get; }
-
-        public Guid ObjectId => TheObject.Id;
     }
 
     public class RhinoModifyObjectAttributesEventArgs : EventArgs
@@ -200,8 +195,6 @@ namespace Rhino.DocObjects
         }
 
         public RhinoObject RhinoObject { get; }
-
-        public RhinoDoc Document => RhinoObject.Document;
 
         public ObjectAttributes OldAttributes { get; }
 

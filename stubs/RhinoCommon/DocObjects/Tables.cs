@@ -16,9 +16,7 @@ namespace Rhino.DocObjects.Tables
         Added,
         Deleted,
         Undeleted,
-        Modified,
-        Sorted,
-        Current
+        Modified
     }
 
     public enum DimStyleTableEventType
@@ -26,9 +24,7 @@ namespace Rhino.DocObjects.Tables
         Added,
         Deleted,
         Undeleted,
-        Modified,
-        Sorted,
-        Current
+        Modified
     }
 
     public enum InstanceDefinitionTableEventType
@@ -42,12 +38,7 @@ namespace Rhino.DocObjects.Tables
 
     public enum MaterialTableEventType
     {
-        Added,
-        Deleted,
-        Undeleted,
-        Modified,
-        Sorted,
-        Current
+        Added
     }
 
     public class LayerTableEventArgs : EventArgs
@@ -160,8 +151,6 @@ namespace Rhino.DocObjects.Tables
 
         public int CurrentLayerIndex { get; set; } = -1;
 
-        public Layer CurrentLayer => FindIndex(CurrentLayerIndex);
-
         /// <summary>
         /// Adds a copy of the layer; its name must be new among its siblings.
         /// </summary>
@@ -205,15 +194,6 @@ namespace Rhino.DocObjects.Tables
             Document.RaiseLayerEvent(LayerTableEventType.Modified, layer, old);
             return true;
         }
-
-        public bool Delete(int layerIndex, bool quiet)
-        {
-            var layer = FindIndex(layerIndex);
-            if (layer == null || layerIndex == CurrentLayerIndex) return false;
-            layer.IsDeleted = true;
-            Document.RaiseLayerEvent(LayerTableEventType.Deleted, layer, null);
-            return true;
-        }
     }
 
     public class MaterialTable : ModelComponentTable<Material>
@@ -227,8 +207,6 @@ namespace Rhino.DocObjects.Tables
             Document.RaiseMaterialEvent(MaterialTableEventType.Added, index);
             return index;
         }
-
-        public int Add() => Add(new Material());
 
         /// <summary>
         /// The material that shows the render material, added when there is none yet; the render

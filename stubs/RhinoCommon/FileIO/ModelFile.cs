@@ -21,17 +21,7 @@ namespace Rhino.FileIO
 
         public bool WriteSelectedObjectsOnly { get; set; }
 
-        public bool WriteGeometryOnly { get; set; }
-
-        public bool IncludeHistory { get; set; }
-
-        public bool IncludeRenderMeshes { get; set; }
-
         public bool IncludePreviewImage { get; set; }
-
-        public bool WriteUserData { get; set; } = true;
-
-        public bool SuppressDialogBoxes { get; set; }
 
         /// <summary>
         /// Geometry is written relative to this plane when it is set.
@@ -41,9 +31,6 @@ namespace Rhino.FileIO
 
     public class SerializationOptions
     {
-        public int RhinoVersion { get; set; } = ModelSerializer.CurrentVersion;
-
-        public bool WriteUserData { get; set; } = true;
     }
 
     /// <summary>

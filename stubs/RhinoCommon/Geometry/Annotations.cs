@@ -39,8 +39,6 @@ namespace Rhino.DocObjects
 
         public string FaceName { get; set; }
 
-        public string QuartetName => FaceName;
-
         public override string ToString() => FaceName;
     }
 
@@ -438,20 +436,6 @@ namespace Rhino.Geometry
         internal override IEnumerable<Point3d> AnnotationPoints => new[] { World(ExtensionLine1End), World(ExtensionLine2End), World(DimensionLinePoint) };
 
         internal override void ApplyToPoints(Func<Point3d, Point3d> map) { }
-
-        /// <summary>
-        /// The extension line ends, the arrow points on the dimension line, and the text point.
-        /// </summary>
-        public bool Get3dPoints(out Point3d extensionLine1End, out Point3d extensionLine2End, out Point3d arrowhead1End, out Point3d arrowhead2End, out Point3d dimlinepoint, out Point3d textpoint)
-        {
-            extensionLine1End = World(ExtensionLine1End);
-            extensionLine2End = World(ExtensionLine2End);
-            arrowhead1End = World(new Point2d(ExtensionLine1End.X, DimensionLinePoint.Y));
-            arrowhead2End = World(new Point2d(ExtensionLine2End.X, DimensionLinePoint.Y));
-            dimlinepoint = World(DimensionLinePoint);
-            textpoint = World(new Point2d((ExtensionLine1End.X + ExtensionLine2End.X) / 2, DimensionLinePoint.Y));
-            return true;
-        }
     }
 
     /// <summary>

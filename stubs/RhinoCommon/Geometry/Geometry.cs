@@ -40,8 +40,6 @@ namespace Rhino.Geometry
             return true;
         }
 
-        public bool Translate(Vector3d motion) => Transform(Geometry.Transform.Translation(motion));
-
         public BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(DefiningPoints);
 
         public BoundingBox GetBoundingBox(Transform xform) => new BoundingBox(DefiningPoints.Select(p => xform * p));
@@ -145,8 +143,6 @@ namespace Rhino.Geometry
             Line = line;
         }
 
-        public LineCurve(Point3d from, Point3d to) : this(new Line(from, to)) { }
-
         public Line Line { get; set; }
 
         public override string KindName => "Line";
@@ -172,8 +168,6 @@ namespace Rhino.Geometry
         internal override IEnumerable<Point3d> DefiningPoints => Points;
 
         internal override void Apply(Func<Point3d, Point3d> map) => Points = Points.Select(map).ToList();
-
-        public Polyline ToPolyline() => new Polyline(Points);
     }
 
     /// <summary>

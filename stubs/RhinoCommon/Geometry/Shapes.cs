@@ -32,9 +32,6 @@ namespace Rhino.Geometry
 
         [JsonIgnore]
         public double Length => From.DistanceTo(To);
-
-        [JsonIgnore]
-        public Vector3d Direction => To - From;
     }
 
     /// <summary>
@@ -93,9 +90,6 @@ namespace Rhino.Geometry
         [JsonIgnore]
         public Point3d Center => Plane.Origin;
 
-        [JsonIgnore]
-        public bool IsValid => Radius > 0 && Angle > 0;
-
         public Point3d PointAt(double angle) => Plane.PointAt(Radius * Math.Cos(angle), Radius * Math.Sin(angle));
 
         [JsonIgnore]
@@ -106,9 +100,6 @@ namespace Rhino.Geometry
 
         [JsonIgnore]
         public Point3d EndPoint => PointAt(EndAngle);
-
-        [JsonIgnore]
-        public double Length => Radius * Angle;
     }
 
     public struct Circle
@@ -118,8 +109,6 @@ namespace Rhino.Geometry
             Plane = plane;
             Radius = radius;
         }
-
-        public Circle(Point3d center, double radius) : this(new Plane(center, Vector3d.XAxis, Vector3d.YAxis), radius) { }
 
         /// <summary>
         /// The circle through three points, on their plane, the first point on its x axis.
@@ -138,15 +127,7 @@ namespace Rhino.Geometry
 
         public Plane Plane { get; set; }
 
-        [JsonIgnore]
-        public Point3d Center => Plane.Origin;
-
         public double Radius { get; set; }
-
-        [JsonIgnore]
-        public double Diameter => 2 * Radius;
-
-        public Point3d PointAt(double angle) => Plane.PointAt(Radius * Math.Cos(angle), Radius * Math.Sin(angle));
     }
 
     public struct Box
@@ -195,19 +176,11 @@ namespace Rhino.Geometry
             Y = y;
         }
 
-        public Rectangle3d(Plane plane, double width, double height) : this(plane, new Interval(0, width), new Interval(0, height)) { }
-
         public Plane Plane { get; set; }
 
         public Interval X { get; set; }
 
         public Interval Y { get; set; }
-
-        [JsonIgnore]
-        public double Width => X.Length;
-
-        [JsonIgnore]
-        public double Height => Y.Length;
 
         public Polyline ToPolyline()
         {
@@ -218,8 +191,6 @@ namespace Rhino.Geometry
 
     public class Polyline : List<Point3d>
     {
-        public Polyline() { }
-
         public Polyline(IEnumerable<Point3d> points) : base(points) { }
 
         public PolylineCurve ToPolylineCurve() => new PolylineCurve(this);

@@ -28,15 +28,9 @@ namespace Rhino.Geometry
 
         public double DistanceTo(Point3d other) => (this - other).Length;
 
-        public void Transform(Transform xform) => this = xform * this;
-
         public static Point3d operator +(Point3d p, Vector3d v) => new Point3d(p.X + v.X, p.Y + v.Y, p.Z + v.Z);
 
-        public static Point3d operator -(Point3d p, Vector3d v) => new Point3d(p.X - v.X, p.Y - v.Y, p.Z - v.Z);
-
         public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-
-        public static Point3d operator *(Point3d p, double t) => new Point3d(p.X * t, p.Y * t, p.Z * t);
 
         public static Point3d operator /(Point3d p, double t) => new Point3d(p.X / t, p.Y / t, p.Z / t);
 
@@ -46,25 +40,11 @@ namespace Rhino.Geometry
 
         public static bool operator !=(Point3d a, Point3d b) => !(a == b);
 
-        public static implicit operator Point3d(Point3f p) => new Point3d(p.X, p.Y, p.Z);
-
         public override bool Equals(object obj) => obj is Point3d p && p == this;
 
         public override int GetHashCode() => X.GetHashCode() ^ (Y.GetHashCode() * 7) ^ (Z.GetHashCode() * 13);
 
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", X, Y, Z);
-    }
-
-    public struct Point3f
-    {
-        public float X, Y, Z;
-
-        public Point3f(float x, float y, float z)
-        {
-            X = x;
-            Y = y;
-            Z = z;
-        }
     }
 
     public struct Point2d
@@ -119,13 +99,6 @@ namespace Rhino.Geometry
             return true;
         }
 
-        public void Transform(Transform xform)
-        {
-            var p = xform * new Point3d(X, Y, Z);
-            var o = xform * Point3d.Origin;
-            this = p - o;
-        }
-
         public static Vector3d CrossProduct(Vector3d a, Vector3d b)
             => new Vector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
 
@@ -133,11 +106,7 @@ namespace Rhino.Geometry
 
         public static Vector3d operator *(Vector3d a, double t) => new Vector3d(a.X * t, a.Y * t, a.Z * t);
 
-        public static Vector3d operator *(double t, Vector3d a) => a * t;
-
         public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
-
-        public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
 
         public static Vector3d operator -(Vector3d a) => new Vector3d(-a.X, -a.Y, -a.Z);
 
@@ -181,9 +150,6 @@ namespace Rhino.Geometry
         public Vector3d XAxis { get; set; }
         public Vector3d YAxis { get; set; }
         public Vector3d ZAxis { get; set; }
-
-        [JsonIgnore]
-        public Vector3d Normal => ZAxis;
 
         public static Plane WorldXY => new Plane(Point3d.Origin, Vector3d.XAxis, Vector3d.YAxis);
 
@@ -260,9 +226,6 @@ namespace Rhino.Geometry
             }
         }
 
-        [JsonIgnore]
-        public bool IsValid => true;
-
         public static Transform Translation(Vector3d motion)
         {
             var t = Identity;
@@ -271,8 +234,6 @@ namespace Rhino.Geometry
             t[2, 3] = motion.Z;
             return t;
         }
-
-        public static Transform Translation(double x, double y, double z) => Translation(new Vector3d(x, y, z));
 
         public static Transform Scale(Point3d anchor, double factor)
         {
@@ -305,12 +266,6 @@ namespace Rhino.Geometry
         /// Coordinates in plane0's frame become coordinates in plane1's frame.
         /// </summary>
         public static Transform ChangeBasis(Plane plane0, Plane plane1) => FromPlane(plane1).Inverse() * FromPlane(plane0);
-
-        public bool TryGetInverse(out Transform inverse)
-        {
-            inverse = Inverse();
-            return true;
-        }
 
         /// <summary>
         /// The inverse of a rigid or scaling map: the 3x3 part inverted, the translation undone.
@@ -382,15 +337,6 @@ namespace Rhino.Geometry
         public double T0 { get; set; }
         public double T1 { get; set; }
 
-        [JsonIgnore]
-        public double Length => T1 - T0;
-
-        [JsonIgnore]
-        public double Min => Math.Min(T0, T1);
-
-        [JsonIgnore]
-        public double Max => Math.Max(T0, T1);
-
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0} To {1}", T0, T1);
     }
 
@@ -419,16 +365,8 @@ namespace Rhino.Geometry
 
         public static BoundingBox Empty => new BoundingBox(new Point3d(1, 0, 0), new Point3d(-1, 0, 0));
 
-        public static BoundingBox Unset => new BoundingBox(Point3d.Unset, Point3d.Unset);
-
         [JsonIgnore]
         public bool IsValid => Min.IsValid && Max.IsValid && Min.X <= Max.X && Min.Y <= Max.Y && Min.Z <= Max.Z;
-
-        [JsonIgnore]
-        public Point3d Center => new Point3d((Min.X + Max.X) / 2, (Min.Y + Max.Y) / 2, (Min.Z + Max.Z) / 2);
-
-        [JsonIgnore]
-        public Vector3d Diagonal => Max - Min;
 
         public Point3d[] GetCorners()
         {
@@ -477,11 +415,7 @@ namespace Rhino
     {
         public const double UnsetValue = -1.0e308;
 
-        public const double ZeroTolerance = 1e-12;
-
         public static bool IsValidDouble(double x) => x != UnsetValue && !double.IsNaN(x) && !double.IsInfinity(x);
-
-        public static double ToRadians(double degrees) => degrees * Math.PI / 180.0;
 
         public static double ToDegrees(double radians) => radians * 180.0 / Math.PI;
     }

@@ -13,8 +13,6 @@ namespace Rhino.Render
     {
         None,
         Attach,
-        Detach,
-        Change,
         Delete,
         Deleted = Delete
     }
@@ -59,9 +57,6 @@ namespace Rhino.Render
                 default: ContentChanged?.Invoke(doc, args); break;
             }
         }
-
-        internal static void RaiseRenamed(RhinoDoc doc, RenderContent content)
-            => ContentRenamed?.Invoke(doc, new RenderContentEventArgs(doc, content, RenderContentChangeReason.Change));
     }
 
     /// <summary>
@@ -118,13 +113,6 @@ namespace Rhino.Render
             return true;
         }
 
-        public bool Remove(RenderMaterial material)
-        {
-            if (!_items.Remove(material)) return false;
-            RenderContent.Raise(RenderContentChangeReason.Delete, _document, material);
-            return true;
-        }
-
         public IEnumerator<RenderMaterial> GetEnumerator() => _items.ToList().GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -135,8 +123,6 @@ namespace Rhino.Render.RenderTexture
 {
     public enum TextureGeneration
     {
-        Allow,
-        Skip,
-        Disallow
+        Allow
     }
 }

@@ -490,16 +490,10 @@ namespace Grasshopper.Kernel
 
     public interface IGH_PreviewArgs
     {
-        DisplayPipeline Display { get; }
     }
 
     public interface IGH_PreviewObject
     {
-        bool Hidden { get; set; }
-        bool IsPreviewCapable { get; }
-        BoundingBox ClippingBox { get; }
-        void DrawViewportWires(IGH_PreviewArgs args);
-        void DrawViewportMeshes(IGH_PreviewArgs args);
     }
 
     public class GH_PreviewWireArgs
