@@ -24,7 +24,7 @@ print b");
         {
             string output = Script.Run(@"
 add id Guid
-set id 0a6b4a3e-0000-4000-8000-000000000101 | 0a6b4a3e-0000-4000-8000-000000000103
+set id 0a6b4a3e-0000-4000-8000-000000000101 | 0a6b4a3e-0000-4000-8000-000000000999 | 0a6b4a3e-0000-4000-8000-000000000103
 add g Extended Geometry
 wire g <- id
 print g
@@ -36,21 +36,9 @@ menu s Set one Extended Geometry
 print s
 menu s Set multiple Extended Geometry
 print s", Script.Model("site.3dm"));
-            Assert.Contains("  data Extended Geometry (ExtGeo)\n    {0} Line Curve | {2, 0, 0}\n", output);
+            Assert.Contains("  data Extended Geometry (ExtGeo)\n    {0} Line Curve | <null> | {2, 0, 0}\n  error: Data conversion failed from Guid to Extended Geometry\n", output);
             Assert.Contains("  data Extended Geometry (ExtGeo)\n    {0} Polyline Curve\n", output);
             Assert.Contains("  data Extended Geometry (ExtGeo)\n    {0} Polyline Curve | {2, 0, 0}\n", output);
-        }
-
-        [Fact]
-        public void ExtendedGeometryGivesNoObjectForAnUnknownGuid()
-        {
-            string output = Script.Run(@"
-add id Guid
-set id 0a6b4a3e-0000-4000-8000-000000000999 | 0a6b4a3e-0000-4000-8000-000000000101
-add g Extended Geometry
-wire g <- id
-print g", Script.Model("site.3dm"));
-            Assert.Contains("    {0} <null> | Line Curve\n  error: Data conversion failed from Guid to Extended Geometry\n", output);
         }
 
         [Fact]
