@@ -195,7 +195,7 @@ print u");
         }
 
         [Fact]
-        public void GetRhinoAttributesReadsTheObjectAndItsLayerPathAsToggled()
+        public void GetRhinoAttributesReadsTheObjectAndItsOwnLayerWithEitherToggle()
         {
             string output = Run(@"
 add r Reference by Name
@@ -208,10 +208,10 @@ print h
 add a SelreTo Attributes
 wire h.G <- a.A
 print h");
-            Assert.Contains("  out Name (N)\n    {0;0} wall B\n    {0;1} door\n  out Layer (L)\n    {0;0} Layer: Walls\n    {0;1} Layer: Doors*\n"
+            Assert.Contains("  out Name (N)\n    {0;0} wall B\n    {0;1} door\n  out Layer (L)\n    {0;0} Layer: Walls\n    {0;1} Layer: Walls::Doors\n"
                 + "  out Color (C)\n    {0;0} 0,128,0\n    {0;1} 200,230,255\n  out Material Name (Mn)\n    {0;0} <null>\n    {0;1} Glass\n"
                 + "  out Source File (F)\n    {0;0} " + Script.Model(Model) + "\n", output);
-            Assert.Contains("  out Layer (L)\n    {0;0} Layer: Walls\n    {0;1} Layer: Walls::Doors\n", output);
+            Assert.Equal(3, output.Split(new[] { "  out Layer (L)\n    {0;0} Layer: Walls\n    {0;1} Layer: Walls::Doors\n" }, System.StringSplitOptions.None).Length);
             Assert.Contains("  error: This component only retrieves information from objects in the Active document. In other cases, use the selreTo Attributes component.\n", output);
         }
 

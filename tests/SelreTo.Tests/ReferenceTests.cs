@@ -66,7 +66,7 @@ doc", Script.Model(Site));
         }
 
         [Fact]
-        public void AMissingFilePathIsReportedAndNothingElse()
+        public void AMissingFilePathIsReportedAndTheFilesAfterItAreRead()
         {
             string output = Script.Run($@"
 add r Reference by Layer
@@ -74,10 +74,10 @@ insert r input 0
 set r.F nowhere.3dm
 set r.[]L Walls
 print r
-set r.F {Other}
+set r.F nowhere.3dm | {Other}
 print r", Script.Model(Site));
             Assert.Contains("  out Geometry (G)\n  error: File could not be found at this path: nowhere.3dm\nr: ", output);
-            Assert.EndsWith("  out Geometry (G)\n    {0} SelreTo Attributed Line Curve\n", output);
+            Assert.EndsWith("  out Geometry (G)\n    {0;1} SelreTo Attributed Line Curve\n  error: File could not be found at this path: nowhere.3dm\n", output);
         }
 
         [Fact]
@@ -188,6 +188,25 @@ print n");
             host.Run("solve\nprint n\nprint k\nmenu n Disable Auto Update of referenced objects\nmenu k Disable Auto Update of referenced objects");
             Assert.Contains("    {0} Line Curve | {7, 7, 0}\n", output.ToString());
             Assert.Contains("  out Block Instances (B)\n    {0} \n", output.ToString());
+        }
+
+        [Fact]
+        public void ReferenceBlockByNameTakesANewInstanceOfItsBlock()
+        {
+            var host = Script.Open(Script.Model("bake.3dm"), out var output);
+            host.Run(@"
+add k Reference Block by Name
+set k.[]BN tree
+menu k Disable Auto Update of referenced objects
+add i Insert Block
+set i.N Tree
+set i.P 5,0,0
+add b Bake Objects
+wire b.G <- i.B
+press b
+solve
+print k");
+            Assert.EndsWith("  out Block Instances (B)\n    {0} Referenced Block: Tree | Referenced Block: Tree\n", output.ToString());
         }
 
         [Fact]

@@ -112,9 +112,7 @@ namespace SelreTo.Components.Attributes
 
 
             DA.SetData(0, name);
-            // The layer output takes the path as the toggle leaves it; the parameter finds the
-            // document's layer with that full path.
-            DA.SetData(1, layerFullPath);
+            DA.SetData(1, selreToLayer);
             DA.SetData(2, color);
             DA.SetData(3, materialName);
             DA.SetData(4, sourceFilePath);

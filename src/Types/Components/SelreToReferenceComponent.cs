@@ -323,6 +323,9 @@ namespace SelreTo.Types.Components
                 var testGoo = Utilities.Convert.RhinoObjectToGeoGoo(obj, RhinoDoc.ActiveDoc);
                 return searchMasks.Any(searchMask => Utilities.Attributes.IsGeometryTypeMatch(testGoo, searchMask));
             }
+            // The block name filter matches a new instance by its definition's name.
+            if (this is components.Reference.Component_RefBlockName && obj is InstanceObject instance)
+                return !_hasFilePaths && searchMasks.Any(searchMask => Utilities.Attributes.IsTextMatch(instance.InstanceDefinition.Name, searchMask, CaseSensitive));
             return IsRelevantObject(obj.Attributes);
         }
 
@@ -481,13 +484,13 @@ namespace SelreTo.Types.Components
                 // Without a file path the caller's rhinoDoc is left as it was.
                 if (!DA.GetData(0, ref filepath)) { return; }
                 rhinoDoc = GetRhinoDoc(ref modelDictionary, filepath);
+                _validInputs = rhinoDoc != null;
                 if (rhinoDoc == null)
                 {
                     // Reports why the file could not be loaded, rather than falling back to the
                     // active document.
                     var whyNull = Files.WhyRhinoDocIsNull(filepath);
                     this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, whyNull);
-                    _validInputs = false;
                     return;
                 }
             }
