@@ -32,6 +32,8 @@ namespace Host
             var host = new ScriptHost(Console.Out);
             host.LoadPlugin(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SelreTo.dll"));
             if (!host.OpenModel(model)) return 1;
+            // The script is the definition that Grasshopper would have opened.
+            Grasshopper.Instances.ActiveCanvas.Document.FilePath = Path.GetFullPath(script);
             host.Run(File.ReadAllText(script));
             if (save != null) host.SaveModel(save);
             return 0;

@@ -189,7 +189,7 @@ namespace Rhino
             {
                 double factor = UnitScale(ModelUnitSystem) / UnitScale(newUnitSystem);
                 var xform = Geometry.Transform.Scale(Geometry.Point3d.Origin, factor);
-                foreach (var obj in Objects.All) obj.Geometry.Transform(xform);
+                foreach (var obj in Objects.All) obj.Record.Geometry.Transform(xform);
             }
             ModelUnitSystem = newUnitSystem;
         }

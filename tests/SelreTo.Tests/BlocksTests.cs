@@ -275,6 +275,16 @@ print d");
             Assert.Contains($"  warning: Folder name {Path.Combine(folder, "Door.3dm")} should not include .3dm extension\n", output);
         }
 
+        [Fact]
+        public void ALinkedBlockIsPushedInTheDocumentsUnits()
+        {
+            string folder = Script.TempFolder();
+            File.WriteAllText(Path.Combine(folder, "tank.3dm"), LinkedModel("Tanks", "valve", "Point", "\"Location\": { \"X\": 2, \"Y\": 0, \"Z\": 0.5 }")
+                .Replace("\"Version\": 8,", "\"Version\": 8, \"ModelUnitSystem\": \"Meters\","));
+            string output = Script.Run($"add d Define Linked Block\nset d.F {folder}\nadd p Push Block Definitions\nwire p.O <- d.D\npress p\ndoc", Script.Model(Furniture));
+            Assert.Contains($" tank objects 1 Linked {Path.Combine(folder, "tank.3dm")} layers Active\n    object Point [2000,0,500 to 2000,0,500] | name valve |", output);
+        }
+
         /// <summary>
         /// A folder with the model files Door.3dm (a line) and Window.3dm (a point).
         /// </summary>

@@ -118,13 +118,16 @@ print f");
         }
 
         [Fact]
-        public void GetCurrentFileGivesTheModelsAndTheDefinitionsFolderAndName()
+        public void GetCurrentFileGivesTheModelsAndTheScriptsFolderAndName()
         {
             string folder = Script.TempFolder();
             string model = Write(folder, "site.3dm", File.ReadAllText(Script.Model("site.3dm")));
-            var host = Script.Open(model, out var output);
-            Instances.ActiveCanvas.Document.FilePath = Path.Combine(folder, "defs", "park.gh");
-            host.Run("add g Get Current File\npress g\nprint g");
+            string script = Write(folder, "defs/park.txt", "add g Get Current File\npress g\nprint g");
+            var output = new StringWriter { NewLine = "\n" };
+            var console = System.Console.Out;
+            System.Console.SetOut(output);
+            try { Host.Program.Main(new[] { script, "--model", model }); }
+            finally { System.Console.SetOut(console); }
             Assert.Contains($"  out Folder (Fo)\n    {{0}} {folder}\n  out File Name (Fi)\n    {{0}} site\n", output.ToString());
             Assert.Contains($"  out Grasshopper Folder (GHF)\n    {{0}} {folder}/defs\n  out Grasshopper File Name (GHFi)\n    {{0}} park\n", output.ToString());
         }
@@ -269,6 +272,16 @@ print f", Script.Model("site.3dm"));
             Assert.DoesNotContain("name oak", doc);
             Assert.DoesNotContain("\"park\"", doc);
             Assert.Contains($"  object LineCurve [0,0,0 to 10,0,0] | name wall A | layer Walls | colour ColorFromLayer | {{Type=Wall; Level=1}} | id {WallA}\n  object PolylineCurve [0,0,0 to 5,5,0] | name wall B | layer Walls |", doc);
+        }
+
+        [Fact]
+        public void ModifyRhinoFileLeavesTheActiveModelsTextInItsStyle()
+        {
+            string folder = Script.TempFolder();
+            string model = Write(folder, "park.3dm", Park), target = Write(folder, "copy.3dm", Park.Replace("0030", "0031"));
+            string output = Script.Run($"add f Modify Rhino File\nset f.F {target}\nset f.A 00000000-0000-4000-8000-000000000102\nset f.[]DS AddSuffix\npress f\ndoc", model);
+            Assert.Contains("  object TextEntity \"park\" style Arch [", output);
+            Assert.Contains("  object TextEntity \"park\" style Arch 01 [", Doc(target));
         }
 
         [Fact]

@@ -159,6 +159,7 @@ namespace Rhino.DocObjects.Tables
         {
             if (!File.Exists(definition.SourceArchive)) return;
             var source = RhinoDoc.CreateHeadless(definition.SourceArchive);
+            source.AdjustModelUnitSystem(Document.ModelUnitSystem, true);
             var objects = source.Objects.ToList();
             var map = ModelSerializer.Merge(source, Document, false);
             SetObjects(definition, objects.Select(o => o.Geometry), objects.Select(o => map.MapAttributes(o.CommittedAttributes)), Transform.Identity);

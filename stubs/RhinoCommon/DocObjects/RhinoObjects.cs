@@ -1,6 +1,6 @@
 // Stand-in for RhinoCommon's document objects (Rhino.DocObjects): an object is geometry with
-// attributes. A change made through Attributes takes effect on CommitChanges. Written from the
-// calls that selreTo makes.
+// attributes. A change made through Attributes or Geometry takes effect on CommitChanges. Written
+// from the calls that selreTo makes.
 using System;
 using Rhino.Geometry;
 
@@ -21,11 +21,12 @@ namespace Rhino.DocObjects
 
     /// <summary>
     /// A view of one object of the document. Each lookup gives a new view; a view's Attributes
-    /// are a working copy that CommitChanges writes into the document.
+    /// and Geometry are working copies that CommitChanges writes into the document.
     /// </summary>
     public class RhinoObject
     {
         private ObjectAttributes _pending;
+        private GeometryBase _geometry;
 
         internal RhinoObject(RhinoDoc document, ObjectRecord record)
         {
@@ -49,7 +50,10 @@ namespace Rhino.DocObjects
 
         public RhinoDoc Document { get; }
 
-        public GeometryBase Geometry => Record.Geometry;
+        /// <summary>
+        /// A working copy of the geometry; CommitChanges makes it the object's.
+        /// </summary>
+        public GeometryBase Geometry => _geometry ?? (_geometry = Record.Geometry?.Duplicate());
 
         public string Name => Record.Attributes.Name;
 
@@ -103,6 +107,7 @@ namespace Rhino.DocObjects
         /// </summary>
         public bool CommitChanges()
         {
+            if (_geometry != null) Record.Geometry = _geometry;
             if (_pending == null) return true;
             var changed = _pending;
             _pending = null;
