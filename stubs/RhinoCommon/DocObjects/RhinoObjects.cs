@@ -1,6 +1,6 @@
 // Stand-in for RhinoCommon's document objects (Rhino.DocObjects): an object is geometry with
-// attributes. A change made through Attributes or Geometry takes effect on CommitChanges. Written
-// from the calls that selreTo makes.
+// attributes. A change made through Attributes takes effect on CommitChanges; Geometry is the
+// view's own copy. Written from the calls that selreTo makes.
 using System;
 using Rhino.Geometry;
 
@@ -21,7 +21,7 @@ namespace Rhino.DocObjects
 
     /// <summary>
     /// A view of one object of the document. Each lookup gives a new view; a view's Attributes
-    /// and Geometry are working copies that CommitChanges writes into the document.
+    /// are a working copy that CommitChanges writes into the document.
     /// </summary>
     public class RhinoObject
     {
@@ -51,7 +51,7 @@ namespace Rhino.DocObjects
         public RhinoDoc Document { get; }
 
         /// <summary>
-        /// A working copy of the geometry; CommitChanges makes it the object's.
+        /// The view's own copy of the geometry; changing it leaves the document's object as it is.
         /// </summary>
         public GeometryBase Geometry => _geometry ?? (_geometry = Record.Geometry?.Duplicate());
 
@@ -107,7 +107,6 @@ namespace Rhino.DocObjects
         /// </summary>
         public bool CommitChanges()
         {
-            if (_geometry != null) Record.Geometry = _geometry;
             if (_pending == null) return true;
             var changed = _pending;
             _pending = null;
