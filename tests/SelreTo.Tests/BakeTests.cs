@@ -1,4 +1,6 @@
 using System.IO;
+using System.Linq;
+using Rhino;
 using Xunit;
 
 namespace SelreTo.Tests
@@ -31,6 +33,8 @@ doc", Script.Model(Site));
             Assert.Contains("  object Point [1,2,3 to 1,2,3] | name p1 | layer Site::Trees | colour ColorFromLayer | {Kind=bush; BakeName=first} | id ", output);
             Assert.Contains("  object LineCurve [0,0,0 to 10,0,0] | name wall copy | layer Site::Trees | colour ColorFromLayer | {Kind=bush; BakeName=first} | id ", output);
             Assert.DoesNotContain("Kind=tree", output);
+            var baked = RhinoDoc.ActiveDoc.Objects.First(o => o.Name == "p1");
+            Assert.Equal(baked.Id.ToString(), baked.Geometry.GetUserString("OBJECT_GUID"));
         }
 
         [Fact]

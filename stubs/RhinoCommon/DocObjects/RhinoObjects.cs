@@ -51,9 +51,10 @@ namespace Rhino.DocObjects
         public RhinoDoc Document { get; }
 
         /// <summary>
-        /// The view's own copy of the geometry; changing it leaves the document's object as it is.
+        /// The view's own copy of the geometry; changing it leaves the document's object as it is,
+        /// except for user strings, which stay the document's.
         /// </summary>
-        public GeometryBase Geometry => _geometry ?? (_geometry = Record.Geometry?.Duplicate());
+        public GeometryBase Geometry => _geometry ?? (_geometry = Record.Geometry?.ViewCopy());
 
         public string Name => Record.Attributes.Name;
 

@@ -49,6 +49,17 @@ namespace Rhino.Geometry
         /// </summary>
         public GeometryBase Duplicate() => FileIO.ModelSerializer.Clone(this);
 
+        /// <summary>
+        /// An object view's copy: its shape and style are its own, but its user strings are the
+        /// original's, as in Rhino, where setting one through an object's Geometry needs no commit.
+        /// </summary>
+        internal GeometryBase ViewCopy()
+        {
+            var copy = Duplicate();
+            copy._userStrings = _userStrings;
+            return copy;
+        }
+
         public bool SetUserString(string key, string value)
         {
             if (value == null) _userStrings.Remove(key);
