@@ -100,14 +100,16 @@ namespace SelreTo.Utilities
         /// <summary>
         /// Result list is parallel to searchKeys: one entry per key, in the same order, with null
         /// for missing or empty values. Returns null, not an empty list, when the goo has no
-        /// attributes.
+        /// attributes. With ignoreCase, a key missing as spelled reads the stored key that differs
+        /// from it only in case.
         /// </summary>
-        public static List<string> GetUserValues(IGH_Goo ighGoo, System.Collections.Generic.List<string> searchKeys)
+        public static List<string> GetUserValues(IGH_Goo ighGoo, System.Collections.Generic.List<string> searchKeys, bool ignoreCase = false)
         {
             ObjectAttributes attributes = Attributes.GetAttributes(ighGoo);
             if (attributes == null) { return null; }
             List<string> valuesList = new List<string>();
-            foreach (var val in searchKeys.Select(key => attributes.GetUserString(key)))
+            foreach (var val in searchKeys.Select(key => attributes.GetUserString(key) ?? (ignoreCase ? attributes.GetUserString(
+                attributes.GetUserStrings().AllKeys.FirstOrDefault(k => string.Equals(k, key, StringComparison.OrdinalIgnoreCase)) ?? key) : null)))
             {
                 // Empty strings are normalised to null so callers test one "no value" case.
                 valuesList.Add(val != string.Empty ? val : null);

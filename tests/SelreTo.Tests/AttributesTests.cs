@@ -188,10 +188,16 @@ wire u.G <- r.G
 set u.[]K Level | Shape | Missing
 print u
 menu u Detect Geometry
+print u
+set u.[]K level | Type
+print u
+menu u Ignore Case
 print u");
             Assert.Contains("  out Values (V)\n    {0} 2 | {\"TypeHint\":\"Point3d\",\"X\":1,\"Y\":2,\"Z\":3} | <null>\n", output);
             Assert.Contains("u: Get User Value (GetUV) [Detect Geo]", output);
             Assert.Contains("  out Values (V)\n    {0} 2 | {1, 2, 3} | <null>\n", output);
+            Assert.Contains("  out Values (V)\n    {0} 2 | Wall\n", output);
+            Assert.EndsWith("  out Values (V)\n    {0} <null> | Wall\n", output);
         }
 
         [Fact]
@@ -213,6 +219,21 @@ print h");
                 + "  out Source File (F)\n    {0;0} " + Script.Model(Model) + "\n", output);
             Assert.Equal(3, output.Split(new[] { "  out Layer (L)\n    {0;0} Layer: Walls\n    {0;1} Layer: Walls::Doors\n" }, System.StringSplitOptions.None).Length);
             Assert.Contains("  error: This component only retrieves information from objects in the Active document. In other cases, use the selreTo Attributes component.\n", output);
+            string deleted = Run(@"
+add b Bake Objects
+set b.G 5,5,5
+set b.N gone
+press b
+add r Reference by BakeName
+set r.0 gone
+add h Get Rhino Attributes
+wire h.G <- r.G
+press b
+solve
+menu h Return Full Layer Path
+print h");
+            Assert.EndsWith("  out Name (N)\n    {0} <null>\n  out Layer (L)\n    {0} <null>\n  out Color (C)\n    {0} 0,0,0\n"
+                + "  out Material Name (Mn)\n    {0} <null>\n  out Source File (F)\n    {0} <null>\n", deleted);
         }
 
         [Fact]
@@ -330,9 +351,19 @@ set d.G 1,2,3
 add u Remove User Text
 wire u.G <- d.G
 set u.A true
-print u");
+print u
+add l SelreTo Layer
+set l.[]Lt Nope
+print l
+add o 5D34755C-B027-4171-864C-7E244CE3EC28
+set o.[]Lt Nope
+print o
+add a SelreTo Attributes
+set a.[]Lt Nope
+print a");
             Assert.Contains("  error: Solution exception:Specified argument was out of the range of valid values.\nParameter name: The number of Keys and Values does not match.\n", output);
             Assert.Contains("  out Success (S)\n  warning: This component can only operate on objects referenced from the active document\n", output);
+            Assert.Equal(4, output.Split(new[] { "  error: Solution exception:selreTo could not find a Linetype with the name Nope\n" }, System.StringSplitOptions.None).Length);
         }
 
         [Fact]

@@ -1,5 +1,7 @@
 using System.IO;
 using System.Linq;
+using Grasshopper;
+using Grasshopper.Kernel;
 using Rhino;
 using Xunit;
 
@@ -144,6 +146,19 @@ doc");
             Assert.Contains("  object Point [5,5,5 to 5,5,5] | layer Default | colour ColorFromLayer | {BakeName=second} | id ", overwritten);
             Assert.DoesNotContain("[4,4,4 to 4,4,4]", overwritten);
             Assert.Contains("\"Version\": 7,", File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void BakeObjectsToFileTakesAPresetAgainOnceItsSettingsWireIsGone()
+        {
+            var host = Script.Open(null, out var output);
+            host.Run("add s Bake Settings\nadd t Bake Objects To File\nwire t.S <- s.BS\nprint t");
+            var bakeToFile = (IGH_Component)Instances.ActiveCanvas.Document.Objects.Last();
+            bakeToFile.Params.Input[4].RemoveAllSources();
+            host.Run("solve\nprint t\nmenu t Bulldoze\nprint t");
+            Assert.Contains("t: Bake Objects To File (BakeToFile) [Custom;  + Add To File]\n", output.ToString());
+            Assert.Contains("t: Bake Objects To File (BakeToFile) [Moderate;  + Add To File]\n", output.ToString());
+            Assert.Contains("t: Bake Objects To File (BakeToFile) [Bulldoze;  + Add To File]\n", output.ToString());
         }
 
         [Fact]

@@ -178,6 +178,20 @@ doc");
         }
 
         [Fact]
+        public void ReloadLinkedBlockDefinitionsEndsOnFilesThatLinkEachOther()
+        {
+            string folder = Script.TempFolder();
+            foreach (var (name, other) in new[] { ("A", "B"), ("B", "A") })
+                File.WriteAllText(Path.Combine(folder, name + ".3dm"), "{ \"Version\": 8, \"Layers\": [ { \"Name\": \"" + name + "\" } ], \"InstanceDefinitions\": [ { \"Id\": \"d0000000-0000-4000-8000-000000000001\", "
+                    + "\"Name\": \"" + other + "\", \"ObjectIds\": [ \"e0000000-0000-4000-8000-000000000001\" ], \"SourceArchive\": \"" + Path.Combine(folder, other + ".3dm") + "\", \"UpdateType\": \"Linked\" } ], "
+                    + "\"Objects\": [ { \"DefinitionGeometry\": true, \"Attributes\": { \"ObjectId\": \"e0000000-0000-4000-8000-000000000001\" }, \"Geometry\": { \"$type\": \"Rhino.Geometry.Point, RhinoCommon\", \"Location\": { \"X\": 0, \"Y\": 0, \"Z\": 1 } } }, "
+                    + "{ \"Attributes\": { }, \"Geometry\": { \"$type\": \"Rhino.Geometry.InstanceReferenceGeometry, RhinoCommon\", \"ParentIdefId\": \"d0000000-0000-4000-8000-000000000001\", \"Xform\": { \"_m\": [ [1,0,0,0], [0,1,0,0], [0,0,1,0], [0,0,0,1] ] } } } ] }");
+            string output = Script.Run($"add d Define Linked Block\nset d.F {folder}\nset d.N A\nadd p Push Block Definitions\nwire p.O <- d.D\npress p\n"
+                + "add i Insert Block\nset i.N A\nset i.P 0,0,0\nadd r Reload Linked Block Definitions\nwire r.O <- i.B\nprint r");
+            Assert.Contains("  out Definitions (D)\n    {0} Block Definition: A* | Block Definition: B*\n", output);
+        }
+
+        [Fact]
         public void BakedBlockReferencedBackByNameKeepsItsDefinitionAndTransform()
         {
             string output = Script.Run(@"

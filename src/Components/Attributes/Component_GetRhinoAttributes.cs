@@ -75,10 +75,11 @@ namespace SelreTo.Components.Attributes
             else
             {
 
-                if (wrappedGeometry is IGH_GeometricGoo geo && geo.IsReferencedGeometry)
+                // An object deleted since it was referenced is not found, and the outputs stay null.
+                if (wrappedGeometry is IGH_GeometricGoo geo && geo.IsReferencedGeometry &&
+                    Rhino.RhinoDoc.ActiveDoc.Objects.FindId(geo.ReferenceID) is RhinoObject refObj)
                 {
 
-                    RhinoObject refObj = Rhino.RhinoDoc.ActiveDoc.Objects.FindId(geo.ReferenceID);
                     name = refObj.Name;
                     // Worksession layers carry the source file name in their full path; it is
                     // stripped for the layer output but kept in path for the source file below.

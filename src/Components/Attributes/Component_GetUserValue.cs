@@ -70,7 +70,7 @@ namespace SelreTo.Components.Attributes
             if (!DA.GetDataList(1, userKeys))
                 return;
 
-            List<string> userValues = SelreTo.Utilities.Attributes.GetUserValues(unwrappedObject, userKeys);
+            List<string> userValues = SelreTo.Utilities.Attributes.GetUserValues(unwrappedObject, userKeys, GetValue("ignoreCase", true));
             // A null result means the object had nothing to read, so the output is set to null
             // instead of an empty list.
             if (userValues == null)

@@ -82,7 +82,7 @@ namespace SelreTo.Components.Attributes
             if (printWidthIsSet) selreToLayer.Value.PlotWeight = printWidth;
             if (renderMaterial != null) selreToLayer.renderMaterial = renderMaterial;
             // The linetype is looked up by name in the active document.
-            if (linetypeName != null) selreToLayer.Value.LinetypeIndex = RhinoDoc.ActiveDoc.Linetypes.FindName(linetypeName).Index;
+            if (linetypeName != null) selreToLayer.Value.LinetypeIndex = (RhinoDoc.ActiveDoc.Linetypes.FindName(linetypeName) ?? throw new Exception("selreTo could not find a Linetype with the name " + linetypeName)).Index;
             
             
             // Outputs are matched by name rather than position, so their order does not matter.

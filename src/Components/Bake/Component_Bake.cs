@@ -234,12 +234,13 @@ namespace SelreTo.Components.Bake
             // triggers the bake.
             if (IsButtonActive | forceBake)
             {
+                uint undoRecord = 0;
                 try
                 {
                     var doc = RhinoDoc.ActiveDoc;
                     // Everything done before EndUndoRecord, including the grouping, is undone as a
                     // single step.
-                    var undoRecord = doc.BeginUndoRecord("selreTo Bake");
+                    undoRecord = doc.BeginUndoRecord("selreTo Bake");
                     // Index 0 is the only branch after flattening, so the whole input is baked in
                     // one call. Ghost order follows the input order.
                     ghosts = bakeUtility.Bake(doc, geoInput.Branches[0], attributes, bakeName, bakeSettings, true, OnPingDocument()).Select(g => new SelreToGhost(g, RhinoDoc.ActiveDoc)).ToList();
@@ -261,16 +262,17 @@ namespace SelreTo.Components.Bake
                             doc.Groups.Add(groupGuids);
                         }
                     }
-
-                    // This is skipped when an exception is thrown above, because the catch only
-                    // reports the message.
-                    doc.EndUndoRecord(undoRecord);
                 }
                 catch (Exception ex)
                 {
                     // Bake failures are shown as warnings, and the Ghosts output still receives
                     // whatever list was assigned.
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, ex.Message);
+                }
+                finally
+                {
+                    // Ended after a failure too, so no undo record is left open.
+                    if (undoRecord != 0) RhinoDoc.ActiveDoc.EndUndoRecord(undoRecord);
                 }
 
             }

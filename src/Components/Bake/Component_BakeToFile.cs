@@ -220,11 +220,16 @@ namespace SelreTo.Components.Bake
                         "The Geometry and Attributes trees must have the same structure.");
                 }
 
-                // Any wire into Bake Settings switches the stored preset to "Custom", and it stays
-                // that way until a preset is picked from the menu again.
+                // Any wire into Bake Settings switches the stored preset to "Custom"; once no wire
+                // is left, the default preset is back and the menu can pick another.
                 if (Params.Input[4].SourceCount > 0)
                 {
                     SetValue("preset", "Custom");
+                    SetMessage();
+                }
+                else if (Preset.Equals("Custom"))
+                {
+                    Preset = BakeSettingPresets.Moderate.ToString();
                     SetMessage();
                 }
             }

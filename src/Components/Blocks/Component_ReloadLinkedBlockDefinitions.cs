@@ -203,14 +203,16 @@ namespace SelreTo.Components.Blocks
                 if (nestedBlock.SelreToInstanceDefinition is not SelreToInstanceDefinition nestedDef) continue;
                 if (string.IsNullOrEmpty(nestedDef.SourceArchive)) continue;
                 if (!freshDefinitions.TryGetValue(nestedDef.SourceArchive, out SelreToInstanceDefinition freshNestedDef)) continue;
+                // An entry already on its fresh definition has been walked, so linked files that
+                // point at each other end here.
+                if (nestedDef == freshNestedDef) continue;
 
-                // Nested definitions are rewired before the parent entry is rebuilt. Two linked
-                // files that point at each other would recurse without end here.
-                ReplaceNestedBlocks(freshNestedDef, freshDefinitions);
                 SelreToBlock newNestedBlock = new SelreToBlock(freshNestedDef, nestedBlock.xForm);
                 // The entry in the list is replaced in place, keeping index i, so the order of the
                 // definition's geometry does not change.
                 def.AttributedGeos[i] = new SelreToAttributedGeometry(newNestedBlock, attGeo.SelreToData);
+                // The nested definition is rewired after its entry here is rebuilt.
+                ReplaceNestedBlocks(freshNestedDef, freshDefinitions);
             }
         }
 

@@ -166,8 +166,9 @@ namespace SelreTo.Types.Components
 
             if (!string.IsNullOrEmpty(linetypeName))
             {
-                // An unmatched name leaves att.Linetype unchanged.
-                SelreToModelComponent<Linetype> val = GlobalModelReference.ActiveModel.LineTypeTable.GetMatch(GlobalModelReference.ActiveModel.LineTypeTable.FindByName(linetypeName));
+                // An unmatched name stops the solve, as an unmatched material name does.
+                SelreToModelComponent<Linetype> val = GlobalModelReference.ActiveModel.LineTypeTable.GetMatch(GlobalModelReference.ActiveModel.LineTypeTable.FindByName(linetypeName)
+                    ?? throw new Exception("selreTo could not find a Linetype with the name " + linetypeName));
                 if (val != null)
                     att.Linetype = val;
             }

@@ -297,6 +297,8 @@ namespace Rhino.FileIO
             added.SourceArchive = definition.SourceArchive;
             added.UpdateType = definition.UpdateType;
             added.LayerStyle = definition.LayerStyle;
+            // Raised again, so that what listens to the table sees the link that Add does not take.
+            target.RaiseInstanceDefinitionEvent(InstanceDefinitionTableEventType.Modified, added, null);
             map.Ids[definition.Id] = added.Id;
         }
     }
