@@ -65,12 +65,14 @@ namespace SelreTo.Types
     public class SelreToBakeSettingsGoo : GH_Goo<BakeSettings>
     {
         /// <summary>
-        /// The copy shares the same BakeSettings instance, so changing a field through one goo
-        /// changes it for the other.
+        /// The copy holds its own BakeSettings, so changing a field through one goo leaves the
+        /// other as it was.
         /// </summary>
         public SelreToBakeSettingsGoo(SelreToBakeSettingsGoo initSettings)
         {
-            m_value = initSettings.m_value;
+            var s = initSettings.m_value;
+            m_value = new BakeSettings { DuplicateBlockNameMethod = s.DuplicateBlockNameMethod, DuplicateDimStyle = s.DuplicateDimStyle,
+                DuplicateMaterial = s.DuplicateMaterial, AutoManifest = s.AutoManifest, AutoPush = s.AutoPush };
         }
 
         public SelreToBakeSettingsGoo(BakeSettings bakeSettings)

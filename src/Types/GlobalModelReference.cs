@@ -36,6 +36,7 @@ namespace SelreTo.Types
             EventHandler m_renderContent;
             EventType m_EventType = EventType.None;
             EventArgs m_EventArgs = null;
+            readonly Queue<(EventType, EventArgs)> m_pendingEvents = new Queue<(EventType, EventArgs)>();
 
             internal SelreToEventHandler()
             {
@@ -182,6 +183,8 @@ namespace SelreTo.Types
                     m_EventArgs = e;
                     RhinoApp.Idle += m_idle = OnIdle;
                 }
+                else
+                    m_pendingEvents.Enqueue((eventType, e));
             }
 
             void UnhookRhinoIdle()
@@ -197,8 +200,8 @@ namespace SelreTo.Types
             }
 
             /// <summary>
-            /// Runs the single pending event once, then always unhooks in the finally block, even
-            /// on early return or exception.
+            /// Runs the pending event once, then always unhooks in the finally block, even on early
+            /// return or exception; events that came in while it waited run after it.
             /// </summary>
             void OnIdle(object sender, EventArgs e)
             {
@@ -246,6 +249,11 @@ namespace SelreTo.Types
                 finally
                 {
                     UnhookRhinoIdle();
+                    if (m_pendingEvents.Count > 0)
+                    {
+                        (m_EventType, m_EventArgs) = m_pendingEvents.Dequeue();
+                        OnIdle(sender, e);
+                    }
                 }
             }
         }

@@ -68,9 +68,9 @@ namespace SelreTo.Types
         /// </summary>
         public override IGH_Goo Duplicate()
         {
-            // Duplicate returns only the inner geometry, without the attribute data.
+            // The copy keeps the attribute data and the remembered id beside its own inner copy.
             if (m_value != null)
-                return m_value.Duplicate();
+                return new SelreToAttributedGeometry(this, SelreToData) { m_value = (IGH_GeometricGoo)m_value.Duplicate(), RememberedId = RememberedId };
 
             return null;
         }

@@ -188,12 +188,12 @@ namespace SelreTo.Types
             // With no settings the Safest preset applies, so any name clash throws instead of
             // overwriting.
             if (bakeSettings == null) bakeSettings = new BakeSettings(BakeSettingPresets.Safest);
-            var layerIndex = Layer.SyncToDocument(rhinoDoc, bakeSettings);
+            var layerIndex = Layer?.SyncToDocument(rhinoDoc, bakeSettings) ?? -1;
             var materialIndex = -1;
             var linetypeIndex = -1;
 
-            // Layer sync returns -1 when it produced no layer; the object then lands on the
-            // current layer instead of an invalid index.
+            // Without a layer, or when layer sync produced none, the object lands on the current
+            // layer instead of an invalid index.
             if (layerIndex == -1) layerIndex = rhinoDoc.Layers.CurrentLayerIndex;
 
             Attributes.LayerIndex = layerIndex;

@@ -36,22 +36,18 @@ namespace SelreTo.Types
             m_value = other.m_value;
         }
 
-        /// <summary>
-        /// These constructors skip the default one, so PreviewData is null; the draw methods then
-        /// dereference a null list unless a subclass sets it in SetPreviewData.
-        /// </summary>
-        public SelreToGeometricGoo(T geometryBase)
+        public SelreToGeometricGoo(T geometryBase) : this()
         {
             m_value = geometryBase;
         }
 
-        public SelreToGeometricGoo(T geometryBase, Guid guid)
+        public SelreToGeometricGoo(T geometryBase, Guid guid) : this()
         {
             m_value = geometryBase;
             m_ref_guid = guid;
         }
 
-        public SelreToGeometricGoo(RhinoObject rhinoObject)
+        public SelreToGeometricGoo(RhinoObject rhinoObject) : this()
         {
             m_value = (T)rhinoObject.Geometry.Duplicate();
             m_ref_guid = rhinoObject.Id;

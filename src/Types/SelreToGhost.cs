@@ -110,7 +110,7 @@ public class SelreToGhost : GH_Goo<Guid>, IGH_GeometricGoo, IGH_Goo, GH_ISeriali
         _originalObjectType = selreToGhost._originalObjectType;
         _originalBlockName = selreToGhost._originalBlockName;
         _boundingBox = selreToGhost._boundingBox;
-        SelreToData = (SelreToData)selreToGhost.GetSelreToData().Duplicate();
+        SelreToData = (SelreToData)selreToGhost.GetSelreToData()?.Duplicate();
     }
 
     public override IGH_Goo Duplicate() => new SelreToGhost(this);

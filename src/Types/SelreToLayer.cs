@@ -219,6 +219,8 @@ public class SelreToLayer : SelreToModelComponent<Layer>
                 orCreateLayerIndex = new SelreToLayer(parentName).SyncToDocument(rhinoDoc, bakeSettings);
             selreToLayer.Value.ParentLayerId = rhinoDoc.Layers.FindIndex(orCreateLayerIndex).Id;
             num1 = rhinoDoc.Layers.Add(selreToLayer.Value);
+            if (renderMaterial != null)
+                rhinoDoc.Layers.FindIndex(num1).RenderMaterial = selreToModel.SyncRenderMaterial(renderMaterial, bakeSettings);
         }
 
         // Records the baked layer in the model so the next sync returns its index straight away.

@@ -102,11 +102,10 @@ namespace SelreTo.Types
 
         public bool CastTo<T>(out T target)
         {
-            // Only succeeds when T can hold an SelreToModel, but the value passed back is the
-            // stored document.
+            // Only succeeds when T can hold an SelreToModel, which is then this model.
             if (typeof(SelreToModel).IsAssignableFrom(typeof(T)))
             {
-                target = (T)(object)rhinoDocument;
+                target = (T)(object)this;
                 return true;
             }
             else
@@ -404,7 +403,7 @@ namespace SelreTo.Types
         internal void PurgeReferenceDoc()
         {
             // Purges every object in the stored document, including objects not in cachedGeoDict.
-            foreach (var rhinoObject in rhinoDocument.Objects)
+            foreach (var rhinoObject in rhinoDocument.Objects.ToList())
             {
                 rhinoDocument.Objects.Purge(rhinoObject);
             }

@@ -48,16 +48,16 @@ namespace SelreTo.Types
         {
             SelreToModel model = GlobalModelReference.GetOrLoadSelreToModel(rhinoDoc, false);
             // Only materials are synced here; a material already in the model's table returns its
-            // stored index, and a newly added one returns -1.
+            // stored index, and a newly added one its index in the document.
             switch (Value.ComponentType)
             {
                 case ModelComponentType.Material:
                     SelreToModelComponent<ModelComponent> materialThis = (SelreToModelComponent<ModelComponent>)(object)this;
                     if (model.MaterialTable.Contains(materialThis))
                         return model.MaterialTable.GetIndex(materialThis);
-                    rhinoDoc.Materials.Add((object)Value as Material);
+                    var materialIndex = rhinoDoc.Materials.Add((object)Value as Material);
                     model.MaterialTable.AddOrUpdate(Value, materialThis, true);
-                    break;
+                    return materialIndex;
                 case ModelComponentType.Layer:
                     // Reaching here for a layer or definition means the subclass override was not
                     // used.

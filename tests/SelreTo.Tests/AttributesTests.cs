@@ -161,13 +161,19 @@ add h AttributesFromJSON
 set h.J {""Zone"":""North"",""Size"":""3""}
 add k Get All Keys/Values
 wire k.A <- h.A
+add b Bake Objects
+set b.G 1,1,1
+wire b.A <- h.A
+press b
 print j
 print j2
-print k");
+print k
+doc");
             string json = "{\"Type\":\"Wall\",\"Level\":\"1\",\"BakeName(WallA)\":\"x\",\"SourceModel\":SOURCE,\"LayerFullPath\":\"Walls\"}";
             Assert.Contains("j: AttributesToJSON (AttToJSON)\n  in Geometry (G)\n    {0} selreTo Attributes\n  out JSON (J)\n    {0} " + json.Replace("SOURCE", "\"" + Script.Model("attributes.3dm") + "\"") + "\n", output);
             Assert.Contains("j2: AttributesToJSON (AttToJSON)\n  in Geometry (G)\n    {0} selreTo Attributes\n  out JSON (J)\n    {0} " + json.Replace("SOURCE", "null") + "\n", output);
             Assert.Contains("  out Keys (K)\n    {0} Zone | Size\n  out Values (V)\n    {0} North | 3\n", output);
+            Assert.Contains("  object Point [1,1,1 to 1,1,1] | layer Default | colour ColorFromLayer | {Zone=North; Size=3; BakeName=} | id ", output);
         }
 
         [Fact]

@@ -124,6 +124,8 @@ set l.L Plans::Level 2
 set l.B true
 doc");
             Assert.Contains("  layer 0 Default colour 0,0,0 current\n  layer 1 Plans colour 0,0,0\n  layer 2 Plans::Level 1 colour 0,0,0\n  layer 3 Plans::Level 2 colour 0,0,0\n", output);
+            string nested = Script.Run("add l SelreTo Layer\nset l.Ln Site | Trees\nset l.[]Mn Oak\nadd b Bake Layers\nwire b.L <- l.L\npress b\ndoc", Script.Model(Site));
+            Assert.Contains("  layer 3 Site colour 0,0,0\n  layer 4 Site::Trees colour 0,0,0 material Oak\n", nested);
         }
 
         [Fact]
@@ -146,6 +148,28 @@ doc");
             Assert.Contains("  object Point [5,5,5 to 5,5,5] | layer Default | colour ColorFromLayer | {BakeName=second} | id ", overwritten);
             Assert.DoesNotContain("[4,4,4 to 4,4,4]", overwritten);
             Assert.Contains("\"Version\": 7,", File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void BakeObjectsToFileLeavesTheSettingsItSharesAsTheyWere()
+        {
+            string output = Script.Run($@"
+add s Bake Settings
+add t Bake Objects To File
+set t.F {Path.Combine(Script.TempFolder(), "out.3dm")}
+set t.G 1,1,1
+wire t.S <- s.BS
+press t
+add r Reference by Name
+insert r input 0
+set r.F {Script.Model("reference-other.3dm")}
+set r.N bench 1
+add b Bake Objects
+wire b.G <- r.G
+wire b.S <- s.BS
+press b
+print b");
+            Assert.EndsWith("  warning: selreTo could not find block Definition Bench. Consider setting Auto-Push to true, or otherwise create the block definition.\n", output);
         }
 
         [Fact]

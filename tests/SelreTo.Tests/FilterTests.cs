@@ -74,6 +74,10 @@ print f", Script.Model(Site));
             Assert.Contains("  out Geometry (G)\n    {0;0} Polyline Curve\n    {0;1} \n", output);
             Assert.Contains("  out Geometry (G)\n    {0} Line Curve\n  out Secondary Data 1 (1)\n    {0} a\n", output);
             Assert.EndsWith("  out Geometry (G)\n    {0} Polyline Curve | {2, 0, 0} | {8, 8, 0} | Referenced TextEntity | Line Curve | Referenced Block: Chair | Referenced Block: Table\n  out Secondary Data 1 (1)\n    {0} b | c | d | e | f | g | h\n", output);
+            string withNull = Script.Run(All + "add n Guid\nset n <null>\nadd f Filter by User Attributes\nset f.[]K Type | Level\n"
+                + "set f.[]V Wall | 1\nwire f.A <- r.G\nwire f.A <- n\nprint f\nmenu f Invert filter\nprint f", Script.Model(Site));
+            Assert.Contains("  out Geometry (G)\n    {0} Line Curve\n", withNull);
+            Assert.EndsWith("  out Geometry (G)\n    {0} Polyline Curve | {2, 0, 0} | {8, 8, 0} | Referenced TextEntity | Line Curve | Referenced Block: Chair | Referenced Block: Table | <null>\n", withNull);
         }
 
         [Fact]

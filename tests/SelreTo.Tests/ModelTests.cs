@@ -48,11 +48,12 @@ namespace SelreTo.Tests
             var doc = RhinoDoc.ActiveDoc;
             doc.IsCommandRunning = true;
             doc.InstanceDefinitions.Add("Bush", "", Point3d.Origin, new GeometryBase[] { new Rhino.Geometry.Point(new Point3d(0, 0, 1)) });
+            doc.InstanceDefinitions.Add("Shrub", "", Point3d.Origin, new GeometryBase[] { new Rhino.Geometry.Point(new Point3d(0, 0, 2)) });
             doc.IsCommandRunning = false;
             host.Run("set i.N Bush\nprint i");
             Assert.EndsWith("  error: Block 'Bush' could not be found.\n", output.ToString());
-            host.Run("set i.N Bush\nprint i");
-            Assert.EndsWith("  out Block (B)\n    {0} Block: Bush\n", output.ToString());
+            host.Run("set i.N Bush | Shrub\nprint i");
+            Assert.EndsWith("  out Block (B)\n    {0} Block: Bush | Block: Shrub\n", output.ToString());
         }
     }
 }

@@ -291,7 +291,8 @@ namespace SelreTo.Components.Bake
                     switch (bakeSettingsFromInput)
                     {
                         case SelreToBakeSettingsGoo ghBakeSettings:
-                            bakeSettings = ghBakeSettings.Value;
+                            // A copy, as AutoPush is set on it below.
+                            bakeSettings = ((SelreToBakeSettingsGoo)ghBakeSettings.Duplicate()).Value;
                             break; ;
 
                         default:

@@ -75,8 +75,8 @@ namespace SelreTo.Types.Blocks
 
 
 		/// <summary>
-		/// Returns true only when the document is the active one. The block fields are still filled
-		/// from a document that is not active.
+		/// Returns true only when the document is the active one and the object is found there. The
+		/// block fields are still filled from a document that is not active.
 		/// </summary>
 		private bool LoadGeometry(Guid guid, RhinoDoc rhinoDoc)
 		{
@@ -113,7 +113,7 @@ namespace SelreTo.Types.Blocks
 			if (iObject != null)
 				this.m_value = iObject.Geometry as InstanceReferenceGeometry;
 
-			return true;
+			return iObject != null;
 		}
 
 		public override bool IsGeometryLoaded => SelreToInstanceDefinition != null;
@@ -140,7 +140,7 @@ namespace SelreTo.Types.Blocks
 				// side effect.
 				if (!IsPreviewLoaded) SetPreviewData();
 
-				var unionBBox = new BoundingBox();
+				var unionBBox = BoundingBox.Empty;
 				foreach (var preview in PreviewData) unionBBox.Union(preview.ClippingBox);
 				return unionBBox;
 			}

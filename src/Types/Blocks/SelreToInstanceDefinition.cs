@@ -204,15 +204,15 @@ namespace SelreTo.Types.Blocks
 		internal void Refresh()
 		{
 
-			// Refresh runs at most once every 30 seconds. It appends parts without clearing, so
-			// each run adds another set of parts.
+			// Refresh runs at most once every 30 seconds, and replaces the parts with those in the
+			// file.
 			if (DateTime.Compare(_lastRefresh.AddSeconds(30), DateTime.Now) >= 0) return;
 			if (this.SourceArchive == null) return;
 
 			var refreshDoc = RhinoDoc.CreateHeadless(SourceArchive);
 
 
-
+			AttributedGeos.Clear();
 			foreach (var rhinoObject in refreshDoc.Objects)
 			{
 				IGH_GeometricGoo goo = RhinoObjectToGeoGoo(rhinoObject, refreshDoc);

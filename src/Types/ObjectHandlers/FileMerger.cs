@@ -55,12 +55,14 @@ namespace SelreTo.Types.ObjectHandlers
             }
 
             // The output starts as an empty headless document and is written only at the end.
-            var resultDoc = RhinoDoc.CreateHeadless(null);
+            using var resultDoc = RhinoDoc.CreateHeadless(null);
 
             foreach (var path in sourceFilePaths)
             {
                 using (var reader = RhinoDoc.CreateHeadless(path))
                 {
+                    // Version 0 takes the version of the first file read.
+                    if (version == 0) version = reader.ReadFileVersion();
                     // Per-file state is reset so ids mapped from one source are not applied to
                     // another.
                     ReInit();

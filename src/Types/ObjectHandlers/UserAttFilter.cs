@@ -48,10 +48,10 @@ namespace SelreTo.Types.ObjectHandlers
             var useAdvancedMatch = !caseSensitive || filterValues.Any(val => val.Contains("*") || val.Contains("?"));
             foreach (var igh in sourceGoo)
             {
-                var includeIt = true;
-                // Every goo in sourceGoo must have been given to the constructor, or the
-                // dictionary lookup throws.
-                var skeys = _filterKeys.Select(key => ObjectAttributeDict[igh].GetUserString(key)).ToList();
+                // Null goos never match, as in the single-value overload. Every other goo in
+                // sourceGoo must have been given to the constructor, or the dictionary lookup throws.
+                var includeIt = igh != null;
+                var skeys = _filterKeys.Select(key => igh == null ? null : ObjectAttributeDict[igh].GetUserString(key)).ToList();
                 if (skeys.Where((val, index) => (!(useAdvancedMatch
                         ? SelreTo.Utilities.Attributes.IsTextMatch(val, filterValues[index], caseSensitive)
                         : filterValues[index].Equals(val)))).Any())
@@ -108,8 +108,9 @@ namespace SelreTo.Types.ObjectHandlers
             {
                 foreach (IGH_Goo ighGoo in sourceGoo.get_Branch(pth))
                 {
-                    var includeIt = true;
-                    var skeys = searchKeys.Select(key => ObjectAttributeDict[ighGoo].GetUserString(key)).ToList();
+                    // Null goos never match.
+                    var includeIt = ighGoo != null;
+                    var skeys = searchKeys.Select(key => ighGoo == null ? null : ObjectAttributeDict[ighGoo].GetUserString(key)).ToList();
                     //variable case and wild card are special cases of regex examination - so if either is true, run the simple match
                     if (checkWildCard | allowVariableCase)
                     {
