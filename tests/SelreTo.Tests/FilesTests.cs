@@ -1,5 +1,6 @@
 using System.IO;
 using Grasshopper;
+using Rhino;
 using Xunit;
 
 namespace SelreTo.Tests
@@ -186,7 +187,7 @@ add x Export Generic
 set x.F {folder}
 set x.N walls.dwg
 set x.E dwg
-set x.ID {WallA} | {WallB}
+set x.ID {WallA} | {WallB} | 0a6b4a3e-0000-4000-8000-0000000009ff
 press x
 print x
 set x.N moved
@@ -194,7 +195,14 @@ set x.E .3dm
 set x.P 0,5,0
 press x
 print x
-doc", Script.Model("site.3dm"));
+doc
+set x.N failed
+set x.S Nope
+press x
+press x
+print x", Script.Model("site.3dm"));
+            Assert.True(RhinoDoc.ActiveDoc.UndoRecordingEnabled);
+            Assert.EndsWith($"    {{0}} name is: failed | Error saving file: {folder}\\failed.3dm it may be open in another application\n", output);
             Assert.Contains($"  out Output Messages (O)\n    {{0}} name is: walls.dwg | File was successfully saved to: {folder}\\walls.dwg\n", output);
             Assert.Contains($"    {{0}} name is: moved | File was successfully saved to: {folder}\\moved.3dm\n", output);
             string doc = Doc(folder + "\\walls.dwg");
@@ -294,6 +302,8 @@ print f", Script.Model("site.3dm"));
             string doc = Doc(roads);
             Assert.Contains("  layer 1 Walls colour 255,0,0\n", doc);
             Assert.Contains($"  object PolylineCurve [0,0,0 to 5,5,0] | name wall B | layer Walls |", doc);
+            string output = Script.Run($"add f Modify Rhino File\nset f.F {park} | {roads}\nset f.A 0a6b4a3e-0000-4000-8000-0000000009ff\npress f\nprint f", Script.Model("site.3dm"));
+            Assert.Contains("  out Output Messages (O)\n    {0} Something went wrong with branch:{0} | Something went wrong with branch:{0}\n", output);
         }
     }
 }

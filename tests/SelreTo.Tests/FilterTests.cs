@@ -94,6 +94,9 @@ set f.V wall | 1
 print f
 set f.V wall
 print f", Script.Model(Site));
+            string streams = Script.Run(All + "add f CFA44321-B911-4401-BFCC-6D8329ED2356\nset f.[]K Type\nset f.V wall | door\nwire f.A <- r.G\n"
+                + "insert f input 3\nset f.3 a | b | c | d | e | f | g | h\nprint f", Script.Model(Site));
+            Assert.EndsWith("  out Secondary Data 1 (1)\n    {0;0} a | b\n    {0;1} c\n", streams);
             Assert.Contains("  out Geometry (G)\n    {0;0} Line Curve | Polyline Curve\n    {0;1} {2, 0, 0}\n", output);
             Assert.Contains("  out Geometry (G)\n    {0} Line Curve\n", output);
             Assert.EndsWith("  error: If there is more than one Key input, then the list of Values must be the same length.\n", output);

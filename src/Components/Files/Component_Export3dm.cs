@@ -101,7 +101,7 @@ namespace SelreTo.Components.Files
                 }
                 // A headless document holds the exported objects without touching the active
                 // model. Units are copied so that lengths keep their meaning.
-                var fileToCreate = Rhino.RhinoDoc.CreateHeadless(null);
+                using var fileToCreate = Rhino.RhinoDoc.CreateHeadless(null);
                 if (Rhino.RhinoDoc.ActiveDoc != null)
                 {
                     fileToCreate.ModelUnitSystem = Rhino.RhinoDoc.ActiveDoc.ModelUnitSystem;
@@ -138,7 +138,7 @@ namespace SelreTo.Components.Files
                 this.AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, ex.Message);
 
             }
-            DA.SetData(0, outputMessage ? "File saved successfully." : "Something went wrong with branch:" + Params.Input[0].VolatileData.Paths[DA.Iteration].ToString(true));
+            DA.SetData(0, outputMessage ? "File saved successfully." : "Something went wrong with branch:" + DA.ParameterTargetPath(0).ToString(true));
 
         }
         protected override System.Drawing.Bitmap Icon => Properties.Resources.ef_Export_3dm;

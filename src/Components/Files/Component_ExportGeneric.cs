@@ -126,6 +126,8 @@ namespace SelreTo.Components.Files
                 doc.UndoRecordingEnabled = false;
                 for (int i = 0; i <= topguids.Count - 1; i++)
                 {
+                    // An id of an object no longer in the document is left out.
+                    if (doc.Objects.FindId(topguids[i]) == null) continue;
 
 
 
@@ -203,7 +205,7 @@ namespace SelreTo.Components.Files
                 {
                     // The marker is removed before export so it is not written into the exported
                     // objects.
-                    doc.Objects.FindId(id).Attributes.DeleteUserString("Do_Not_Trigger_Update");
+                    doc.Objects.FindId(id)?.Attributes.DeleteUserString("Do_Not_Trigger_Update");
                 }
 
                 // STEP and SketchUp exports show an extra prompt, which the additional Enter
@@ -241,9 +243,9 @@ namespace SelreTo.Components.Files
                     doc.Objects.Purge(obj);
                 }
                 bool valid = File.Exists(filePath);
-                // Opening with OpenOrCreate will create an empty file if none exists, so the
-                // existence check is made before this call.
-                if (IsFileLocked(filePath))
+                // Opening with OpenOrCreate would create an empty file, so only a file that exists
+                // is checked for a lock.
+                if (valid && IsFileLocked(filePath))
                 {
                     this.AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "File Export Error. The file: " + filePath + " is locked or in use.");
                 }

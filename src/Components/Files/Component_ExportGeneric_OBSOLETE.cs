@@ -140,7 +140,7 @@ namespace SelreTo.Components.Files
             catch (Exception e) { AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"{e.Message}"); }
 
             // The failure message names the data tree branch of the path input for this iteration.
-            DA.SetData(0, fileWasSaved ? $"File saved successfully." : $"Something went wrong with branch:{Params.Input[0].VolatileData.Paths[DA.Iteration].ToString(true)}");
+            DA.SetData(0, fileWasSaved ? $"File saved successfully." : $"Something went wrong with branch:{DA.ParameterTargetPath(0).ToString(true)}");
         }
 
         protected override System.Drawing.Bitmap Icon { get => Properties.Resources.ef_Export_to_File; }

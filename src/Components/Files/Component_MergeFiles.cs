@@ -121,7 +121,7 @@ namespace SelreTo.Components.Files
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, ex.Message);
 
             }
-            DA.SetData(0, outputMessage ? "File saved successfully." : "Something went wrong with branch:" + Params.Input[0].VolatileData.Paths[DA.Iteration].ToString(true));
+            DA.SetData(0, outputMessage ? "File saved successfully." : "Something went wrong with branch:" + DA.ParameterTargetPath(0).ToString(true));
 
         }
         protected override System.Drawing.Bitmap Icon => Properties.Resources.ef_Merge_3dm;

@@ -161,7 +161,7 @@ namespace SelreTo.Components.Files
 
             // On failure, the message names the data tree path of this iteration from the file
             // path input, so the failing branch can be found.
-            DA.SetData(0, fileWasSaved ? $"File saved successfully." : $"Something went wrong with branch:{Params.Input[0].VolatileData.Paths[DA.Iteration].ToString(true)}");
+            DA.SetData(0, fileWasSaved ? $"File saved successfully." : $"Something went wrong with branch:{DA.ParameterTargetPath(0).ToString(true)}");
         }
 
         protected override System.Drawing.Bitmap Icon { get => Properties.Resources.ef_Modify_3dm; }

@@ -129,6 +129,8 @@ namespace SelreTo.Components.Filter
             if (filterKeys.Count == 1)
             {
                 var included = new List<IGH_Goo>();
+                // Each value's result, for the streams below.
+                var includedByValue = new List<List<IGH_Goo>>();
 
                 for (int j = 0; j < filterValues.Count; j++)
                 {
@@ -145,6 +147,7 @@ namespace SelreTo.Components.Filter
 
                     // A single tree collects every branch, so output 0 holds all values' results.
                     tree.AppendRange(included, currentPath);
+                    includedByValue.Add(included);
                 }
                 //----------------------------------------------------------------Loop for Parallel Data
                 DA.SetDataTree(0, tree);
@@ -153,19 +156,21 @@ namespace SelreTo.Components.Filter
                 {
                     var splitData = new List<IGH_Goo>();
                     DA.GetDataList(i, splitData);
-                    var splitData2 = new List<IGH_Goo>();
                     var treeSplit = new GH_Structure<IGH_Goo>();
-                    // "included" holds only the last value's result here, so streams follow that
-                    // value alone.
-                    for (int k = 0; k < geo.Count; k++)
+                    // Each value's branch of a stream keeps the items of the objects that value kept.
+                    for (int j = 0; j < includedByValue.Count; j++)
                     {
-                        if (included.Contains(geo[k]))
+                        var splitData2 = new List<IGH_Goo>();
+                        for (int k = 0; k < geo.Count; k++)
                         {
-                            splitData2.Add(splitData[k]);
+                            if (includedByValue[j].Contains(geo[k]))
+                            {
+                                splitData2.Add(splitData[k]);
+                            }
                         }
-                    }
 
-                    treeSplit.AppendRange(splitData2, path);
+                        treeSplit.AppendRange(splitData2, path.AppendElement(j));
+                    }
 
                     DA.SetDataTree(i - 2, treeSplit);
                 }

@@ -160,9 +160,9 @@ namespace SelreTo.Components.Params
             float x;
             float xParamOffset = 200;
             float yParamOffset = 125;
-            // With existing recipients the copy goes one row lower so it does not sit on top of an
-            // earlier copy.
-            y = locationPt.Y + ((this.Recipients.Count > 0) ? yParamOffset : 0);
+            // Each copy goes one row lower than the last, so it does not sit on top of an earlier
+            // copy.
+            y = locationPt.Y + yParamOffset * this.Recipients.Count;
             x = locationPt.X + xParamOffset;
 
             var A_Param = AddParam(new PointF(x, y), myCanvas, graasshopperDocument);

@@ -38,6 +38,7 @@ namespace Grasshopper.Kernel
     public interface IGH_DataAccess
     {
         int Iteration { get; }
+        GH_Path ParameterTargetPath(int paramIndex);
         bool GetData<T>(int index, ref T destination);
         bool GetData<T>(string name, ref T destination);
         bool GetDataList<T>(int index, List<T> list);
@@ -289,6 +290,11 @@ namespace Grasshopper.Kernel
                 return master.VolatileData.get_Path(Math.Min(_branch, master.VolatileData.PathCount - 1));
             }
         }
+
+        /// <summary>
+        /// The path that the current iteration writes to on an output: the current branch's.
+        /// </summary>
+        public GH_Path ParameterTargetPath(int paramIndex) => CurrentPath;
 
         private int IndexOf(string name)
         {
