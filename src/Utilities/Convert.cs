@@ -173,8 +173,9 @@ namespace SelreTo.Utilities
             // unchanged.
             if (typeof(IGH_GeometricGoo).IsAssignableFrom(typeof(T)))
             {
-                // Pattern matching on target needs a non-null target instance; a null target goes
-                // to the default branch.
+                // Pattern matching on target needs a non-null target instance, so a null target of a
+                // concrete goo type starts as a new one.
+                if (target == null && !typeof(T).IsAbstract && typeof(T).GetConstructor(Type.EmptyTypes) != null) target = Activator.CreateInstance<T>();
                 switch (target)
                 {
                     case GH_Surface ghSurface:
@@ -225,8 +226,8 @@ namespace SelreTo.Utilities
                         return true;
                     default:
                         // For other goo types the data is passed through only if it is already
-                        // geometric goo; the cast throws if it is not assignable to T.
-                        if (data is IGH_GeometricGoo geoGoo)
+                        // geometric goo of type T.
+                        if (data is IGH_GeometricGoo geoGoo && geoGoo is T)
                         {
                             target = (T)(object)geoGoo;
                             return true;

@@ -130,8 +130,9 @@ namespace SelreTo.Utilities
             try
             {
                 // Text that does not parse as JSON comes back unchanged as a single string item,
-                // so plain strings pass through Deserialize.
-                token = JToken.Parse(json);
+                // so plain strings pass through Deserialize. Text that looks like a date stays
+                // text; blank text gives no token and then throws in Parse.
+                token = JsonConvert.DeserializeObject<JToken>(json, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None }) ?? JToken.Parse(json);
             }
             catch
             {
@@ -150,7 +151,7 @@ namespace SelreTo.Utilities
                     // added in place.
                     if (recursive)
                     {
-                        var recursed = Deserialize(item.ToString(), recursive: true);
+                        var recursed = Deserialize(item.ToString(Formatting.None), recursive: true);
                         results.AddRange(recursed);
                     }
                     else
@@ -164,7 +165,7 @@ namespace SelreTo.Utilities
                         }
                         else
                         {
-                            var recursed = Deserialize(item.ToString(), recursive: false);
+                            var recursed = Deserialize(item.ToString(Formatting.None), recursive: false);
                             results.AddRange(recursed);
                         }
                     }

@@ -76,10 +76,10 @@ namespace SelreTo.Utilities {
         /// <param name="filePath">File path containing folders.</param>
         /// <returns>True if folders exists or were created, false if folder could not be created.</returns>
         private static bool CheckOrCreateFolder(string filePath) {
-            // GetDirectoryName returns null for a root path, and the null check further down
-            // guards CreateDirectory against that.
+            // GetDirectoryName returns null for a root path and an empty text for a bare file
+            // name; neither names a folder to check or create.
             var directoryPath = Path.GetDirectoryName(filePath);
-            if (string.IsNullOrEmpty(filePath)) {
+            if (string.IsNullOrEmpty(directoryPath)) {
                 return false;
             }
 
@@ -157,6 +157,8 @@ namespace SelreTo.Utilities {
             // A version of 0 or below falls back to the version the document was read with. Write
             // options, when given, are used as they are, their version included.
             var successSave = options != null ? rhinoDoc.Write3dmFile(tempDir, options) : rhinoDoc.SaveAs(tempDir, version > 0 ? version : rhinoDoc.ReadFileVersion());
+            // A failed save leaves nothing of this document to copy.
+            if (!successSave) return false;
             // The copy overwrites any existing destination, and the local temporary file is
             // removed right after.
             File.Copy(tempDir, destinationPath, true);
@@ -270,7 +272,7 @@ namespace SelreTo.Utilities {
             // trees.
             foreach (var path in sourceGoo.Paths) {
                 foreach (var item in sourceGoo.get_Branch(path)) {
-                    if (Attributes.IsTextMatch(sourceAttDictionary[item], searchValue, caseSensitive) && !invert) {
+                    if (Attributes.IsTextMatch(sourceAttDictionary[item], searchValue, caseSensitive) != invert) {
                         toReturn.Append(item, path);
                         continue;
                     }
@@ -316,7 +318,7 @@ namespace SelreTo.Utilities {
                         }
                     }
 
-                    if (isMatch && !invert) {
+                    if (isMatch != invert) {
                         toReturn.Append(item, path);
                     } else {
                         inverseTree.Append(item, path);

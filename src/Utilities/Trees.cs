@@ -418,9 +418,9 @@ namespace SelreTo.Utilities
             {
                 // return early if both are lists as this means there's nothing to graft - we return a simple list using AppendRange()
                 var newTree = new GH_Structure<T>();
-                // The result is built but never assigned back, so both ref trees are left as they
-                // were passed in.
+                // The attribute list takes the geometry list's path.
                 newTree.AppendRange(tree2.Branches[0], tree1.Paths[0]);
+                tree2 = newTree;
                 return true;
             }
             else

@@ -204,6 +204,9 @@ print u");
             Assert.Contains("  out Values (V)\n    {0} 2 | {1, 2, 3} | <null>\n", output);
             Assert.Contains("  out Values (V)\n    {0} 2 | Wall\n", output);
             Assert.EndsWith("  out Values (V)\n    {0} <null> | Wall\n", output);
+            string json = Run("add a SelreTo Attributes\nset a.K Date | List\nset a.V \"2024-01-01T10:00:00\" | [\"5\",true,1.5]\n"
+                + "add u Get User Value\nwire u.G <- a.A\nset u.[]K Date | List\nmenu u Detect Geometry\nprint u");
+            Assert.EndsWith("  out Values (V)\n    {0} 2024-01-01T10:00:00 | 5 | True | 1.5\n", json);
         }
 
         [Fact]

@@ -148,6 +148,8 @@ doc");
             Assert.Contains("  object Point [5,5,5 to 5,5,5] | layer Default | colour ColorFromLayer | {BakeName=second} | id ", overwritten);
             Assert.DoesNotContain("[4,4,4 to 4,4,4]", overwritten);
             Assert.Contains("\"Version\": 7,", File.ReadAllText(file));
+            host.Run("set t.F out.3dm\npress t\nprint t");
+            Assert.EndsWith("  warning: File path is not valid, or folder could not be created / accessed\n", output.ToString());
         }
 
         [Fact]
