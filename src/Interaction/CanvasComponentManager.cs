@@ -161,9 +161,9 @@ namespace SelreTo.Interaction
             {
                 foreach (var sourceParam in connectedParams)
                 {
-                    // The index is read before the removal, so the wire keeps its place in the new
+                    // The index is read from the snapshot, so the wire keeps its place in the new
                     // parameter's source order.
-                    int connectionIndex = param.Sources.IndexOf(sourceParam);
+                    int connectionIndex = connectedParams.IndexOf(sourceParam);
                     var undoAction = new GH_WireAction(param);
                     undoRecord.AddAction(undoAction);
 

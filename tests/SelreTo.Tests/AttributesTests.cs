@@ -361,18 +361,26 @@ add u Remove User Text
 wire u.G <- d.G
 set u.A true
 print u
-add l SelreTo Layer
-set l.[]Lt Nope
-print l
-add o 5D34755C-B027-4171-864C-7E244CE3EC28
-set o.[]Lt Nope
-print o
+add r Reference by Name
+set r.N wall B
 add a SelreTo Attributes
+wire a.A <- r.G
 set a.[]Lt Nope
-print a");
+add l SelreTo Layer
+set l.[]Lt Hidden
+add l2 SelreTo Layer
+wire l2.[]L <- l.L
+set l2.[]Lt Nope
+add o 5D34755C-B027-4171-864C-7E244CE3EC28
+wire o.[]L <- l.L
+set o.[]Lt Nope
+print a
+print l2
+print o");
             Assert.Contains("  error: Solution exception:Specified argument was out of the range of valid values.\nParameter name: The number of Keys and Values does not match.\n", output);
             Assert.Contains("  out Success (S)\n  warning: This component can only operate on objects referenced from the active document\n", output);
-            Assert.Equal(4, output.Split(new[] { "  error: Solution exception:selreTo could not find a Linetype with the name Nope\n" }, System.StringSplitOptions.None).Length);
+            // An unknown linetype name leaves the linetype as it came.
+            Assert.Equal(4, output.Split(new[] { "  out Linetype (Lt)\n    {0} Hidden\n" }, System.StringSplitOptions.None).Length);
         }
 
         [Fact]
@@ -419,7 +427,7 @@ print ol");
                 + "  out Name (N)\n    {0} wall A\n  out Layer (L)\n    {0} Layer: Walls\n  out Color (C)\n    {0} 255,0,0\n", output);
             Assert.Contains("  out Layer (L)\n    {0} Layer: Roof*\n", output);
             Assert.Contains("  out Keys (K)\n    {0} a | b\n  out Values (V)\n    {0} 1 | 2\n", output);
-            Assert.Contains("  out Values (V)\n    {0} Wall | 7 | x | South\n  out Name (N)\n    {0} renamed\n  out Layer (L)\n    {0} Layer: Walls\n", output);
+            Assert.Contains("  out Values (V)\n    {0} Wall | 7 | South\n  out Name (N)\n    {0} renamed\n  out Layer (L)\n    {0} Layer: Walls\n", output);
             Assert.Contains("  out Layer (L)\n    {0} Layer: Site::Roof*\n  out Full Path (Fp)\n    {0} Site::Roof\n", output);
             Assert.Contains("  out Print Colour (Pc)\n    {0} 4,5,6\n", output);
         }

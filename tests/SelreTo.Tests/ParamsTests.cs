@@ -98,6 +98,9 @@ print #6");
             Assert.Contains("  out Guide Tree (S)\n    {0} a\n  out Source Data (1)\n    {0} x\n", output);
             Assert.Contains("  out Source Data (S)\n  out Guide Tree (1)\n", output);
             Assert.Contains("#6: Data (Guide Tree)\n  data Data (Guide Tree)\n    {0} a\n", output);
+            string twoSources = Script.Run($"add p1 {Description}\nset p1 1\nadd p2 {Description}\nset p2 2\nadd c Duplicate Data Match\n"
+                + "wire c.S <- p1\nwire c.S <- p2\nselect c\ncanvas Add param left\nprint #3");
+            Assert.EndsWith("  data Data (Data)\n    {0} 1 | 2\n", twoSources);
         }
 
         [Fact]

@@ -86,7 +86,7 @@ namespace SelreTo.Components.Attributes
                 selreToLayer.renderMaterial = renderMaterial;
 
             if (linetypeName != null)
-                selreToLayer.Value.LinetypeIndex = (RhinoDoc.ActiveDoc.Linetypes.FindName(linetypeName) ?? throw new System.Exception("selreTo could not find a Linetype with the name " + linetypeName)).Index;
+                selreToLayer.Value.LinetypeIndex = RhinoDoc.ActiveDoc.Linetypes.FindName(linetypeName)?.Index ?? selreToLayer.Value.LinetypeIndex;
 
             for (int i = 0; i < Params.Output.Count; i++)
             {

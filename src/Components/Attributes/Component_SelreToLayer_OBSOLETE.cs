@@ -81,8 +81,9 @@ namespace SelreTo.Components.Attributes
             if (printColorIsSet) selreToLayer.Value.PlotColor = printColor;
             if (printWidthIsSet) selreToLayer.Value.PlotWeight = printWidth;
             if (renderMaterial != null) selreToLayer.renderMaterial = renderMaterial;
-            // The linetype is looked up by name in the active document.
-            if (linetypeName != null) selreToLayer.Value.LinetypeIndex = (RhinoDoc.ActiveDoc.Linetypes.FindName(linetypeName) ?? throw new Exception("selreTo could not find a Linetype with the name " + linetypeName)).Index;
+            // The linetype is looked up by name in the active document; an unmatched name leaves it
+            // unchanged.
+            if (linetypeName != null) selreToLayer.Value.LinetypeIndex = RhinoDoc.ActiveDoc.Linetypes.FindName(linetypeName)?.Index ?? selreToLayer.Value.LinetypeIndex;
             
             
             // Outputs are matched by name rather than position, so their order does not matter.

@@ -64,9 +64,9 @@ namespace SelreTo.Types.Components
         {
             base.Render(canvas, graphics, channel);
 
-            // Drawing only on the Wires channel paints the button once per redraw instead of on
-            // every channel.
-            if (channel != GH_CanvasChannel.Wires) return;
+            // Drawing only on the Objects channel, after the body, paints the button once per
+            // redraw and on top of the body.
+            if (channel != GH_CanvasChannel.Objects) return;
 
             GH_Capsule button = GH_Capsule.CreateTextCapsule(ButtonBounds, ButtonBounds, Pressed ? GH_Palette.Grey : GH_Palette.Black, DisplayText, 2, 0);
             button.Render(graphics, Selected, Owner.Locked, false);

@@ -166,9 +166,8 @@ namespace SelreTo.Types.Components
 
             if (!string.IsNullOrEmpty(linetypeName))
             {
-                // An unmatched name stops the solve, as an unmatched material name does.
-                SelreToModelComponent<Linetype> val = GlobalModelReference.ActiveModel.LineTypeTable.GetMatch(GlobalModelReference.ActiveModel.LineTypeTable.FindByName(linetypeName)
-                    ?? throw new Exception("selreTo could not find a Linetype with the name " + linetypeName));
+                // An unmatched name leaves att.Linetype unchanged.
+                SelreToModelComponent<Linetype> val = GlobalModelReference.ActiveModel.LineTypeTable.FindByName(linetypeName) is Linetype found ? GlobalModelReference.ActiveModel.LineTypeTable.GetMatch(found) : null;
                 if (val != null)
                     att.Linetype = val;
             }
@@ -187,10 +186,10 @@ namespace SelreTo.Types.Components
 
             // Any non-null name, even an empty one, switches the linetype source to Object.
             if(linetypeName != null) att.Attributes.LinetypeSource = ObjectLinetypeSource.LinetypeFromObject;
-            if (linetypeName != null) att.Attributes.LinetypeIndex = RhinoDoc.ActiveDoc.Linetypes.FindName(linetypeName).Index;
+            if (linetypeName != null) att.Attributes.LinetypeIndex = RhinoDoc.ActiveDoc.Linetypes.FindName(linetypeName)?.Index ?? att.Attributes.LinetypeIndex;
 
-            // Remove Bake Name if desired
-            if (!booleanToggles[0].State && (Params.Input.Count == 0 || Params.Input[0].Name != "Attributes"))
+            // Remove Bake Name, which only incoming attributes can carry, unless it is to be kept
+            if (!booleanToggles[0].State && Params.Input.Count > 0 && Params.Input[0].Name == "Attributes")
                 foreach (string key in att.Attributes.GetUserStrings())
                     if (key.StartsWith("BakeName")) att.Attributes.SetUserString(key, null);
             // =============================================================================================

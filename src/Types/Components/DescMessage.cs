@@ -78,7 +78,8 @@ namespace SelreTo.Types.Components
         {
             base.Render(canvas, graphics, channel);
 
-            if (channel != GH_CanvasChannel.Wires) return;
+            // Drawn on the Objects channel, after the body, so the icons stay on top of it.
+            if (channel != GH_CanvasChannel.Objects) return;
 
             foreach (RectangleF r in boxes)
             {

@@ -49,7 +49,7 @@ namespace SelreTo.Types.Components
 				// The output tree reuses the path that output 1 holds for this iteration, so each
 				// secondary stream keeps the primary's branch structure.
 				finalOutput.AppendRange(finalData, Params.Output[1].VolatileData.Paths[DA.Iteration]);
-				DA.SetDataList(input, finalOutput);
+				DA.SetDataTree(input, finalOutput);
 			}
 		}
 

@@ -26,9 +26,7 @@ namespace SelreTo.Types.Components
 
         public void DrawViewportMeshes(IGH_PreviewArgs args)
         {
-            // Also draws wires in the mesh pass, so shaded views show only wire previews, drawn a
-            // second time.
-            Preview_DrawWires(args);
+            Preview_DrawMeshes(args);
         }
 
         public bool Hidden

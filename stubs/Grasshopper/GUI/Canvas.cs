@@ -12,7 +12,8 @@ namespace Grasshopper.GUI.Canvas
     public enum GH_CanvasChannel
     {
         Groups,
-        Wires
+        Wires,
+        Objects
     }
 
     public enum GH_ObjectResponse
