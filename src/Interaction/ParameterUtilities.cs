@@ -60,7 +60,7 @@ namespace SelreTo.Interaction
                     // Left placement aligns right edges: each pivot keeps its offset from the
                     // widest parameter's bounds, and the whole column then sits offset units left
                     // of the component.
-                    deltaX = pivot.X - (paramBounds.Left - valBounds.Left);
+                    deltaX = pivot.X - (paramBounds.Right - valBounds.Right);
                     deltaX -= (valBounds.Right - valPivot.X);
                     deltaX += -(offset);
                     deltaX += leftEdge;
@@ -69,7 +69,7 @@ namespace SelreTo.Interaction
                 {
                     // Right placement mirrors this, aligning left edges at offset units past the
                     // right edge of the component.
-                    deltaX = pivot.X - (paramBounds.Right - valBounds.Right);
+                    deltaX = pivot.X - (paramBounds.Left - valBounds.Left);
                     deltaX -= (valBounds.Left - valPivot.X);
                     deltaX += offset;
                     deltaX += rightEdge;

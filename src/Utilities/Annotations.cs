@@ -59,8 +59,6 @@ namespace SelreTo.Utilities
         public static void SetOverwriteText(Dimension dimension, string overwriteText)
         {
             // If overwriteText has "<>", then that part get replaced with the displayed distance
-          
-            if (!string.IsNullOrEmpty(dimension.RichText)) return;
 
             // Text without "<>" replaces the label as plain text.
             if(!overwriteText.Contains("<>"))

@@ -49,7 +49,7 @@ namespace SelreTo.Components.Bake
                 {
                     foreach (var bakeComp in allBakeComps)
                     {
-                        bakeComp.IsButtonActive = true;
+                        bakeComp.IsButtonActive = false;
                         bakeComp.ExpireSolution(true);
                     }
                     IsDataCollected = false;

@@ -79,7 +79,7 @@ namespace SelreTo.Components.Reference
                 {
                     foreach (var ef in allBakeComps)
                     {
-                        ef.IsButtonActive = true;
+                        ef.IsButtonActive = false;
                         ef.ExpireSolution(true);
                     }
                     // Cleared after the second pass so collected data causes only a single

@@ -67,7 +67,7 @@ namespace SelreTo.Components.Reference
                 {
                     foreach (var ef in allBakeComps)
                     {
-                        ef.IsButtonActive = true;
+                        ef.IsButtonActive = false;
                         ef.ExpireSolution(true);
                     }
                     // Reset so the collected-data pass runs once per collection.

@@ -24,7 +24,7 @@ namespace SelreTo.Types.Components
         }
 
         /// <summary>
-        /// Lets the next expiry act as a click did; reset once it has.
+        /// Lets the next expiry release the components that a click activated; reset once it has.
         /// </summary>
         public bool IsDataCollected { get; set; }
 
