@@ -126,14 +126,13 @@ namespace SelreTo.Components.Annotations
                     _pointsTemp.AddRange(new List<Point3d> { pt1, pt2, pt3, pt4, pt5, pt6, pt7 });
                     AddInfo(_dim.Value, out _numberValue, out _string, out _plane, out _dimStyle);
                     break;
-                case SelreToGeometricGoo<Leader> _dim:
+                case SelreToGeometricGoo<Leader> _leader:
                     // Leader is not a Dimension, so AddInfo cannot be used and text, plane and
                     // style are read directly.
-                    _string = _dim.Value.PlainText;
-                    _plane = _dim.Value.Plane;
-                    _dimStyle = _dim.Value.DimensionStyle.Name;
-                    Point3d[] _tempPts = _dim.Value.Points3D;
-                    _pointsTemp.AddRange(_tempPts);
+                    _string = _leader.Value.PlainText;
+                    _plane = _leader.Value.Plane;
+                    _dimStyle = _leader.Value.DimensionStyle.Name;
+                    _pointsTemp.AddRange(_leader.Value.Points3D);
                     break;
                 case SelreToGeometricGoo<RadialDimension> _dim:
                     _plane = _dim.Value.Plane;

@@ -143,7 +143,7 @@ namespace SelreTo.Components.Annotations
                 _dim.ParentDimensionStyle = _dimStyle;
 
                 // Set overwrite text
-                if (!(_text == string.Empty))
+                if (_text != string.Empty)
                 {
                     SelreTo.Utilities.Annotations.SetOverwriteText(_dim, _text);
                 }

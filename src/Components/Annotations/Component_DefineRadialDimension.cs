@@ -57,7 +57,7 @@ namespace SelreTo.Components.Annotations
 
             // Placement distance used only for a fallback point, at 90% of the radius; with center
             // at the origin and tip at (10,0,0) it is 9.
-            var radius = new Vector3d(tip - center).Length * 0.9;
+            var placementDistance = new Vector3d(tip - center).Length * 0.9;
 
             // The dimension point is required, so this returns before any dimension is built if it
             // is missing.
@@ -82,7 +82,7 @@ namespace SelreTo.Components.Annotations
             // Only an explicitly unset point falls back to a spot on the center-to-tip line inside
             // the circle.
             if (dimPoint == Point3d.Unset)
-                dimPoint = center + tipDirVec * radius;
+                dimPoint = center + tipDirVec * placementDistance;
 
             RadialDimension dim = RadialDimension.Create(dimStyle, AnnotationType.Radius, dimPlane, center, tip, dimPoint);
             if (dim == null || !dim.IsValid)

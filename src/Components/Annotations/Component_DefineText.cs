@@ -121,57 +121,57 @@ namespace SelreTo.Components.Annotations
             if (this.Params.Input.Count > 7)
                 if (!DA.GetData(7, ref maskMargin)) maskMargin = 0.0;
 
-            TextEntity text1 = new TextEntity();
-            text1.PlainText = text;
-            text1.Plane = plane;
+            TextEntity textEntity = new TextEntity();
+            textEntity.PlainText = text;
+            textEntity.Plane = plane;
 
             var dimStyle = Utilities.Annotations.GetDimensionStyle(dimStyleString);
-            text1.ParentDimensionStyle = dimStyle;
+            textEntity.ParentDimensionStyle = dimStyle;
 
             // A size of 0 means no override, so the height from the style stays.
             if (size != 0.0)
-                text1.TextHeight = size;
+                textEntity.TextHeight = size;
 
             // Color.Empty marks an unset mask color; the mask and its margin apply only when a
             // color is given.
             if (maskColor != Color.Empty)
             {
-                text1.MaskEnabled = true;
-                text1.MaskColorSource = DimensionStyle.MaskType.MaskColor;
-                text1.MaskColor = maskColor;
-                text1.MaskOffset = maskMargin;
+                textEntity.MaskEnabled = true;
+                textEntity.MaskColorSource = DimensionStyle.MaskType.MaskColor;
+                textEntity.MaskColor = maskColor;
+                textEntity.MaskOffset = maskMargin;
             }
 
             // An empty justification string keeps the style's alignment.
             if (justString != "")
             {
                 MapJustification(justString, out TextVerticalAlignment verticalAlign, out TextHorizontalAlignment horizontalAlign);
-                text1.TextHorizontalAlignment = horizontalAlign;
-                text1.TextVerticalAlignment = verticalAlign;
+                textEntity.TextHorizontalAlignment = horizontalAlign;
+                textEntity.TextVerticalAlignment = verticalAlign;
             }
 
             // An empty font name keeps the style's font.
             if (fontString != string.Empty)
-                text1.Font = new Rhino.DocObjects.Font(fontString);
+                textEntity.Font = new Rhino.DocObjects.Font(fontString);
 
             string outputType = this.GetValue("OutputType", "Text");
 
             // An invalid entity produces no output at all rather than a partial one.
-            if (text1 == null || !text1.IsValid) return;
+            if (textEntity == null || !textEntity.IsValid) return;
             // An unknown stored mode matches no case and leaves the output empty.
             switch (outputType)
             {
                 case "Text":
-                    DA.SetData(0, new SelreToGeometricGoo<TextEntity>(text1));
+                    DA.SetData(0, new SelreToGeometricGoo<TextEntity>(textEntity));
                     return;
 
                 case "Curve":
-                    var curves = text1.CreateCurves(text1.DimensionStyle, true, 1.0, 0.0);
+                    var curves = textEntity.CreateCurves(textEntity.DimensionStyle, true, 1.0, 0.0);
                     DA.SetDataList(0, curves);
                     return;
 
                 case "Surface":
-                    var srfs = text1.CreateSurfaces(text1.DimensionStyle, 1.0, 0.0);
+                    var srfs = textEntity.CreateSurfaces(textEntity.DimensionStyle, 1.0, 0.0);
                     DA.SetDataList(0, srfs);
                     return;
             }

@@ -52,13 +52,13 @@ namespace SelreTo.Components.Attributes
 
             // Skips "BakeName" and any "BakeName(...)" key, so Keys and Values stay index-aligned
             // over the remaining pairs.
-            foreach(string i in attributes.GetUserStrings().AllKeys)
+            foreach(string key in attributes.GetUserStrings().AllKeys)
             {
                 // Don't include the bake name key in this list
-                if (i.Equals("BakeName") || i.StartsWith("BakeName("))
+                if (key.Equals("BakeName") || key.StartsWith("BakeName("))
                     continue;
-                keys.Add(i);
-                values.Add(attributes.GetUserString(i));
+                keys.Add(key);
+                values.Add(attributes.GetUserString(key));
             }
 
             DA.SetDataList(0, keys);

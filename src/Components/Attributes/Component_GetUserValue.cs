@@ -84,18 +84,18 @@ namespace SelreTo.Components.Attributes
             if (attemptToDetectGeometry)
             {
                 List<IGH_Goo> geoms = new List<IGH_Goo>();
-                foreach(var i in userValues)
+                foreach(var userValue in userValues)
                 {
                     // Keeps a null slot for missing values so output positions still line up with
                     // the keys.
-                    if(string.IsNullOrEmpty(i))
+                    if(string.IsNullOrEmpty(userValue))
                     {
                         geoms.Add(null);
                         continue;
                     }
                     try
                     {
-                        var objList = JsonSerialization.Deserialize(i, true);
+                        var objList = JsonSerialization.Deserialize(userValue, true);
                         if (objList != null && objList.Count > 0)
                         {
                             // One stored value can hold several objects, so a single key may add
@@ -106,11 +106,11 @@ namespace SelreTo.Components.Attributes
                                 {
                                     // Objects that cannot be wrapped fall back to the raw JSON
                                     // text of the whole value.
-                                    IGH_Goo p = JsonSerialization.WrapInGoo(obj);
-                                    if (p != null)
-                                        geoms.Add(p);
+                                    IGH_Goo goo = JsonSerialization.WrapInGoo(obj);
+                                    if (goo != null)
+                                        geoms.Add(goo);
                                     else
-                                        geoms.Add(new GH_String(i));
+                                        geoms.Add(new GH_String(userValue));
                                 }
                                 else if (obj is string text)
                                     geoms.Add(new GH_String(text));
@@ -120,13 +120,13 @@ namespace SelreTo.Components.Attributes
                             continue;
                         }
 
-                        geoms.Add(new GH_String(i));
+                        geoms.Add(new GH_String(userValue));
                     }
                     catch
                     {
                         // Any text that fails to parse as JSON is passed through unchanged as a
                         // string.
-                        geoms.Add(new GH_String(i));
+                        geoms.Add(new GH_String(userValue));
                     }
                 }
                 DA.SetDataList(0, geoms);

@@ -44,10 +44,10 @@ namespace SelreTo.Components.Attributes
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            IGH_Goo unwrappedSource = null;
-            if (!DA.GetData(0, ref unwrappedSource)) return;
             IGH_Goo unwrappedTarget = null;
-            if (!DA.GetData(1, ref unwrappedTarget)) return;
+            if (!DA.GetData(0, ref unwrappedTarget)) return;
+            IGH_Goo unwrappedSource = null;
+            if (!DA.GetData(1, ref unwrappedSource)) return;
 
             List<string> userKeys = new List<string>();
             DA.GetDataList(2, userKeys);
@@ -55,9 +55,8 @@ namespace SelreTo.Components.Attributes
             if (userKeys.Count == 0)
                 userKeys.Add("*");
 
-            // Input 1 is the object keys are read from, even though the local is named sAtt and
-            // the warning says "Source".
-            Rhino.DocObjects.ObjectAttributes sAtt = SelreTo.Utilities.Attributes.GetAttributes(unwrappedTarget);
+            // Keys are read from input 1, the source object.
+            Rhino.DocObjects.ObjectAttributes sAtt = SelreTo.Utilities.Attributes.GetAttributes(unwrappedSource);
             if (sAtt == null)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning,"Source object has no attributes");
@@ -69,17 +68,17 @@ namespace SelreTo.Components.Attributes
             List<string> possibleKeyMatchList = new List<string>();
             List<string> possibleKeyMatchValList = new List<string>();
 
-            foreach (string i in sKeyValues.AllKeys)
+            foreach (string key in sKeyValues.AllKeys)
             {
                 // Bake-name keys are never inherited.
-                if (i.StartsWith("BakeName"))
+                if (key.StartsWith("BakeName"))
                     continue;
-                foreach (string j in userKeys)
+                foreach (string userKey in userKeys)
                 {
-                    if(SelreTo.Utilities.Attributes.IsTextMatch(i, j, false))
+                    if(SelreTo.Utilities.Attributes.IsTextMatch(key, userKey, false))
                     {
-                        possibleKeyMatchList.Add(i);
-                        possibleKeyMatchValList.Add(sKeyValues[i]);
+                        possibleKeyMatchList.Add(key);
+                        possibleKeyMatchValList.Add(sKeyValues[key]);
                         // Stops at the first matching pattern so each key is added only once, even
                         // when several patterns match it.
                         break;
@@ -88,21 +87,21 @@ namespace SelreTo.Components.Attributes
             }
             // Input 0 is the object that receives the keys; objects without data start from empty
             // attributes.
-            SelreToData selreToData = SelreTo.Utilities.Attributes.GetSelreToData(unwrappedSource) ?? new SelreToData();
+            SelreToData selreToData = SelreTo.Utilities.Attributes.GetSelreToData(unwrappedTarget) ?? new SelreToData();
 
             SelreToData attData;
             SelreToAttributedGeometry selreToAttObj = null;
 
-            if (unwrappedSource is SelreToData)
+            if (unwrappedTarget is SelreToData)
                 attData = new SelreToData(selreToData);
-            else if (unwrappedSource is IGH_GeometricGoo geo)
+            else if (unwrappedTarget is IGH_GeometricGoo geo)
             {
                 selreToAttObj = new SelreToAttributedGeometry(geo, selreToData);
                 attData = selreToAttObj.SelreToData;
             }
             else
             {
-                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "selreTo could not add attributes to the target object type: " + unwrappedSource.GetType());
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "selreTo could not add attributes to the target object type: " + unwrappedTarget.GetType());
                 return;
             }
             // Remove any bake keys from data we want to apply an object (including Collections)...

@@ -62,15 +62,14 @@ namespace SelreTo.Components.Attributes
             if(!activateParam && !IsButtonActive)
                 return;
 
-            geometryGoo = (IGH_GeometricGoo)unwrappedObject;
             var refObj = RhinoDoc.ActiveDoc.Objects.FindId(geometryGoo.ReferenceID);
             if (refObj == null)
                 throw SelreToException.RhinoObjectNotFound(geometryGoo.ReferenceID);
 
             // Each key is set to null, which removes it from the object's attributes.
-            foreach (string i in refObj.Attributes.GetUserStrings())
+            foreach (string key in refObj.Attributes.GetUserStrings())
             {
-                refObj.Attributes.SetUserString(i, null);
+                refObj.Attributes.SetUserString(key, null);
             }
             refObj.CommitChanges();
 

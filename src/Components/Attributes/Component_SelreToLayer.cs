@@ -145,31 +145,31 @@ namespace SelreTo.Components.Attributes
                             break;
                         }
 
-                        var r =RhinoDoc.ActiveDoc.Linetypes.FindIndex(selreToLayer.Value.LinetypeIndex);
-                        DA.SetData(i, r.Name);
+                        var linetype =RhinoDoc.ActiveDoc.Linetypes.FindIndex(selreToLayer.Value.LinetypeIndex);
+                        DA.SetData(i, linetype.Name);
                         break;
 
                     case "Material Name":
-                        string s = null;
+                        string materialName = null;
                         // A material set on this component takes priority over the layer's
                         // material index.
                         if (selreToLayer.renderMaterial != null)
                         {
-                            s = selreToLayer.renderMaterial.Name;
+                            materialName = selreToLayer.renderMaterial.Name;
                         }
 
                         // A negative index means no material, so the output stays null.
-                        if (s == null && selreToLayer.Value.RenderMaterialIndex >= 0)
+                        if (materialName == null && selreToLayer.Value.RenderMaterialIndex >= 0)
                         {
                             if(RhinoDoc.ActiveDoc == null)
                             {
                                 DA.SetData(i, null);
                                 break;
                             }
-                            s = RhinoDoc.ActiveDoc.Materials[selreToLayer.Value.RenderMaterialIndex].Name;
+                            materialName = RhinoDoc.ActiveDoc.Materials[selreToLayer.Value.RenderMaterialIndex].Name;
                         }
                         
-                        DA.SetData(i, s);
+                        DA.SetData(i, materialName);
                         break;
 
                     default:
