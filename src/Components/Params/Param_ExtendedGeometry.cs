@@ -127,7 +127,7 @@ namespace SelreTo.Components.Params
         {
             ObjRef[] objrefs;
             Result rc = RhinoGet.GetMultipleObjects(
-                "Select Any Objects", /* noColor */ true,
+                "Select Any Objects", /* acceptNothing */ true,
                 ObjectType.AnyObject, out objrefs);
             if (rc != Result.Success || objrefs == null)
             {

@@ -63,7 +63,7 @@ namespace SelreTo.Components.Reference {
 
             // Three inputs means no file path input, so bake names come from the active document
             // only.
-            if (Params.Input.Count == 3) { //The filetype input is not in use, we get BakeNames from the current document
+            if (Params.Input.Count == BaseNumberOfInputs) { //The filetype input is not in use, we get BakeNames from the current document
                 foreach (var obj in RhinoDoc.ActiveDoc.Objects.GetObjectList(FilterSettings)) {
                     foreach (string att in obj.Attributes.GetUserStrings()) {
                         // An object with a plain BakeName key contributes that value and stops

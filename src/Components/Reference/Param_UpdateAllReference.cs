@@ -36,7 +36,7 @@ namespace SelreTo.Components.Reference
         /// <summary>
         /// Rebuilt on every expiry and every add, so components created later are picked up.
         /// </summary>
-        private List<SelreToReferenceComponent> allBakeComps = new List<SelreToReferenceComponent>();
+        private List<SelreToReferenceComponent> allReferenceComps = new List<SelreToReferenceComponent>();
 
         #endregion Private Fields
 
@@ -67,7 +67,7 @@ namespace SelreTo.Components.Reference
                 // ButtonPressed instead.
                 if (m_attributes is ComponentButton button && button.Active)
                 {
-                    foreach (var ef in allBakeComps)
+                    foreach (var ef in allReferenceComps)
                     {
                         // Each target is flagged as triggered by the button before expiring, so
                         // its solve can tell a button run from an ordinary update.
@@ -77,7 +77,7 @@ namespace SelreTo.Components.Reference
                 }
                 else if (!ButtonPressed && IsDataCollected)
                 {
-                    foreach (var ef in allBakeComps)
+                    foreach (var ef in allReferenceComps)
                     {
                         ef.IsButtonActive = false;
                         ef.ExpireSolution(true);
@@ -139,10 +139,10 @@ namespace SelreTo.Components.Reference
         
         public override void FindAssociatedComponents()
         {
-            allBakeComps = new List<SelreToReferenceComponent>();
+            allReferenceComps = new List<SelreToReferenceComponent>();
             var doc = OnPingDocument();
 
-            allBakeComps = doc.Objects.OfType<SelreToReferenceComponent>().ToList();
+            allReferenceComps = doc.Objects.OfType<SelreToReferenceComponent>().ToList();
         }
 
         #endregion Public Methods

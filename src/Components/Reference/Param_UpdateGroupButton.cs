@@ -29,7 +29,7 @@ namespace SelreTo.Components.Reference
 
         #region Private Fields
 
-        private List<SelreToComponent> allBakeComps = new List<SelreToComponent>();
+        private List<SelreToComponent> allGroupComps = new List<SelreToComponent>();
 
         #endregion Private Fields
 
@@ -57,7 +57,7 @@ namespace SelreTo.Components.Reference
                 // Same flow as the update-all button, but targets are limited to group members.
                 if (ButtonPressed)
                 {
-                    foreach (var ef in allBakeComps)
+                    foreach (var ef in allGroupComps)
                     {
                         ef.IsButtonActive = true;
                         ef.ExpireSolution(true);
@@ -65,7 +65,7 @@ namespace SelreTo.Components.Reference
                 }
                 else if (!ButtonPressed && IsDataCollected)
                 {
-                    foreach (var ef in allBakeComps)
+                    foreach (var ef in allGroupComps)
                     {
                         ef.IsButtonActive = false;
                         ef.ExpireSolution(true);
@@ -83,7 +83,7 @@ namespace SelreTo.Components.Reference
 
         public override void FindAssociatedComponents()
         {
-            allBakeComps = new List<SelreToComponent>();
+            allGroupComps = new List<SelreToComponent>();
             var doc      = OnPingDocument();
 
             // Get groups attached to this and extract attached selreTo components
@@ -95,8 +95,8 @@ namespace SelreTo.Components.Reference
             {
                 // A component in several of the same groups would otherwise be expired more than
                 // once; the button itself is left out, as expiring it would press it again.
-                if (ef != this && !allBakeComps.Contains(ef))
-                    allBakeComps.Add(ef);
+                if (ef != this && !allGroupComps.Contains(ef))
+                    allGroupComps.Add(ef);
             }
         }
 

@@ -4,7 +4,7 @@ using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 using System;
 
-using DllObject = SelreTo.Types;
+using SelreTo.Types.Components;
 using System.Drawing;
 using SelreTo.Utilities;
 using System.Linq;
@@ -16,7 +16,7 @@ namespace SelreTo.Components.Trees
     /// Cleans the primary tree and each secondary tree against the primary, so their branches stay
     /// aligned. Input i always feeds output i.
     /// </summary>
-    public class Component_CleanParallel : DllObject.Components.SelreToComponent, IGH_VariableParameterComponent
+    public class Component_CleanParallel : SelreToComponent, IGH_VariableParameterComponent
     {
         public Component_CleanParallel()
           : base("Clean Parallel", "CleanP", "Clean the primary data tree and output all respective secondary objects per item", "selreTo", "07 Trees")
@@ -125,7 +125,7 @@ namespace SelreTo.Components.Trees
         public void VariableParameterMaintenance()
         {
             // Renumbers the secondary inputs from 1 after any insert or remove.
-            for (int i = Params.Input.Count - 1, j = 1; j <= i; j++)
+            for (int j = 1; j <= Params.Input.Count - 1; j++)
             {
                 IGH_Param input = Params.Input[j];
                 input.Name = String.Format("Secondary Data {0}", j);

@@ -126,11 +126,11 @@ namespace SelreTo.Components.Trees
         {
             Param_GenericObject param = new Param_GenericObject();
             Params.RegisterOutputParam(param, index);
-            Param_GenericObject param2 = new Param_GenericObject
+            Param_GenericObject input = new Param_GenericObject
             {
                 NickName = string.Empty
             };
-            return param2;
+            return input;
         }
 
         public bool DestroyParameter(GH_ParameterSide side, int index)
@@ -143,18 +143,16 @@ namespace SelreTo.Components.Trees
 
         public void VariableParameterMaintenance()
         {
-            int num = (Params.Input.Count - 1);
-            for (int i = 1; i <= num; i = (i + 1))
+            for (int i = 1; i <= Params.Input.Count - 1; i++)
             {
-                IGH_Param parentIghParam = Params.Input[i];
-                parentIghParam.Name = $"Secondary Data {i}";
-                parentIghParam.NickName = i.ToString();
-                parentIghParam.Description = $"Optional secondary tree to match against guide";
-                parentIghParam.Access = GH_ParamAccess.tree;
-                parentIghParam.Optional = true;
+                IGH_Param input = Params.Input[i];
+                input.Name = $"Secondary Data {i}";
+                input.NickName = i.ToString();
+                input.Description = $"Optional secondary tree to match against guide";
+                input.Access = GH_ParamAccess.tree;
+                input.Optional = true;
             }
-            int num2 = (Params.Input.Count - 1);
-            for (int j = 1; j <= num2; j = (j + 1))
+            for (int j = 1; j <= Params.Input.Count - 1; j++)
             {
                 Params.Output[j].Name = $"Secondary Data {j}";
                 Params.Output[j].NickName = j.ToString();

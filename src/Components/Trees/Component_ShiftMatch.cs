@@ -111,11 +111,11 @@ namespace SelreTo.Components.Trees {
 
         public IGH_Param CreateParameter(GH_ParameterSide side, int index) {
 
-            IGH_Param treeInput = new Grasshopper.Kernel.Parameters.Param_GenericObject();
+            IGH_Param output = new Grasshopper.Kernel.Parameters.Param_GenericObject();
 
             // Each new input gets a matching output at the same index, which keeps input i paired
             // with output i in SolveInstance.
-            Params.RegisterOutputParam(treeInput, index);
+            Params.RegisterOutputParam(output, index);
 
             IGH_Param input = new Grasshopper.Kernel.Parameters.Param_GenericObject();
             input.NickName = string.Empty;
