@@ -12,7 +12,7 @@ namespace SelreTo.Types
     {
         public ObjectColorSource source { get; set; }
 
-        public SelreToColor.ColorMode mode { get; set; }
+        public ColorMode mode { get; set; }
 
         public enum ColorMode { BySource, ByObject }
 

@@ -120,9 +120,9 @@ namespace SelreTo.Types
 
             // Only referenced geometry can be looked up, and it is always looked up in the active
             // document, not in the one it came from.
-            if (!(source is IGH_GeometricGoo geoteo) || !geoteo.IsReferencedGeometry)
+            if (!(source is IGH_GeometricGoo geometricGoo) || !geometricGoo.IsReferencedGeometry)
                 return false;
-            var rhino_obj = RhinoDoc.ActiveDoc.Objects.Find(geoteo.ReferenceID);
+            var rhino_obj = RhinoDoc.ActiveDoc.Objects.Find(geometricGoo.ReferenceID);
             if (rhino_obj == null)
                 return false;
             InheritAttributes(rhino_obj.Attributes);
@@ -136,8 +136,7 @@ namespace SelreTo.Types
             // object.
             if (typeof(ObjectAttributes).IsAssignableFrom(typeof(T)))
             {
-                object rhinoAttributes = Attributes;
-                target = (T)rhinoAttributes;
+                target = (T)(object)Attributes;
 
                 return true;
             }
@@ -264,7 +263,7 @@ namespace SelreTo.Types
 
         public string GetSourceFile()
         {
-            return sourceFilePath ?? sourceFilePath;
+            return sourceFilePath;
         }
 
         #region serialization
@@ -304,22 +303,22 @@ namespace SelreTo.Types
                 s = s.Substring(1, s.Length - 2);
             }
 
-            var defDict = GetValueDict(s);
+            var valueDict = GetValueDict(s);
 
             // Either reserved key may be absent, as in JSON written by hand; an empty one is dropped
             // too, so that it does not come back as a user string.
-            defDict.Remove("SourceModel");
-            if (defDict.TryGetValue("LayerFullPath", out var layerFullPath) && !string.IsNullOrEmpty(layerFullPath))
+            valueDict.Remove("SourceModel");
+            if (valueDict.TryGetValue("LayerFullPath", out var layerFullPath) && !string.IsNullOrEmpty(layerFullPath))
             {
                 // selreToModel is always null at this point, so the layer is always built from
                 // the path alone and the document lookup below does not run.
                 if (selreToModel == null)
                 {
-                    Layer = new SelreToLayer(defDict["LayerFullPath"]);
+                    Layer = new SelreToLayer(valueDict["LayerFullPath"]);
                 }
                 else
                 {
-                    var fullPath = defDict["LayerFullPath"];
+                    var fullPath = valueDict["LayerFullPath"];
                     // try to match layer on file with layer internal to rhino document
                     var layerIndex = selreToModel.rhinoDocument.Layers.FindByFullPath(fullPath, -1);
                     if (layerIndex != -1)
@@ -333,9 +332,9 @@ namespace SelreTo.Types
                     }
                 }
             }
-            defDict.Remove("LayerFullPath");
+            valueDict.Remove("LayerFullPath");
 
-            foreach (var pair in defDict)
+            foreach (var pair in valueDict)
                 Attributes.SetUserString(pair.Key, pair.Value);
         }
 
@@ -344,9 +343,9 @@ namespace SelreTo.Types
             var dictionaryObject = new Dictionary<string, string>();
             // Unparseable text yields null and so an empty dictionary; FromJSON then fails on the
             // reserved key lookup.
-            var Object = DeserializeToObject(json);
-            if (Object == null) return dictionaryObject;
-            foreach (var child in Object.Children().ToList())
+            var jObject = DeserializeToObject(json);
+            if (jObject == null) return dictionaryObject;
+            foreach (var child in jObject.Children().ToList())
             {
                 if (!(child is JProperty castedProp)) continue;
 

@@ -230,8 +230,7 @@ namespace SelreTo.Types
         private static Color GetDotTextColor(Color color)
         {
             // Picks white text on dark dots and black on light ones, split at brightness 0.5.
-            var color1 = color.GetBrightness() <= 0.5 ? Color.White : Color.Black;
-            return color1;
+            return color.GetBrightness() <= 0.5 ? Color.White : Color.Black;
         }
 
         public virtual bool BakeGeometry(RhinoDoc doc, ObjectAttributes att, out Guid obj_guid)

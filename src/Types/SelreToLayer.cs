@@ -108,11 +108,11 @@ public class SelreToLayer : SelreToModelComponent<Layer>
     {
         if (source == null)
             return false;
-        string graftFullPath = string.Empty;
-        if (GH_Convert.ToString(source, out graftFullPath, GH_Conversion.Both))
+        string layerFullPath = string.Empty;
+        if (GH_Convert.ToString(source, out layerFullPath, GH_Conversion.Both))
         {
-            Name = Layer.GetLeafName(graftFullPath);
-            FullPath = graftFullPath;
+            Name = Layer.GetLeafName(layerFullPath);
+            FullPath = layerFullPath;
             return true;
         }
         return false;
@@ -146,7 +146,7 @@ public class SelreToLayer : SelreToModelComponent<Layer>
         //some quick checks
         if (selreToModel.LayerTable.Contains(selreToLayer)) return selreToModel.LayerTable.GetIndex(selreToLayer);
         //duplicateMethodGH
-        ResolveDuplicateNameMethod index = ResolveDuplicateNameMethod.Overwrite;
+        ResolveDuplicateNameMethod duplicateNameMethod = ResolveDuplicateNameMethod.Overwrite;
 
         // With no current layer, a "Default" layer is made so there is always an index to fall
         // back on.
@@ -160,17 +160,17 @@ public class SelreToLayer : SelreToModelComponent<Layer>
         if (string.IsNullOrEmpty(selreToLayer.Name)) return currentLayer;
 
         //check if layer already exists
-        int num1 = rhinoDoc.Layers.FindByFullPath(selreToLayer.FullPath, -1);
-        if (num1 != -1)
+        int layerIndex = rhinoDoc.Layers.FindByFullPath(selreToLayer.FullPath, -1);
+        if (layerIndex != -1)
         {
-            Layer layer = rhinoDoc.Layers.FindIndex(num1);
-            switch (index)
+            Layer layer = rhinoDoc.Layers.FindIndex(layerIndex);
+            switch (duplicateNameMethod)
             {
                 case ResolveDuplicateNameMethod.ThrowError:
                     throw new AccessViolationException("Layer name " + selreToLayer.FullPath + " already exists");
 
                 case ResolveDuplicateNameMethod.UseExisting:
-                    return num1;
+                    return layerIndex;
 
                 case ResolveDuplicateNameMethod.Overwrite:
                     // Keeps the existing layer's parent when overwriting so the layer stays in its
@@ -178,11 +178,11 @@ public class SelreToLayer : SelreToModelComponent<Layer>
                     selreToLayer.Value.ParentLayerId = !layer.ParentLayerId.Equals(Guid.Empty)
                         ? layer.ParentLayerId
                         : Guid.Empty;
-                    rhinoDoc.Layers.Modify(selreToLayer.Value, num1, true);
-                    rhinoDoc.Layers.FindIndex(num1).RenderMaterial =
+                    rhinoDoc.Layers.Modify(selreToLayer.Value, layerIndex, true);
+                    rhinoDoc.Layers.FindIndex(layerIndex).RenderMaterial =
                         selreToModel.SyncRenderMaterial(renderMaterial, bakeSettings);
                     selreToModel.LayerTable.AddOrUpdate(layer, this, true);
-                    return num1;
+                    return layerIndex;
 
                 case ResolveDuplicateNameMethod.AddSuffix:
                     throw new NotImplementedException("Adding suffixes to Layers is not implemented yet.");
@@ -198,34 +198,34 @@ public class SelreToLayer : SelreToModelComponent<Layer>
         if (string.IsNullOrEmpty(parentName))
         {
             Value.ParentLayerId = Guid.Empty;
-            num1 = rhinoDoc.Layers.Add(Layer.GetLeafName(selreToLayer.FullPath), selreToLayer.Value.Color);
-            if (num1 == -1)
+            layerIndex = rhinoDoc.Layers.Add(Layer.GetLeafName(selreToLayer.FullPath), selreToLayer.Value.Color);
+            if (layerIndex == -1)
             {
                 throw SelreToException.CouldNotCreateLayer(Value);
             }
-            rhinoDoc.Layers.FindIndex(num1).CopyAttributesFrom(selreToLayer.Value);
+            rhinoDoc.Layers.FindIndex(layerIndex).CopyAttributesFrom(selreToLayer.Value);
             if (renderMaterial != null)
             {
                 RenderMaterial mat = selreToModel.SyncRenderMaterial(renderMaterial, bakeSettings);
-                rhinoDoc.Layers.FindIndex(num1).RenderMaterial = mat;
+                rhinoDoc.Layers.FindIndex(layerIndex).RenderMaterial = mat;
             }
         }
         else
         {
             // A missing parent path is created first by recursion, so every ancestor exists before
             // the child is added under it.
-            int orCreateLayerIndex = rhinoDoc.Layers.FindByFullPath(parentName, -1);
-            if (orCreateLayerIndex == -1)
-                orCreateLayerIndex = new SelreToLayer(parentName).SyncToDocument(rhinoDoc, bakeSettings);
-            selreToLayer.Value.ParentLayerId = rhinoDoc.Layers.FindIndex(orCreateLayerIndex).Id;
-            num1 = rhinoDoc.Layers.Add(selreToLayer.Value);
+            int parentLayerIndex = rhinoDoc.Layers.FindByFullPath(parentName, -1);
+            if (parentLayerIndex == -1)
+                parentLayerIndex = new SelreToLayer(parentName).SyncToDocument(rhinoDoc, bakeSettings);
+            selreToLayer.Value.ParentLayerId = rhinoDoc.Layers.FindIndex(parentLayerIndex).Id;
+            layerIndex = rhinoDoc.Layers.Add(selreToLayer.Value);
             if (renderMaterial != null)
-                rhinoDoc.Layers.FindIndex(num1).RenderMaterial = selreToModel.SyncRenderMaterial(renderMaterial, bakeSettings);
+                rhinoDoc.Layers.FindIndex(layerIndex).RenderMaterial = selreToModel.SyncRenderMaterial(renderMaterial, bakeSettings);
         }
 
         // Records the baked layer in the model so the next sync returns its index straight away.
-        selreToModel.LayerTable.AddOrUpdate(rhinoDoc.Layers.FindIndex(num1), selreToLayer, true);
-        return num1;
+        selreToModel.LayerTable.AddOrUpdate(rhinoDoc.Layers.FindIndex(layerIndex), selreToLayer, true);
+        return layerIndex;
     }
 
     #endregion

@@ -622,10 +622,10 @@ namespace SelreTo.Types
                         // Create and cache the SelreToInstanceDefinition
                         try
                         {
-                            var ficoObjTable = new SelreToInstanceDefinition(e.NewState, e.Document);
-                            InstanceDefinitionTable.AddOrUpdate(e.NewState, ficoObjTable, true);
+                            var selreToInstanceDefinition = new SelreToInstanceDefinition(e.NewState, e.Document);
+                            InstanceDefinitionTable.AddOrUpdate(e.NewState, selreToInstanceDefinition, true);
                             // Load geometry after caching
-                            ficoObjTable.LoadGeometry(rhinoDocument);
+                            selreToInstanceDefinition.LoadGeometry(rhinoDocument);
                         }
                         catch (Exception err)
                         {

@@ -55,7 +55,7 @@ namespace SelreTo.Types
                     SelreToModelComponent<ModelComponent> materialThis = (SelreToModelComponent<ModelComponent>)(object)this;
                     if (model.MaterialTable.Contains(materialThis))
                         return model.MaterialTable.GetIndex(materialThis);
-                    var materialIndex = rhinoDoc.Materials.Add((object)Value as Material);
+                    var materialIndex = rhinoDoc.Materials.Add(Value as Material);
                     model.MaterialTable.AddOrUpdate(Value, materialThis, true);
                     return materialIndex;
                 case ModelComponentType.Layer:
@@ -67,7 +67,6 @@ namespace SelreTo.Types
                 default:
                     return -1;
             }
-            return -1;
         }
     }
 }

@@ -298,16 +298,16 @@ namespace SelreTo.Types.Blocks
 					referenceConversionDefinition =
 						new SelreToInstanceDefinition(this, true);
 
-				var _id = referenceConversionDefinition.SyncToDocument(rhinoDoc, duplicateResolution);
+				var syncedIndex = referenceConversionDefinition.SyncToDocument(rhinoDoc, duplicateResolution);
 
-				InstanceDefinition syncedDoc = rhinoDoc.InstanceDefinitions[_id];
+				InstanceDefinition syncedDefinition = rhinoDoc.InstanceDefinitions[syncedIndex];
 
-				if (syncedDoc != null)
+				if (syncedDefinition != null)
 				{
-					selreToModel.InstanceDefinitionTable.AddOrUpdate(syncedDoc, this, false);
+					selreToModel.InstanceDefinitionTable.AddOrUpdate(syncedDefinition, this, false);
 				}
 
-				return _id;
+				return syncedIndex;
 			}
 
 
@@ -368,9 +368,9 @@ namespace SelreTo.Types.Blocks
 			List<ObjectAttributes> atts;
 			(geos, atts) = UnpackForEmbeddedBlock(rhinoDoc, duplicateResolution);
 
-			int id = rhinoDoc.InstanceDefinitions.Add(Name, string.Empty, Point3d.Origin, new List<GeometryBase> { new Sphere(Plane.WorldXY, 1).ToBrep() });
-			if (id == -1) throw SelreToException.InstanceDefinitionNotCreated(Name);
-			rhinoDoc.InstanceDefinitions.ModifyGeometry(id, geos, atts);
+			int definitionIndex = rhinoDoc.InstanceDefinitions.Add(Name, string.Empty, Point3d.Origin, new List<GeometryBase> { new Sphere(Plane.WorldXY, 1).ToBrep() });
+			if (definitionIndex == -1) throw SelreToException.InstanceDefinitionNotCreated(Name);
+			rhinoDoc.InstanceDefinitions.ModifyGeometry(definitionIndex, geos, atts);
 
 			InstanceDefinition newRhinodef = rhinoDoc.InstanceDefinitions.Find(Name);
 
@@ -379,7 +379,7 @@ namespace SelreTo.Types.Blocks
 			identityBlock.SelreToInstanceDefinition = this;
 
 			Name = tempName;
-			return id;
+			return definitionIndex;
 		}
 
 
@@ -396,9 +396,9 @@ namespace SelreTo.Types.Blocks
 				{
 					// A child block becomes an instance reference to its own synced definition,
 					// keeping the child's transform.
-					int id = _childBlock.SelreToInstanceDefinition.SyncToDocument(rhinoDoc, duplicateResolution);
+					int definitionIndex = _childBlock.SelreToInstanceDefinition.SyncToDocument(rhinoDoc, duplicateResolution);
 
-					geoBase = new InstanceReferenceGeometry(rhinoDoc.InstanceDefinitions[id].Id, _childBlock.xForm);
+					geoBase = new InstanceReferenceGeometry(rhinoDoc.InstanceDefinitions[definitionIndex].Id, _childBlock.xForm);
 
 				}
 				else
@@ -458,8 +458,7 @@ namespace SelreTo.Types.Blocks
 			// The cast succeeds for SelreToBlock and any base type, giving a block at the origin.
 			if (typeof(T).IsAssignableFrom(typeof(SelreToBlock)))
 			{
-				object ptr = new SelreToBlock(this, Transform.Identity);
-				target = (T)ptr;
+				target = (T)(object)new SelreToBlock(this, Transform.Identity);
 				return true;
 			}
 			target = default(T);

@@ -27,31 +27,31 @@ namespace SelreTo.Types.Upgraders
 
     public IGH_DocumentObject Upgrade(IGH_DocumentObject target, GH_Document document)
     {
-      var p1 = target as Param_GenericObject;
+      var oldParam = target as Param_GenericObject;
 
-      var p2 = Instances.ComponentServer.EmitObject(UpgradeTo) as IGH_Param;
+      var newParam = Instances.ComponentServer.EmitObject(UpgradeTo) as IGH_Param;
 
       // Wires move to the new parameter while the old one is still in the document.
-      GH_UpgradeUtil.MigrateSources(p1, p2);
-      GH_UpgradeUtil.MigrateRecipients(p1, p2);
+      GH_UpgradeUtil.MigrateSources(oldParam, newParam);
+      GH_UpgradeUtil.MigrateRecipients(oldParam, newParam);
 
-      p2.NickName = p1.NickName;
+      newParam.NickName = oldParam.NickName;
 
       // Attributes must be created before the pivot can be copied; ExpireLayout makes the canvas
       // recompute the layout at that pivot.
-      p2.CreateAttributes();
-      p2.Attributes.Pivot = p1.Attributes.Pivot;
-      p2.Attributes.ExpireLayout();
+      newParam.CreateAttributes();
+      newParam.Attributes.Pivot = oldParam.Attributes.Pivot;
+      newParam.Attributes.ExpireLayout();
 
       // The index is read before the caches are cleared, so the new parameter is inserted where
       // the old one sat in draw order.
-      var index = document.Objects.IndexOf(p1);
+      var index = document.Objects.IndexOf(oldParam);
       document.DestroyAttributeCache();
       document.DestroyObjectTable();
-      document.RemoveObject(p1, false);
-      document.AddObject(p2, false, index);
+      document.RemoveObject(oldParam, false);
+      document.AddObject(newParam, false, index);
 
-      return p2;
+      return newParam;
     }
 
     /// <summary>

@@ -227,7 +227,7 @@ namespace SelreTo.Types.Upgraders
 
             // The old mode was shown only in the message text, so it is read before the object is
             // replaced.
-            bool setTo3dm = old_component.Message == "Recursive";
+            bool recursive = old_component.Message == "Recursive";
 
             outputMapNewToOld = new Dictionary<string, string>()
             {
@@ -236,7 +236,7 @@ namespace SelreTo.Types.Upgraders
 
             base.Upgrade(target, document);
 
-            ((SelreToComponent)NewComponent).SetBooleanToggle(0, setTo3dm);
+            ((SelreToComponent)NewComponent).SetBooleanToggle(0, recursive);
 
             // Instance some new components...
             var comp1 = (GH_Component)Instances.ComponentServer.EmitObject(new Guid("610e689b-5adc-47b3-af8f-e3a32b7ea341"));
@@ -361,12 +361,12 @@ namespace SelreTo.Types.Upgraders
             };
 
             // The old mode is read from the message before the swap replaces the target.
-            bool setTo3dm = ((GH_Component)target).Message == "All";
+            bool getNestedBlocks = ((GH_Component)target).Message == "All";
 
             // Upgrade
             base.Upgrade(target, document);
 
-            ((SelreToComponent)NewComponent).SetBooleanToggle(1, setTo3dm);
+            ((SelreToComponent)NewComponent).SetBooleanToggle(1, getNestedBlocks);
 
             return NewComponent;
         }
