@@ -183,7 +183,7 @@ namespace SelreTo.Components.Bake
             geoInput = geoInput.ShallowDuplicate();
             // Copied before flattening because grouping needs the original branch sizes. For
             // example, branches of 3 and 2 items become groups of ghosts 0–2 and 3–4.
-            var geoOutput = geoInput.ShallowDuplicate();
+            var unflattenedGeo = geoInput.ShallowDuplicate();
 
             attInput.Flatten();
             geoInput.Flatten();
@@ -251,7 +251,7 @@ namespace SelreTo.Components.Bake
                         // branches. This relies on Bake returning exactly one ghost per input
                         // item, in order.
                         var counter = 0;
-                        foreach (var branch in geoOutput.Branches)
+                        foreach (var branch in unflattenedGeo.Branches)
                         {
                             var groupGuids = new List<Guid>();
                             foreach (var item in branch)

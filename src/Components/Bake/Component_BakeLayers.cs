@@ -50,16 +50,16 @@ namespace SelreTo.Components.Bake
             }
 
 
-            object layerCrate = null;
-            DA.GetData("Layers", ref layerCrate);
+            object layerInput = null;
+            DA.GetData("Layers", ref layerInput);
 
-            var layer = Utilities.Attributes.GetSelreToLayerFromGeneric(layerCrate);
+            var layer = Utilities.Attributes.GetSelreToLayerFromGeneric(layerInput);
 
             // Always uses Bulldoze, so the preset chosen on other components has no effect here. A
             // negative index means the layer was not added.
-            var out_index = layer.SyncToDocument(RhinoDoc.ActiveDoc, new BakeSettings(BakeSettingPresets.Bulldoze));
+            var layerIndex = layer.SyncToDocument(RhinoDoc.ActiveDoc, new BakeSettings(BakeSettingPresets.Bulldoze));
 
-            if (out_index < 0)
+            if (layerIndex < 0)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Could not add layer '{layer.Name}'");
             }

@@ -273,7 +273,7 @@ namespace SelreTo.Components.Bake
                 
                 int version = 0;
                 // The Version input only exists when the base class has added a seventh input.
-                if(Params.Input.Count > 6)
+                if(Params.Input.Count > InputLocation)
                     DA.GetData("Version", ref version);
 
                 var bakeSettings = new BakeSettings(BakeSettingPresets.Safest);
@@ -293,7 +293,7 @@ namespace SelreTo.Components.Bake
                         case SelreToBakeSettingsGoo ghBakeSettings:
                             // A copy, as AutoPush is set on it below.
                             bakeSettings = ((SelreToBakeSettingsGoo)ghBakeSettings.Duplicate()).Value;
-                            break; ;
+                            break;
 
                         default:
                             throw new ArgumentException("BakeSettings input is invalid.");
@@ -307,8 +307,7 @@ namespace SelreTo.Components.Bake
                     {
                         if (!Utilities.Files.FilePathIsValidToWriteRhinoFile(filepath, true))
                         {
-                            var ex = new System.Exception("File path is not valid, or folder could not be created / accessed");
-                            throw ex;
+                            throw new System.Exception("File path is not valid, or folder could not be created / accessed");
                         }
                         
                         // Overwrite opens an empty document so the existing file is replaced; the
@@ -324,8 +323,8 @@ namespace SelreTo.Components.Bake
                             doc.PageUnitSystem = Rhino.RhinoDoc.ActiveDoc.PageUnitSystem;
                         }
 
-                        foreach (var gooHunk in ghGoo)
-                            SelreTo.Utilities.Bake.CheckGeometricGooIsValid(gooHunk);
+                        foreach (var geometricGoo in ghGoo)
+                            SelreTo.Utilities.Bake.CheckGeometricGooIsValid(geometricGoo);
 
                         // set the overwrite mode
                         bool deleteBNBeforeBake = GetValue("overwriteMode", "add").Equals("Overwrite BN");

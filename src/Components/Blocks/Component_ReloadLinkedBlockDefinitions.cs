@@ -60,7 +60,7 @@ namespace SelreTo.Components.Blocks
             if (!DA.GetDataTree(0, out tree)) return;
 
             // Step 1: scan input tree for block instance definitions, group by SourceArchive
-            Dictionary<string, (bool overwriteOnUpdate, bool layerStyleEmbedded)> archiveAttributes =
+            Dictionary<string, (bool embedded, bool layerTypeIsReference)> archiveAttributes =
                 new Dictionary<string, (bool, bool)>(StringComparer.OrdinalIgnoreCase);
 
             foreach (GH_Path path in tree.Paths)
@@ -78,9 +78,9 @@ namespace SelreTo.Components.Blocks
                     if (archiveAttributes.ContainsKey(def.SourceArchive)) continue;
 
                     // Capture attributes from the existing definition to preserve on reload
-                    bool overwrite = def.UpdateType == Rhino.DocObjects.InstanceDefinitionUpdateType.LinkedAndEmbedded;
-                    bool embedded = def.LayerStyle == Rhino.DocObjects.InstanceDefinitionLayerStyle.Reference;
-                    archiveAttributes[def.SourceArchive] = (overwrite, embedded);
+                    bool embedded = def.UpdateType == Rhino.DocObjects.InstanceDefinitionUpdateType.LinkedAndEmbedded;
+                    bool layerTypeIsReference = def.LayerStyle == Rhino.DocObjects.InstanceDefinitionLayerStyle.Reference;
+                    archiveAttributes[def.SourceArchive] = (embedded, layerTypeIsReference);
                 }
             }
 
@@ -91,13 +91,13 @@ namespace SelreTo.Components.Blocks
 
             // Reloads level by level: first the archives in the input, then the linked archives
             // nested in what was loaded.
-            Dictionary<string, (bool overwriteOnUpdate, bool layerStyleEmbedded)> currentBatch = archiveAttributes;
+            Dictionary<string, (bool embedded, bool layerTypeIsReference)> currentBatch = archiveAttributes;
             while (currentBatch.Count > 0)
             {
-                Dictionary<string, (bool overwriteOnUpdate, bool layerStyleEmbedded)> nextBatch =
+                Dictionary<string, (bool embedded, bool layerTypeIsReference)> nextBatch =
                     new Dictionary<string, (bool, bool)>(StringComparer.OrdinalIgnoreCase);
 
-                foreach (KeyValuePair<string, (bool overwriteOnUpdate, bool layerStyleEmbedded)> path in currentBatch)
+                foreach (KeyValuePair<string, (bool embedded, bool layerTypeIsReference)> path in currentBatch)
                 {
                     string sourceArchive = path.Key;
                     // Archives already loaded are skipped. This ends the loop even when linked
@@ -107,7 +107,7 @@ namespace SelreTo.Components.Blocks
                     try
                     {
                         SelreToInstanceDefinition freshDef = Utilities.Blocks.ImportLinkedBlock(
-                            sourceArchive, path.Value.overwriteOnUpdate, path.Value.layerStyleEmbedded);
+                            sourceArchive, path.Value.embedded, path.Value.layerTypeIsReference);
                         freshDefinitions[sourceArchive] = freshDef;
 
                         if (recursive)
@@ -172,7 +172,7 @@ namespace SelreTo.Components.Blocks
         private static void CollectNestedLinkedPaths(
             SelreToInstanceDefinition freshDef,
             Dictionary<string, SelreToInstanceDefinition> alreadyLoaded,
-            Dictionary<string, (bool overwriteOnUpdate, bool layerStyleEmbedded)> nextBatch)
+            Dictionary<string, (bool embedded, bool layerTypeIsReference)> nextBatch)
         {
             foreach (SelreToAttributedGeometry attGeo in freshDef.AttributedGeos)
             {
@@ -184,9 +184,9 @@ namespace SelreTo.Components.Blocks
                 // queued twice.
                 if (nextBatch.ContainsKey(nestedDef.SourceArchive)) continue;
 
-                bool overwrite = nestedDef.UpdateType == Rhino.DocObjects.InstanceDefinitionUpdateType.LinkedAndEmbedded;
-                bool embedded = nestedDef.LayerStyle == Rhino.DocObjects.InstanceDefinitionLayerStyle.Reference;
-                nextBatch[nestedDef.SourceArchive] = (overwrite, embedded);
+                bool embedded = nestedDef.UpdateType == Rhino.DocObjects.InstanceDefinitionUpdateType.LinkedAndEmbedded;
+                bool layerTypeIsReference = nestedDef.LayerStyle == Rhino.DocObjects.InstanceDefinitionLayerStyle.Reference;
+                nextBatch[nestedDef.SourceArchive] = (embedded, layerTypeIsReference);
             }
         }
 

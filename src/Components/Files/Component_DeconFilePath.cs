@@ -40,16 +40,16 @@ namespace SelreTo.Components.Files
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            string fileNameWithExtension = null;
+            string filePath = null;
             // Nothing is output when the input is missing or cannot be read as text, so all three
             // outputs stay empty.
-            if (!DA.GetData(0, ref fileNameWithExtension)) return;
+            if (!DA.GetData(0, ref filePath)) return;
 
             // The split is purely textual, so the path does not have to exist. For "C:\a\b.3dm"
             // this gives "C:\a", then "b", then "b.3dm".
-            DA.SetData(0, System.IO.Path.GetDirectoryName(fileNameWithExtension));
-            DA.SetData(1, System.IO.Path.GetFileNameWithoutExtension(fileNameWithExtension));
-            DA.SetData(2, System.IO.Path.GetFileName(fileNameWithExtension));
+            DA.SetData(0, System.IO.Path.GetDirectoryName(filePath));
+            DA.SetData(1, System.IO.Path.GetFileNameWithoutExtension(filePath));
+            DA.SetData(2, System.IO.Path.GetFileName(filePath));
 
         }
         protected override System.Drawing.Bitmap Icon => Properties.Resources.ef_Deconstruct_File_Path;

@@ -90,7 +90,7 @@ namespace SelreTo.Components.Files
             // Blocks and dimension styles that share a name reuse the definition already in the
             // target file instead of creating renamed copies.
             var bakeOptions = new BakeSettings(BakeSettingPresets.Safest) { DuplicateBlockNameMethod = ResolveDuplicateNameMethod.UseExisting, DuplicateDimStyle = ResolveDuplicateNameMethod.UseExisting };
-            bool outputMessage = false;
+            bool fileWasSaved = false;
             try
             {
                 if (!Utilities.Files.FilePathIsValidToWriteRhinoFile(topPath, true))
@@ -107,12 +107,12 @@ namespace SelreTo.Components.Files
                     fileToCreate.ModelUnitSystem = Rhino.RhinoDoc.ActiveDoc.ModelUnitSystem;
                     fileToCreate.PageUnitSystem = Rhino.RhinoDoc.ActiveDoc.PageUnitSystem;
                 }
-                var bakeClass = new FileModifier(bakeOptions);
+                var fileModifier = new FileModifier(bakeOptions);
                 foreach (var objID in guids)
                 {
                     // Each id is looked up in the active document and copied into the new file.
                     // This needs an active document.
-                    bakeClass.AddRhinoObjectToFile(Rhino.RhinoDoc.ActiveDoc.Objects.FindId(objID), Rhino.RhinoDoc.ActiveDoc, fileToCreate);
+                    fileModifier.AddRhinoObjectToFile(Rhino.RhinoDoc.ActiveDoc.Objects.FindId(objID), Rhino.RhinoDoc.ActiveDoc, fileToCreate);
                 }
                 FileWriteOptions options = new FileWriteOptions();
                 options.IncludePreviewImage = true;
@@ -123,11 +123,11 @@ namespace SelreTo.Components.Files
                 options.FileVersion = smartFileVersion;
                 if (booleanToggles[1].State)
                 {
-                    outputMessage = Utilities.Files.NetworkSave(fileToCreate, topPath, smartFileVersion, options);
+                    fileWasSaved = Utilities.Files.NetworkSave(fileToCreate, topPath, smartFileVersion, options);
                 }
                 else
                 {
-                    outputMessage = fileToCreate.Write3dmFile(topPath, options);
+                    fileWasSaved = fileToCreate.Write3dmFile(topPath, options);
 
                 }
             }
@@ -138,7 +138,7 @@ namespace SelreTo.Components.Files
                 this.AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, ex.Message);
 
             }
-            DA.SetData(0, outputMessage ? "File saved successfully." : "Something went wrong with branch:" + DA.ParameterTargetPath(0).ToString(true));
+            DA.SetData(0, fileWasSaved ? "File saved successfully." : "Something went wrong with branch:" + DA.ParameterTargetPath(0).ToString(true));
 
         }
         protected override System.Drawing.Bitmap Icon => Properties.Resources.ef_Export_3dm;

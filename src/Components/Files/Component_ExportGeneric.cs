@@ -79,9 +79,9 @@ namespace SelreTo.Components.Files
             string folderPath = null;
 
             if (!DA.GetData("Folder Path", ref folderPath)) return;
-            string filePathName2 = null;
+            string fileName = null;
 
-            if (!DA.GetData("File Name", ref filePathName2)) return;
+            if (!DA.GetData("File Name", ref fileName)) return;
 
             string theExtension = ".3dm";
 
@@ -157,8 +157,8 @@ namespace SelreTo.Components.Files
             completeFilePath += "\\";
 
             // The name loses its own extension, so "a.dwg" with ".dwg" gives "a.dwg".
-            string filePathName = Path.ChangeExtension(filePathName2, null);
-            contents.Add("name is: " + filePathName2);
+            string filePathName = Path.ChangeExtension(fileName, null);
+            contents.Add("name is: " + fileName);
 
             // Normalises the extension: "dwg", ".dwg" and "d.wg" all become a single leading dot
             // with the others removed ("d.wg" becomes ".dwg").
@@ -298,16 +298,16 @@ namespace SelreTo.Components.Files
 
             Rhino.Geometry.Transform Xform_Plane = Rhino.Geometry.Transform.PlaneToPlane(orPln, WXYPln);
 
-            var theCopyObj2 = doc.Objects.FindId(objID);
+            var sourceObj = doc.Objects.FindId(objID);
             // The marker is set on the source before copying and removed afterwards, so only the
             // copy keeps it.
-            theCopyObj2.Attributes.SetUserString("Do_Not_Trigger_Update", "True");
+            sourceObj.Attributes.SetUserString("Do_Not_Trigger_Update", "True");
 
             Guid newID = doc.Objects.Transform(objID, Xform_Plane, false);
 
             string test = doc.Objects.FindId(newID).Attributes.GetUserString("Do_Not_Trigger_Update");
 
-            theCopyObj2.Attributes.DeleteUserString("Do_Not_Trigger_Update");
+            sourceObj.Attributes.DeleteUserString("Do_Not_Trigger_Update");
 
             return newID;
 

@@ -108,12 +108,12 @@ namespace SelreTo.Components.Files
             string dimstResolve = "";
             if (DA.GetData(3, ref dimstResolve)) { bakeOptions.DuplicateDimStyle = (ResolveDuplicateNameMethod)Enum.Parse(typeof(ResolveDuplicateNameMethod), dimstResolve); }
 
-            bool outputMessage = false;
+            bool fileWasSaved = false;
             try
             {
                 // The Network Save toggle (toggle 1) and the version are passed on. A version of 0
                 // is left for MergeFiles to interpret.
-                outputMessage = Utilities.Files.MergeFiles(sourceFilePaths, filePath, bakeOptions, booleanToggles[1].State, smartFileVersion);
+                fileWasSaved = Utilities.Files.MergeFiles(sourceFilePaths, filePath, bakeOptions, booleanToggles[1].State, smartFileVersion);
 
             }
             catch (Exception ex)
@@ -121,7 +121,7 @@ namespace SelreTo.Components.Files
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, ex.Message);
 
             }
-            DA.SetData(0, outputMessage ? "File saved successfully." : "Something went wrong with branch:" + DA.ParameterTargetPath(0).ToString(true));
+            DA.SetData(0, fileWasSaved ? "File saved successfully." : "Something went wrong with branch:" + DA.ParameterTargetPath(0).ToString(true));
 
         }
         protected override System.Drawing.Bitmap Icon => Properties.Resources.ef_Merge_3dm;
