@@ -65,10 +65,9 @@ namespace SelreTo.Components.Attributes
                 selreToLayer.FullPath = fullPath;
             }
 
-            // isHidden is assigned to IsVisible as it is, while the Hidden output below returns
-            // !IsVisible.
+            // The Hidden output below reads this back as !IsVisible.
             if (hiddenIsSet)
-                selreToLayer.Value.IsVisible = isHidden;
+                selreToLayer.Value.IsVisible = isVisible;
 
             if (lockedIsSet)
                 selreToLayer.Value.IsLocked = isLocked;

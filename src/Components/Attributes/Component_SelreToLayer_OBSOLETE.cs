@@ -73,9 +73,8 @@ namespace SelreTo.Components.Attributes
             selreToLayer = (selreToLayer == null) ? new SelreToLayer() : new SelreToLayer(selreToLayer);
 
             if (!string.IsNullOrEmpty(fullpath)) selreToLayer.FullPath = fullpath;
-            // The Hidden input is written straight into IsVisible, while the Hidden output reads
-            // it back as !IsVisible.
-            if (hiddenIsSet) selreToLayer.Value.IsVisible = isHidden;
+            // The Hidden output reads this back as !IsVisible.
+            if (hiddenIsSet) selreToLayer.Value.IsVisible = isVisible;
             if (lockedIsSet) selreToLayer.Value.IsLocked = isLocked;
             if (colorIsSet) selreToLayer.Value.Color = displayColor;
             if (printColorIsSet) selreToLayer.Value.PlotColor = printColor;

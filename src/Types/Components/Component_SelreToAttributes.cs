@@ -167,9 +167,9 @@ namespace SelreTo.Types.Components
             if (!string.IsNullOrEmpty(linetypeName))
             {
                 // An unmatched name leaves att.Linetype unchanged.
-                SelreToModelComponent<Linetype> val = GlobalModelReference.ActiveModel.LineTypeTable.FindByName(linetypeName) is Linetype found ? GlobalModelReference.ActiveModel.LineTypeTable.GetMatch(found) : null;
-                if (val != null)
-                    att.Linetype = val;
+                SelreToModelComponent<Linetype> linetype = GlobalModelReference.ActiveModel.LineTypeTable.FindByName(linetypeName) is Linetype found ? GlobalModelReference.ActiveModel.LineTypeTable.GetMatch(found) : null;
+                if (linetype != null)
+                    att.Linetype = linetype;
             }
             if (printColorIsSet)
                 att.Attributes.PlotColor = printColor;

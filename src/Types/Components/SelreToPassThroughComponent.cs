@@ -30,7 +30,7 @@ namespace SelreTo.Types.Components
         private protected SelreToLayer selreToLayer;
         private protected string fullpath;
         private protected List<string> layerNamesPieces;
-        private protected bool isHidden;
+        private protected bool isVisible;
         private protected bool hiddenIsSet;
         private protected bool isLocked;
         private protected bool lockedIsSet;
@@ -144,12 +144,12 @@ namespace SelreTo.Types.Components
                         lockedIsSet = DA.GetData("Locked", ref isLocked);
                         break;
                     case "Hidden":
-                        isHidden = false;
-                        hiddenIsSet = DA.GetData("Hidden", ref isHidden);
-                        // After this step isHidden holds the inverse of the input, so a "Hidden"
-                        // input of true leaves isHidden false. When no data arrives, hiddenIsSet
-                        // is false and isHidden ends up true.
-                        isHidden = !isHidden;
+                        isVisible = false;
+                        hiddenIsSet = DA.GetData("Hidden", ref isVisible);
+                        // The input says whether the layer is hidden, so it is inverted here: a
+                        // "Hidden" input of true leaves isVisible false. When no data arrives,
+                        // hiddenIsSet is false and isVisible ends up true.
+                        isVisible = !isVisible;
                         break;
                     case "Object Colour":
                         objectColor = new Color();
@@ -252,7 +252,7 @@ namespace SelreTo.Types.Components
             selreToLayer = null;
             fullpath = null;
             layerNamesPieces = new List<string>();
-            isHidden = false;
+            isVisible = false;
             hiddenIsSet = false;
             isLocked = false;
             lockedIsSet = false;

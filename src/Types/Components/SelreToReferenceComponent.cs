@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 
-using DllObject = SelreTo.Types;
 using components = SelreTo.Components;
 using Rhino;
 using Rhino.DocObjects;

@@ -354,7 +354,7 @@ namespace SelreTo.Types.ObjectHandlers
         Visit(efBlock);
         return;
       }
-      if (efGeoBase.Value as AnnotationBase is AnnotationBase annoBase)
+      if (efGeoBase.Value is AnnotationBase annoBase)
       {
         var duplicate = (AnnotationBase)annoBase.Duplicate();
         // The dimension style is mapped from the active document into the target, because the
@@ -375,15 +375,15 @@ namespace SelreTo.Types.ObjectHandlers
 
         // Justification, mask and font are copied across for text only; other annotation types
         // keep whatever the duplicate and the new style give them.
-        var temp = annoBase as TextEntity;
-        text.Justification = temp.Justification;
-        text.TextHorizontalAlignment = temp.TextHorizontalAlignment;
-        text.TextVerticalAlignment = temp.TextVerticalAlignment;
-        text.MaskEnabled = temp.MaskEnabled;
-        text.MaskColorSource = temp.MaskColorSource;
-        text.MaskColor = temp.MaskColor;
-        text.MaskOffset = temp.MaskOffset;
-        text.Font = temp.Font;
+        var sourceText = annoBase as TextEntity;
+        text.Justification = sourceText.Justification;
+        text.TextHorizontalAlignment = sourceText.TextHorizontalAlignment;
+        text.TextVerticalAlignment = sourceText.TextVerticalAlignment;
+        text.MaskEnabled = sourceText.MaskEnabled;
+        text.MaskColorSource = sourceText.MaskColorSource;
+        text.MaskColor = sourceText.MaskColor;
+        text.MaskOffset = sourceText.MaskOffset;
+        text.Font = sourceText.Font;
 
         _bakeReadyGoos.Add(new SelreToGeometricGoo<AnnotationBase>(text));
         return;
@@ -396,7 +396,7 @@ namespace SelreTo.Types.ObjectHandlers
       var realReference = (SelreToGeometricGoo<AnnotationBase>)efAnnoBase.DuplicateGeometry();
       // Uses the parent style's id, so an annotation that overrides its style is mapped to that
       // parent in the target.
-      realReference.Value.DimensionStyleId = FindOrAddDimStyle((efAnnoBase.Value.ParentDimensionStyle as DimensionStyle).Id, RhinoDoc.ActiveDoc, _targetDoc, BakeSettings.DuplicateDimStyle);
+      realReference.Value.DimensionStyleId = FindOrAddDimStyle(efAnnoBase.Value.ParentDimensionStyle.Id, RhinoDoc.ActiveDoc, _targetDoc, BakeSettings.DuplicateDimStyle);
       _bakeReadyGoos.Add(realReference);
     }
 

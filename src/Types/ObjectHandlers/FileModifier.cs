@@ -57,9 +57,9 @@ namespace SelreTo.Types.ObjectHandlers
             _guidsToDelete = new List<Guid>();
             _objectDictionary = new Dictionary<string, List<Guid>>();
 
-            foreach (var type in itemsToAdd)
+            foreach (var item in itemsToAdd)
             {
-                switch (type)
+                switch (item)
                 {
                     case SelreToGhost efGhost:
                         {
@@ -107,7 +107,7 @@ namespace SelreTo.Types.ObjectHandlers
                     default:
                         {
                             // Items that do not convert to a GUID are skipped silently.
-                            if (GH_Convert.ToGUID(type, out var guid, GH_Conversion.Both))
+                            if (GH_Convert.ToGUID(item, out var guid, GH_Conversion.Both))
                             {
                                 _guidsToAdd.Add(guid);
                             }
@@ -115,9 +115,9 @@ namespace SelreTo.Types.ObjectHandlers
                         }
                 }
             }
-            foreach (var type in itemsToDelete)
+            foreach (var item in itemsToDelete)
             {
-                switch (type)
+                switch (item)
                 {
                     case SelreToGhost efGhost:
                         {
@@ -131,7 +131,7 @@ namespace SelreTo.Types.ObjectHandlers
                         }
                     default:
                         {
-                            if (GH_Convert.ToGUID(type, out var guid, GH_Conversion.Both))
+                            if (GH_Convert.ToGUID(item, out var guid, GH_Conversion.Both))
                             {
                                 _guidsToDelete.Add(guid);
                             }

@@ -63,8 +63,8 @@ namespace SelreTo.Types.ObjectHandlers
             }
             // For a root layer this yields an empty or null string and the layer is added as it
             // is.
-            var parentId = Layer.GetParentName(searchLayerName);
-            if (string.IsNullOrEmpty(parentId))
+            var parentName = Layer.GetParentName(searchLayerName);
+            if (string.IsNullOrEmpty(parentName))
             {
                 layerIndex = destinationRhinoDoc.Layers.Add(layer);
             }
@@ -73,7 +73,7 @@ namespace SelreTo.Types.ObjectHandlers
                 int newParentIndex;
                 // Parents are resolved in the source document first; the recursion walks up until
                 // it reaches an already mapped or top-level layer.
-                var parentLayerIndex = sourceDoc.Layers.FindByFullPath(parentId, -1);
+                var parentLayerIndex = sourceDoc.Layers.FindByFullPath(parentName, -1);
                 if (_layerMap.ContainsKey(parentLayerIndex))
                     newParentIndex = _layerMap[parentLayerIndex];
                 else //will add parent layer to new document, then set as parent id
@@ -100,7 +100,7 @@ namespace SelreTo.Types.ObjectHandlers
         {
             //check the dictionary for faster look up times
             if (_instanceDefinitionMap.ContainsKey(incomingDefinition.Index))
-                return _instanceDefinitionMap[(incomingDefinition.Index)];
+                return _instanceDefinitionMap[incomingDefinition.Index];
             var matchingDefinition = destinationDoc.InstanceDefinitions.Find(incomingDefinition.Name);
             int definitionIndex;
             if (matchingDefinition == null) //doesn't exist, so well add it
@@ -282,16 +282,16 @@ namespace SelreTo.Types.ObjectHandlers
             switch (rhinoObject)
             {
                 case InstanceObject instance:
-                    var instanceId = FindOrAddInstanceDefinition(instance.InstanceDefinition, sourceDoc, targetDoc,
+                    var definitionIndex = FindOrAddInstanceDefinition(instance.InstanceDefinition, sourceDoc, targetDoc,
                         BakeSettings.DuplicateBlockNameMethod);
                     // Instances reference their definition by destination index, so the definition
                     // must be resolved before the instance is added.
-                    id = targetDoc.Objects.AddInstanceObject(instanceId, instance.InstanceXform, instance.Attributes);
+                    id = targetDoc.Objects.AddInstanceObject(definitionIndex, instance.InstanceXform, instance.Attributes);
                     break;
                 case AnnotationObjectBase annotation:
-                    var id2 = annotation.AnnotationGeometry.DimensionStyleId;
+                    var dimStyleId = annotation.AnnotationGeometry.DimensionStyleId;
                     //this sets a new dimstyle if needed
-                    annotation.AnnotationGeometry.DimensionStyleId = FindOrAddDimStyle(id2, sourceDoc, targetDoc,
+                    annotation.AnnotationGeometry.DimensionStyleId = FindOrAddDimStyle(dimStyleId, sourceDoc, targetDoc,
                         BakeSettings.DuplicateDimStyle);
                     id = targetDoc.Objects.Add(annotation.Geometry, annotation.Attributes);
                     break;

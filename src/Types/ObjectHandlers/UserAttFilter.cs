@@ -51,8 +51,8 @@ namespace SelreTo.Types.ObjectHandlers
                 // Null goos never match, as in the single-value overload. Every other goo in
                 // sourceGoo must have been given to the constructor, or the dictionary lookup throws.
                 var includeIt = igh != null;
-                var skeys = _filterKeys.Select(key => igh == null ? null : ObjectAttributeDict[igh].GetUserString(key)).ToList();
-                if (skeys.Where((val, index) => (!(useAdvancedMatch
+                var userValues = _filterKeys.Select(key => igh == null ? null : ObjectAttributeDict[igh].GetUserString(key)).ToList();
+                if (userValues.Where((val, index) => (!(useAdvancedMatch
                         ? SelreTo.Utilities.Attributes.IsTextMatch(val, filterValues[index], caseSensitive)
                         : filterValues[index].Equals(val)))).Any())
                 {
@@ -110,16 +110,16 @@ namespace SelreTo.Types.ObjectHandlers
                 {
                     // Null goos never match.
                     var includeIt = ighGoo != null;
-                    var skeys = searchKeys.Select(key => ighGoo == null ? null : ObjectAttributeDict[ighGoo].GetUserString(key)).ToList();
+                    var userValues = searchKeys.Select(key => ighGoo == null ? null : ObjectAttributeDict[ighGoo].GetUserString(key)).ToList();
                     //variable case and wild card are special cases of regex examination - so if either is true, run the simple match
                     if (checkWildCard | allowVariableCase)
                     {
-                        if (skeys.Where((t, i) => (!Utilities.Attributes.IsTextMatch(t, searchValues[i]))).Any())
+                        if (userValues.Where((t, i) => (!Utilities.Attributes.IsTextMatch(t, searchValues[i]))).Any())
                             includeIt = false;
 
                     }
                     //equivalent to exact match
-                    else if (!skeys.SequenceEqual(searchValues))
+                    else if (!userValues.SequenceEqual(searchValues))
                         includeIt = false;
 
 
