@@ -323,7 +323,7 @@ namespace SelreTo.Interaction
                 insertLeft = new ToolStripMenuItem
                 {
                     Text = "Add param left",
-                    ShortcutKeys = Keys.LButton | Keys.ShiftKey | Keys.Space | Keys.Alt,
+                    ShortcutKeys = Keys.Alt | Keys.D1,
                     ToolTipText = "Insert description parameters to the left of selected objects"
                 };
                 // Removing the handler before adding it keeps a click from running the command
@@ -338,7 +338,7 @@ namespace SelreTo.Interaction
                 insertRight = new ToolStripMenuItem
                 {
                     Text = "Add param right",
-                    ShortcutKeys = Keys.RButton | Keys.ShiftKey | Keys.Space | Keys.Alt,
+                    ShortcutKeys = Keys.Alt | Keys.D2,
                     ToolTipText = "Insert description parameters to the right of selected objects"
                 };
                 insertRight.Click -= InsertRightClick;
@@ -351,7 +351,7 @@ namespace SelreTo.Interaction
                 insertComp = new ToolStripMenuItem
                 {
                     Text = "Add component parameters",
-                    ShortcutKeys = Keys.LButton | Keys.ShiftKey | Keys.Space | Keys.Shift | Keys.Alt,
+                    ShortcutKeys = Keys.Shift | Keys.Alt | Keys.D1,
                     ToolTipText = "Add params to all connected component parameters"
                 };
                 insertComp.Click -= InsertCompClick;
@@ -364,7 +364,7 @@ namespace SelreTo.Interaction
                 remSelParm = new ToolStripMenuItem
                 {
                     Text = "Remove selected params",
-                    ShortcutKeys = Keys.RButton | Keys.ShiftKey | Keys.Space | Keys.Shift | Keys.Alt,
+                    ShortcutKeys = Keys.Shift | Keys.Alt | Keys.D2,
                     ToolTipText = "Remove all selected description parameters and reconnect the remaining wires"
                 };
                 remSelParm.Click -= RemSelParamClick;
@@ -386,9 +386,9 @@ namespace SelreTo.Interaction
         /// The commands run through ScheduleSolution with a short delay, so the edits happen
         /// outside the current solution.
         /// </summary>
-        private static void RemSelParamClick(object sender, System.EventArgs e) => Instances.ActiveCanvas.Document.ScheduleSolution(0x1, CanvasComponentManager.RemoveSelectedParameters);
-        private static void InsertLeftClick(object sender, System.EventArgs e) => Instances.ActiveCanvas.Document.ScheduleSolution(0x1, CanvasComponentManager.OnInsertLeftClick);        
-        private static void InsertRightClick(object sender, System.EventArgs e) => Instances.ActiveCanvas.Document.ScheduleSolution(0x1, CanvasComponentManager.OnInsertRightClick);
-        private static void InsertCompClick(object sender, System.EventArgs e) => Instances.ActiveCanvas.Document.ScheduleSolution(0x1, CanvasComponentManager.InsertDescriptionsComponent);
+        private static void RemSelParamClick(object sender, System.EventArgs e) => Instances.ActiveCanvas.Document.ScheduleSolution(1, CanvasComponentManager.RemoveSelectedParameters);
+        private static void InsertLeftClick(object sender, System.EventArgs e) => Instances.ActiveCanvas.Document.ScheduleSolution(1, CanvasComponentManager.OnInsertLeftClick);        
+        private static void InsertRightClick(object sender, System.EventArgs e) => Instances.ActiveCanvas.Document.ScheduleSolution(1, CanvasComponentManager.OnInsertRightClick);
+        private static void InsertCompClick(object sender, System.EventArgs e) => Instances.ActiveCanvas.Document.ScheduleSolution(1, CanvasComponentManager.InsertDescriptionsComponent);
     }
 }

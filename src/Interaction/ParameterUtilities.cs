@@ -38,8 +38,7 @@ namespace SelreTo.Interaction
             // keys.
             Array.Sort(keys, values);
 
-            var length = values.Length;
-            var widest = (values[(length - 1)]);
+            var widest = values[values.Length - 1];
             var valPivot = widest.Attributes.Pivot;
             var valBounds = widest.Attributes.Bounds;
             var bounds = component.Attributes.Bounds;
@@ -54,28 +53,28 @@ namespace SelreTo.Interaction
             {
                 var pivot = param.Attributes.Pivot;
                 RectangleF paramBounds = param.Attributes.Bounds;
-                float deltaX = 0f;
+                float newPivotX = 0f;
                 if (left)
                 {
                     // Left placement aligns right edges: each pivot keeps its offset from the
                     // widest parameter's bounds, and the whole column then sits offset units left
                     // of the component.
-                    deltaX = pivot.X - (paramBounds.Right - valBounds.Right);
-                    deltaX -= (valBounds.Right - valPivot.X);
-                    deltaX += -(offset);
-                    deltaX += leftEdge;
+                    newPivotX = pivot.X - (paramBounds.Right - valBounds.Right);
+                    newPivotX -= (valBounds.Right - valPivot.X);
+                    newPivotX -= offset;
+                    newPivotX += leftEdge;
                 }
                 else
                 {
                     // Right placement mirrors this, aligning left edges at offset units past the
                     // right edge of the component.
-                    deltaX = pivot.X - (paramBounds.Left - valBounds.Left);
-                    deltaX -= (valBounds.Left - valPivot.X);
-                    deltaX += offset;
-                    deltaX += rightEdge;
+                    newPivotX = pivot.X - (paramBounds.Left - valBounds.Left);
+                    newPivotX -= (valBounds.Left - valPivot.X);
+                    newPivotX += offset;
+                    newPivotX += rightEdge;
                 }
 
-                var newPivot = new PointF(deltaX, pivot.Y);
+                var newPivot = new PointF(newPivotX, pivot.Y);
 
                 if (undoRecord != null)
                 {
@@ -109,8 +108,7 @@ namespace SelreTo.Interaction
         /// </summary>
         internal static List<T> CopyList<T>(List<T> sourceList)
         {
-            var newList = sourceList.ToList();
-            return newList;
+            return sourceList.ToList();
         }
 
         /// <summary>

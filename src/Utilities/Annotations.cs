@@ -263,8 +263,8 @@ namespace SelreTo.Utilities
                     // untouched.
                     string unusedName = destinationDoc.DimStyles.GetUnusedStyleName(incomingStyle.Name);
 
-                    var retunId = destinationDoc.DimStyles.Add(incomingStyle.Duplicate(unusedName));
-                    existingStyle = destinationDoc.DimStyles.FindIndex(retunId);
+                    var styleIndex = destinationDoc.DimStyles.Add(incomingStyle.Duplicate(unusedName));
+                    existingStyle = destinationDoc.DimStyles.FindIndex(styleIndex);
                     return existingStyle;
                     
                 default:

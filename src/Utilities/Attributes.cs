@@ -148,10 +148,10 @@ namespace SelreTo.Utilities
             {
                 case null:
                     return null;
-                case SelreToAttributedGeometry icgOGoo:
-                    return icgOGoo.TypeName;
-                case SelreToGhost icgOGhost:
-                    return icgOGhost.TypeName;
+                case SelreToAttributedGeometry attributedGeometry:
+                    return attributedGeometry.TypeName;
+                case SelreToGhost ghost:
+                    return ghost.TypeName;
                 case SelreToGeometricGoo<GeometryBase> eleGeoGooGeometryBase:
                     return eleGeoGooGeometryBase.TypeName;
                 default:
@@ -358,9 +358,8 @@ namespace SelreTo.Utilities
                 return null;
             }
 
-            var initialLayerPath = layerFullPath;
             string[] wsSplitLiteral = { ".3dm::" };
-            var split = initialLayerPath.Split(wsSplitLiteral, StringSplitOptions.RemoveEmptyEntries);
+            var split = layerFullPath.Split(wsSplitLiteral, StringSplitOptions.RemoveEmptyEntries);
 
             // "site.3dm::Walls::A" gives "Walls::A"; a path without the separator is returned
             // whole.

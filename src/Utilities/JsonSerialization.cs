@@ -667,7 +667,7 @@ namespace SelreTo.Utilities
             {
                 for (int col = 0; col < 4; col++)
                 {
-                    arr.Add((JToken)xform[row, col]);
+                    arr.Add(xform[row, col]);
                 }
             }
             return new JObject { ["Matrix"] = arr };

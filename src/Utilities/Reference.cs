@@ -64,15 +64,15 @@ namespace SelreTo.Utilities
             // argument.
             eObjects = Filter.FilterGeoGoo(eObjects, filterType, filterKey, out eObjects, caseSensitive);
 
-            return eObjects.Select(eGuid =>
+            return eObjects.Select(ghost =>
             {
                 if (returnLightweight)
                 {
-                    return eGuid as IGH_GeometricGoo;
+                    return ghost as IGH_GeometricGoo;
                 }
 
                 // Full geometry is looked up again from the document by the ghost's reference id.
-                return Convert.RhinoObjectToGeoGoo(rhinoDoc.Objects.FindId(eGuid.ReferenceID), rhinoDoc);
+                return Convert.RhinoObjectToGeoGoo(rhinoDoc.Objects.FindId(ghost.ReferenceID), rhinoDoc);
             })
             .ToList();
         }

@@ -291,7 +291,7 @@ namespace SelreTo.Utilities {
             inverseTree = new GH_Structure<IGH_Goo>();
             // A single key/value pair is handed to the single-key filter with the same options.
             if (searchKeys.Count == 1 && searchValues.Count == 1) {
-                return BySingleKeyValue<T>(sourceGoo as GH_Structure<IGH_Goo>, searchKeys[0], searchValues[0],
+                return BySingleKeyValue<T>(sourceGoo, searchKeys[0], searchValues[0],
                     out inverseTree, caseSensitive, invert);
             }
             // Each array holds the goo's values in searchKeys order, so index keyI lines up with

@@ -31,7 +31,7 @@ namespace SelreTo.Utilities
                     // branch at the same index, under the primary path plus the item index.
                     // Example: primary branch {0} with 3 items and secondary branch with 2 items
                     // gives {0;0},{0;1},{0;2}, each holding those 2 items.
-                    grafted.AppendRange((IEnumerable<T>)secondaryTree.get_Branch(bi), primaryTree.Paths[bi].AppendElement(pi));
+                    grafted.AppendRange(secondaryTree.get_Branch(bi), primaryTree.Paths[bi].AppendElement(pi));
                 }
             }
 
@@ -125,7 +125,7 @@ namespace SelreTo.Utilities
                     // guide paths.
                     if (IsPathPrefix(secondaryPath, guidePath))
                     {
-                        matchedTree.AppendRange((IEnumerable<T>)secondaryTree.get_Branch(secondaryPath), guidePath);
+                        matchedTree.AppendRange(secondaryTree.get_Branch(secondaryPath), guidePath);
                         matchedGuidePaths.Add(guidePath);
                         matchedSecondaryPaths.Add(secondaryPath);
                     }
@@ -145,7 +145,7 @@ namespace SelreTo.Utilities
                 {
                     if (matchedTree.PathExists(path))
                     {
-                        matchingTree.AppendRange((IEnumerable<T>)matchedTree.get_Branch(path), path);
+                        matchingTree.AppendRange(matchedTree.get_Branch(path), path);
                     }
                 }
 
@@ -212,7 +212,7 @@ namespace SelreTo.Utilities
                     }
                 }
 
-                shiftedTree.AppendRange((IEnumerable<T>)treeToShift.get_Branch(path), shiftedPath);
+                shiftedTree.AppendRange(treeToShift.get_Branch(path), shiftedPath);
             }
 
             return shiftedTree;
@@ -450,11 +450,11 @@ namespace SelreTo.Utilities
                 // If the grafting tree is a list. Graft the repeat tree, since there are no path offsets.
                 if (treeToGraft.PathCount == 1)
                 {
-                    int numberOfBranches = treeToGraft.Branches[0].Count;
+                    int graftItemCount = treeToGraft.Branches[0].Count;
 
                     // Validate the grafting tree (tree to shift) if there's a lacing secondary pairing.
                     bool isRepeatCompatible = true;
-                    int numberOfGeoListBranches = treeToRepeat.Branches[0].Count;
+                    int repeatItemCount = treeToRepeat.Branches[0].Count;
                     var testTree = new GH_Structure<T>();
                     var testTree2 = new GH_Structure<T>();
 
@@ -464,7 +464,7 @@ namespace SelreTo.Utilities
                     // count against the first branch of the repeat tree.
                     foreach (List<T> geoBranch in treeToGraft.Branches)
                     {
-                        if (geoBranch.Count != numberOfGeoListBranches)
+                        if (geoBranch.Count != repeatItemCount)
                         {
                             isRepeatCompatible = false;
                             break;
@@ -473,7 +473,7 @@ namespace SelreTo.Utilities
 
                     // Equal counts mean the whole grafting list is paired with each repeat branch
                     // under index 0; otherwise each grafted item gets its own leading index.
-                    if (isRepeatCompatible && numberOfGeoListBranches == numberOfBranches)
+                    if (isRepeatCompatible && repeatItemCount == graftItemCount)
                     {
                         foreach (GH_Path path in treeToRepeat.Paths)
                         {
